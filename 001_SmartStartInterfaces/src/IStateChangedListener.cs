@@ -1,0 +1,10 @@
+namespace SmartStartInterfaces
+{
+    /// <summary>
+    /// Gets notified after the view state changes.
+    /// </summary>
+    public interface IStateChangedListener
+    {
+        void OnStateChanged(DradatiaState newState);
+    }
+}

@@ -1,0 +1,39 @@
+using System;
+using System.Globalization;
+using System.Windows.Data;
+
+namespace MeldeBex.View.Converters
+{
+    class ActivityVisibilityConverter : IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            System.Windows.Visibility visiblity = System.Windows.Visibility.Collapsed;
+            var param = parameter?.ToString().ToLowerInvariant();
+            // The parameters "discoverycomplete" and "not" invert the result: a false value shows
+            // the element. A null value collapses it in both modes. A value that is not a bool
+            // throws InvalidCastException.
+            if (param == "discoverycomplete" || param == "not")
+            {
+                if (value != null && (bool)value == false)
+                {
+                    visiblity = System.Windows.Visibility.Visible;
+                }
+            }
+            else
+            {
+                if (value != null && (bool)value == true)
+                {
+                    visiblity = System.Windows.Visibility.Visible;
+                }
+            }
+
+            return visiblity;
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            throw new NotSupportedException();
+        }
+    }
+}

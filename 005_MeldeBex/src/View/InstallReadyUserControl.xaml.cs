@@ -1,0 +1,93 @@
+using TextResources = MeldeBex.TextResources.TextResources;
+using MeldeBex.Model;
+
+namespace MeldeBex.View
+{
+    /// <summary>
+    /// Interaction logic for InstallReady.xaml
+    /// </summary>
+    public partial class InstallReadyUserControl : System.Windows.Controls.UserControl, IView
+    {
+
+        private ViewModel.InstallReadyVM _viewModel;
+
+        /// <summary>
+        /// Screen offering a quick or a custom install of the selected item's queue.
+        /// </summary>
+        public InstallReadyUserControl(ViewModel.InstallReadyVM vm)
+        {
+            InitializeComponent();
+            _viewModel = vm;
+            this.Loaded += new System.Windows.RoutedEventHandler(InstallReadyUserControl_Loaded);
+        }
+
+        private void InstallReadyUserControl_Loaded(object sender, System.Windows.RoutedEventArgs e)
+        {
+            // Focus on the header on load so screen readers announce the screen title first.
+            System.Windows.Input.Keyboard.Focus(HeaderText);
+        }
+        public bool IsExpandedView()
+        {
+            return false;
+        }
+
+        public void ResetViewSize()
+        {
+            
+        }
+
+        private void OnQuickInstallClick(object sender, System.Windows.RoutedEventArgs e)
+        {
+            // The quick path passes Foo as the callback, so the device side decides whether the
+            // new-app warning is shown and receives the user's answer.
+            QueueItem qi = _viewModel.SelectedItem.QueueToInstall;
+            _viewModel.SelectedItem.QueueToInstall.Device.OnQueueActionInvoked(qi, Foo);
+        }
+
+        private void OnCustomInstallClick(object sender, System.Windows.RoutedEventArgs e)
+        {
+            _viewModel.SelectedItem.QueueToInstall.Device.OnCustomInstall();
+        }
+
+
+        /// <summary>
+        /// Shows the new-app warning as a modal two-button prompt and returns true only when the
+        /// second button (Continue) closes it.
+        /// </summary>
+        private bool Foo(IServices _svc, string dialogId)
+        {
+            PromptDialog promptDialog;
+            var windowData = new PromptDialogData() {
+                IsTwoButton = true,
+                HeaderText = MeldeBex.TextResources.TextResources.IDS_NEW_SOFTWARE_INSTALL,
+                BodyText = _svc.Env.GetCurrentOSType() == EnvironmentInfo.OSTypes.Windows10 ? MeldeBex.TextResources.TextResources.IDS_NEW_APP_WARNING_WIN_10 : MeldeBex.TextResources.TextResources.IDS_NEW_APP_WARNING_WIN_7,
+                Button1Text = MeldeBex.TextResources.TextResources.IDS_BACK,
+                Button2Text = MeldeBex.TextResources.TextResources.IDS_CONTINUE,
+                IsDoNotShowAgain = true,
+                DoNotShowAgain = false
+
+            };
+
+            // Owning the prompt by the main window keeps it modal over the assistant rather than
+            // over whatever window is active.
+            promptDialog = new PromptDialog(windowData);
+            promptDialog.Owner = System.Windows.Application.Current.MainWindow;
+            // The launch and dismiss calls bracket ShowDialog, so the services always hear about
+            // the close before the answer is used.
+            _svc.OnLaunchDialog();
+            var result = promptDialog.ShowDialog();
+            _svc.OnDismissDialog();
+
+            // The prompt writes the checkbox state back into windowData, so this reads the user's
+            // choice after the dialog closes.
+            if (windowData.DoNotShowAgain)
+            {
+                _svc.UserPreference.SetDialogAsHidden(dialogId);
+            }
+            // ShowDialog returns a nullable bool; Value throws if the dialog closed with no result
+            // set.
+            return result.Value;
+        }
+
+    }
+}

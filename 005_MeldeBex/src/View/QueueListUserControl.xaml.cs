@@ -1,0 +1,91 @@
+using System.Windows.Controls;
+using System.Windows;
+using MeldeBex.Model;
+
+namespace MeldeBex.View
+{
+    public partial class QueueListUserControl : UserControl
+    {
+        public QueueListUserControl()
+        {
+            InitializeComponent();
+            Loaded += QueueListUserControl_Loaded;
+        }
+        /// <summary>
+        /// Sizes the list once, at load, to its current item count: 3 items at a QueueItemHeight of
+        /// 60 gives 180. Items added later don't change it. The resource must be a double or the
+        /// cast throws.
+        /// </summary>
+        private void QueueListUserControl_Loaded(object sender, System.Windows.RoutedEventArgs e)
+        {
+            // Set the height of the list to the size of all its items.
+            Height = (double)FindResource("QueueItemHeight") * QueueList.Items.Count;
+        }
+
+        /// <summary>
+        /// Shows the new-software warning, using the Windows 10 text on Windows 10 and the Windows
+        /// 7 text otherwise. Returns the dialog result.
+        /// </summary>
+        private bool DoQuickInstall(MeldeBex.Model.IServices _svc, string dialogId)
+        {
+            PromptDialogData upData = new PromptDialogData()
+            {
+                IsTwoButton  = true,
+                HeaderText   = MeldeBex.TextResources.TextResources.IDS_NEW_SOFTWARE_INSTALL,
+                BodyText     = (_svc.Env.GetCurrentOSType() == EnvironmentInfo.OSTypes.Windows10) ? MeldeBex.TextResources.TextResources.IDS_NEW_APP_WARNING_WIN_10 : MeldeBex.TextResources.TextResources.IDS_NEW_APP_WARNING_WIN_7,
+                Button1Text  = MeldeBex.TextResources.TextResources.IDS_BACK,
+                Button2Text  = MeldeBex.TextResources.TextResources.IDS_CONTINUE,
+                IsDoNotShowAgain = true,
+                DoNotShowAgain = false
+            };
+            PromptDialog dlg = new PromptDialog(upData);
+            dlg.Owner = Application.Current.MainWindow;
+            // OnLaunchDialog and OnDismissDialog bracket the modal ShowDialog call, which blocks
+            // until the dialog closes.
+            _svc.OnLaunchDialog();
+            bool ret = (bool)dlg.ShowDialog();
+            _svc.OnDismissDialog();
+            // The hide preference is saved whichever button closed the dialog.
+            if (upData.DoNotShowAgain)
+            {  // update the preferences if the dialog contains the _showThisDialog_checkbox and the user has checked it.
+                _svc.UserPreference.SetDialogAsHidden(dialogId);
+            }
+            return ret;
+        }
+
+        private void OnQuickInstallClick(object sender, RoutedEventArgs e)
+        {
+            QueueItem q = (sender as Button).DataContext as MeldeBex.Model.QueueItem;
+            // Passes DoQuickInstall as a callback, so the device decides whether the warning is
+            // shown.
+            q.Device.OnQueueActionInvoked(q, DoQuickInstall);
+        }
+
+       
+
+        private void OnInstallScanClick(object sender, RoutedEventArgs e)
+        {
+            QueueItem q = (sender as Button).DataContext as MeldeBex.Model.QueueItem;
+            if (q != null)
+            {
+                q.Device.OnInstallScan(q);
+            }
+        }
+
+        private void OnUpdateClick(object sender, RoutedEventArgs e)
+        {
+            QueueItem q = (sender as Button).DataContext as MeldeBex.Model.QueueItem;
+            if (q == null)
+            {
+                return;
+            }
+            q.Device.OnUpdate(q);
+        }
+
+        private void OnCustomInstallClick(object sender, RoutedEventArgs e)
+        {
+            QueueItem q = (sender as Button).DataContext as MeldeBex.Model.QueueItem;
+            q.Device.OnCustomInstall();
+        }
+    }
+}

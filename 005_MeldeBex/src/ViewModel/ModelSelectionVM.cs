@@ -1,0 +1,43 @@
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Linq;
+using System.Windows;
+using System.Windows.Controls;
+
+namespace MeldeBex.ViewModel
+{
+    /// <summary>
+    /// Lists the printer models from the manifest, sorted by name, for manual selection of an
+    /// undiscovered printer.
+    /// </summary>
+    public class ModelSelectionVM : BlankVM, IViewModel, INotifyPropertyChanged
+    {
+        private IServices _svc;
+
+        public ModelSelectionVM(IServices viewModelServices, bool reset) : base(viewModelServices, reset)
+        {
+            _svc = viewModelServices;
+            Refresh();
+        }
+
+        public IEnumerable<IPrinterModel> Models { get; private set; }
+
+        public override void Refresh()
+        {
+            base.Refresh();
+            // CmdArgs.OnlyV4 limits the list as the manifest defines; the query is reassigned on
+            // each Refresh without a change notification.
+            Models = _svc.Manifest.GetPrinterModels(_svc.CmdArgs.OnlyV4).OrderBy(o => o.Name);
+        }
+
+        /// <summary>
+        /// Registers the model as an offline printer before moving to driver selection, which reads
+        /// the selected printer.
+        /// </summary>
+        public void SelectPrinter(IPrinterModel model)
+        {
+            _svc.Printers.AddOfflinePrinter(model);
+            _svc.StateManager.GoToState(DradatiaState.DRIVER_SELECTION, true, true);
+        }
+    }
+}

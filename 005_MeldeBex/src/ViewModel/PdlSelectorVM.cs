@@ -1,0 +1,56 @@
+using MeldeBex.Model;
+using MeldeBex.Model.State;
+using LORVAREN.Brix.SmartStart.Common.Printer;
+using LORVAREN.Brix.SmartStart.Interfaces;
+
+namespace MeldeBex.ViewModel
+{
+    /// <summary>
+    /// Recommends a page description language. PCL6 is used when the device lacks PostScript or
+    /// when the platform's default PDL is not PostScript.
+    /// </summary>
+    public class PdlSelectorVM : DriverAttributeSelectorBaseVM
+    {
+
+        public PdlSelectorVM(IServices viewModelServices) : base(viewModelServices)
+        {
+            this.SetCurrentScreen();
+        }
+
+        protected override void SetCurrentScreen()
+        {
+            // Without PostScript, the matching platform data is never read.
+            bool doesSupportPs = _activeInstallation.DoesDeviceSupportPostscript();
+            if (!doesSupportPs)
+            {
+                _currentScreen = AttributeScreen.PDL_PCL6_NO_PS;
+            }
+            else
+            {
+                LORVAREN.Brix.SmartStart.Common.Printer.PDL defaultPdl = LORVAREN.Brix.SmartStart.Common.Printer.PDL.PostScript;
+
+                // The default comes from the platform chosen earlier in the wizard. Any platform
+                // other than V_3 reads V4Data, which must then be non-null.
+                if (_activeInstallation.CurrentInstallationData.PlatformToInstall == PlatformVersion.V_3)
+                {
+                    defaultPdl = _activeInstallation.InstallationCapabilities.V3Data.DefaultPDL;
+
+                }
+                else
+                {
+                    defaultPdl = _activeInstallation.InstallationCapabilities.V4Data.DefaultPDL;
+
+                }
+
+                if (defaultPdl != LORVAREN.Brix.SmartStart.Common.Printer.PDL.PostScript)
+                {
+                    _currentScreen = AttributeScreen.PDL_PCL6;
+                }
+                else
+                {
+                    _currentScreen = AttributeScreen.PDL_PS;
+                }
+            }
+        }
+    }
+}

@@ -1,0 +1,25 @@
+using MeldeBex.Model;
+using MeldeBex.Model.State;
+using LORVAREN.Brix.SmartStart.Common.Printer;
+using LORVAREN.Brix.SmartStart.Interfaces;
+
+namespace MeldeBex.ViewModel
+{
+    /// <summary>
+    /// There is only one scan screen. The choice between installing scan drivers or not is made
+    /// through the two buttons, not by picking a screen here.
+    /// </summary>
+    public class ScanSelectorVM : DriverAttributeSelectorBaseVM
+    {
+
+        public ScanSelectorVM(IServices viewModelServices) : base(viewModelServices)
+        {
+            this.SetCurrentScreen();
+        }
+
+        protected override void SetCurrentScreen()
+        {           
+           _currentScreen = AttributeScreen.SCAN;
+        }
+    }
+}

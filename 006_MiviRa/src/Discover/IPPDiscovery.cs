@@ -1,0 +1,10 @@
+namespace MiviRa.Discover
+{
+    /// <summary>
+    /// Holds only its discovery type; nothing in this class performs a discovery.
+    /// </summary>
+    internal class IPPDiscovery
+    {
+        public DiscoveryTypes GetDiscoveryType => DiscoveryTypes.DT_IPP;
+    }
+}
