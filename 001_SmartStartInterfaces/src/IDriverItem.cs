@@ -1,6 +1,4 @@
-using SmartStartInterfaces.Components;
 using System.Xml.Linq;
-using DefineDocument = SmartStartInterfaces.Components.DefineDocument;
 
 namespace SmartStartInterfaces
 {

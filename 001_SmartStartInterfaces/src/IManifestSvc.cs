@@ -1,8 +1,6 @@
-using SmartStartInterfaces.Components;
 using System.Collections.Generic;
 using System.Text;
 using System.Xml.Linq;
-using DefineDocument = SmartStartInterfaces.Components.DefineDocument;
 
 namespace SmartStartInterfaces
 {

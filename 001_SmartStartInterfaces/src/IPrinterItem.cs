@@ -1,5 +1,4 @@
 using CommInterop;
-using SmartStartInterfaces.Installers;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
