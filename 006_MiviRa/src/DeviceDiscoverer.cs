@@ -237,7 +237,6 @@ namespace MiviRa
         /// This method updates the discoverer client event with the given status and device.
         /// If the event delegate is not null and the cancel token has not been requested or no device is given,
         /// it invokes the event delegate with the given status and device.
-        /// After updating the event, if the cancel token has been requested, it restores the cancel token.
         /// </summary>
         private void UpdateDiscovererClientEvent(DiscoveryStatus eType, DeviceInfo pDeviceFound)
         {
@@ -249,12 +248,6 @@ namespace MiviRa
                 {
                     _eventDiscovererClientNotification?.Invoke(eType, pDeviceFound);
                 }
-            }
-            if(cancelToken.IsCancellationRequested)
-            {
-                // A cancelled token is replaced here, so later searches and events see a live
-                // token again.
-                RestCancelToken();
             }
         }
 
@@ -310,22 +303,23 @@ namespace MiviRa
         {
             lock (_lock)
             { 
-                // Devices without an IP address cannot be keyed and are skipped silently.
-                if (pDeviceFound != null && pDeviceFound.IPAddress != null)
+                // Devices are keyed by IP address, or by PnP id when they have none (USB).
+                string key = pDeviceFound?.IPAddress == "" ? pDeviceFound.PNPID : pDeviceFound?.IPAddress;
+                if (key != null)
                 {
                     bool isValueUpdated = false;
                     switch (pStatus)
                     {
                         case DiscoveryStatus.LOCAL_MACHINE_DEVICE_FOUND:
-                            isValueUpdated = _localDevicesDictionary.TryAdd(pDeviceFound.IPAddress, pDeviceFound);
+                            isValueUpdated = _localDevicesDictionary.TryAdd(key, pDeviceFound);
                             break;
                         case DiscoveryStatus.EXTENDED_NETWORK_DEVICE_FOUND:
-                            isValueUpdated = _extendedNetworkDevicesDictionary.TryAdd(pDeviceFound.IPAddress, pDeviceFound);
+                            isValueUpdated = _extendedNetworkDevicesDictionary.TryAdd(key, pDeviceFound);
                             break;
                         // Any status other than the two named ones lands in the network
                         // dictionary.
                         default:
-                            isValueUpdated = _networkDevicesDictionary.TryAdd(pDeviceFound.IPAddress, pDeviceFound);
+                            isValueUpdated = _networkDevicesDictionary.TryAdd(key, pDeviceFound);
                             break;
                     }
                     if (isValueUpdated)

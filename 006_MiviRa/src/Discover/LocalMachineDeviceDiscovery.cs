@@ -45,7 +45,7 @@ namespace MiviRa.Discover
                         string cmd =
                             "Get-Printer | Where-Object {($_.DriverName -like \"Microsoft IPP Class Driver\" -or $_.DriverName -like \"*Obrefen*\") -and $_.portname -notlike \"USB*\"}";
                         Collection<PSObject> results = PowerShellHelper.Instance.GetQueryResults(cmd);
-                        foreach (PSObject psObject in results)
+                        foreach (PSObject psObject in results ?? new Collection<PSObject>())
                         {
                             DeviceInfo deviceInfo = new DeviceInfo(DiscoveryTypes.DT_LOCAL);
                             string portName = psObject.Properties["PortName"].Value.ToString();

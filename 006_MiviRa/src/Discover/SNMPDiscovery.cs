@@ -26,6 +26,9 @@ namespace MiviRa.Discover
 
         private const int SNMP_GET_TIMEOUT = 1000; // millisec
 
+        // MIVIRA_BROADCAST, when set, replaces the broadcast address (loopback for runs and tests).
+        private static IPAddress BroadcastAddress => IPAddress.Parse(Environment.GetEnvironmentVariable("MIVIRA_BROADCAST") ?? IPAddress.Broadcast.ToString());
+
         /// <summary>
         /// The timeout is in milliseconds and is reused for the broadcast and for the multi-value
         /// query.
@@ -56,7 +59,7 @@ namespace MiviRa.Discover
         public void StartDiscover()
         {
             //https://stackoverflow.com/questions/2066037/when-should-i-use-ipaddress-any-versus-ipaddress-loopback/2071126#2071126
-            discoverer.Discover(VersionCode.V1, new IPEndPoint(IPAddress.Broadcast, 161),
+            discoverer.Discover(VersionCode.V1, new IPEndPoint(BroadcastAddress, 161),
                 new OctetString(m_CommunityString), m_Timeout);
         }
 
@@ -66,7 +69,7 @@ namespace MiviRa.Discover
             {
                 // The returned task ends once this call returns, not when the broadcast's timeout
                 // has elapsed.
-                discoverer.DiscoverAsync(VersionCode.V1, new IPEndPoint(IPAddress.Broadcast, 161),
+                discoverer.DiscoverAsync(VersionCode.V1, new IPEndPoint(BroadcastAddress, 161),
                     new OctetString(m_CommunityString), m_Timeout);
             }, m_ct);
         }
