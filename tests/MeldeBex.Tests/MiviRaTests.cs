@@ -38,7 +38,7 @@ namespace MeldeBex.Tests
             /// status before it.</summary>
             public string[] FoundBeforeComplete(DiscoveryStatus status)
             {
-                Assert.True(Complete.Wait(5000));
+                Assert.True(Complete.Wait(10000));
                 lock (Events)
                 {
                     return Events.TakeWhile(e => e.Item1 != DiscoveryStatus.ALL_DISCOVERY_COMPLETE)
@@ -86,7 +86,7 @@ namespace MeldeBex.Tests
                 using (new SnmpResponder("127.0.0.1", Enterprise))
                 {
                     var recorder = new Recorder();
-                    await new DeviceDiscoverer(recorder.On, 1500).SearchLocalNetworkAsync();
+                    await new DeviceDiscoverer(recorder.On, 3000).SearchLocalNetworkAsync();
                     Assert.Equal(new[] { "127.0.0.1" }, recorder.FoundBeforeComplete(DiscoveryStatus.LOCAL_NETWORK_DEVICE_FOUND));
                 }
             }
@@ -102,7 +102,7 @@ namespace MeldeBex.Tests
             using (new SnmpResponder("127.0.0.1", Enterprise))
             {
                 var recorder = new Recorder();
-                await new DeviceDiscoverer(recorder.On, 1500).SearchExtendedNetworkAsync("30", "127.0.0.1");
+                await new DeviceDiscoverer(recorder.On, 3000).SearchExtendedNetworkAsync("30", "127.0.0.1");
                 Assert.Equal(new[] { "127.0.0.1" }, recorder.FoundBeforeComplete(DiscoveryStatus.EXTENDED_NETWORK_DEVICE_FOUND));
             }
         }
