@@ -12,6 +12,7 @@ namespace SmartStartInterfaces
         DT_SNMPSweep,
         DT_WSD,
         DT_Walkup,
-        DT_Cloud
+        DT_Cloud,
+        DT_MDNS
     }
 }

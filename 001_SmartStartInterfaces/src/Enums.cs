@@ -13,7 +13,15 @@ public enum InstallationState
     /// marks a step that is waiting or still running.
     /// </summary>
     SUCCESSFULLY_COMPLETED,
-    COMPLETED_WITH_ERRORS
+    COMPLETED_WITH_ERRORS,
+    // Steps the status screens follow.
+    Initializing, DownloadInProgress, Downloaded, DownloadingFiles, DownloadingFilesComplete,
+    InstallingApplication, InstallingDesktop, InstallingPrinterDriver,
+    InstallingPrinterDriverFailDriverDlByEmbSrv, InstallingScanDriver, ScanComplete,
+    AddPrinterInstallationFinish, AddPrinterInstallationCancelled,
+    ALREADY_OPENED, DOWNLOADING_APP_V2, INSTALLING_APP_V2, DOWNLOADING_PRINT_V4_DRIVER,
+    INSTALLING_PRINT_V4_DRIVER, DOWNLOADING_PRINT_V4_HFPP_DRIVER, INSTALLING_PRINT_V4_HFPP_DRIVER,
+    INSTALLING_SCAN_V4_DRIVER, INSTALLED, INSTALLATION_FAILED
 }
 
 public enum InstallationStatus
@@ -32,7 +40,11 @@ public enum ManifestSuccess
 {
     Success,
     BadParse,
-    Abort
+    Abort,
+    FailedToLoadManifest,
+    NewSoftwareAvailable,
+    OlderSoftwareAvailable,
+    SuccessMissingThemeFile
 }
 
 public enum OSTypes
@@ -118,7 +130,8 @@ public enum ScanDriverStatus
 {
     INSTALLED,
     OUT_OF_DATE,
-    NOT_INSTALLED
+    NOT_INSTALLED,
+    IS_CUSTOM
 }
 
 public enum ScanInstallRequestStatus
@@ -137,7 +150,8 @@ public enum ScanStatus
     INSTALLED,
     UNSUPPORTED,
     OUT_OF_DATE,
-    INSTALL_REQUIRED
+    INSTALL_REQUIRED,
+    CUSTOM_NEED_TWAIN
 }
 
 public enum UpToDateStatus
@@ -146,7 +160,7 @@ public enum UpToDateStatus
     /// UNSUPPORTED is the last member, so it has the largest underlying value. Code that casts
     /// these values to integers should not assume the order ranks how current a component is.
     /// </summary>
-    UPTODATE, OUTOFDATE, NOTINSTALLED, UNSUPPORTED
+    UPTODATE, OUTOFDATE, NOTINSTALLED, UNSUPPORTED, Outdated
 }
 
 public enum UpdateType
@@ -162,7 +176,11 @@ public enum DRADATIAMode
 {
     NORMAL,
     TARGETED,
-    MINIMAL
+    MINIMAL,
+    QuickSetup,
+    DRADATIAModeAutoInstall,
+    SALE_AGENT,
+    SILENT
 }
 
 public enum DradatiaProcess
@@ -175,7 +193,13 @@ public enum DradatiaProcess
     /// <summary>
     /// The trailing semicolon after this enum has no effect in C#.
     /// </summary>
-    TARGETED
+    TARGETED,
+    Setting,
+    Searching,
+    Select,
+    ReadyToInstall,
+    QuickSetupInstalling,
+    Complete
 };
 
 public enum DradatiaState
@@ -209,5 +233,12 @@ public enum DradatiaState
     SCAN_TO_STATUS,
     ENABLE_DEVELOPER_MODE,
     DISABLE_DEVELOPER_MODE,
-    INSTALLING_STORE_APP
+    INSTALLING_STORE_APP,
+    // The screens StateManager maps.
+    Eula, BlankStatus, ModelSelection, DeviceSelectionScanning, PrinterNotFound, ManualSearchStatus,
+    AlreadyInstalled, DriverUpdate, ReadyToInstallInitial, ReadyToInstallUpdate, ReadyToInstall,
+    ReadyToUpdate, StatusInstall, QuickInstallStatus, UpdateQueues, InstallScanStatus,
+    CustomSetupStatus, ManualInstall, TargetedStatus, SetupSmbScan, SetupSmbScanPath,
+    InstallationComplete, FailState, NGPSideloadWaitForUSB, NGPSideloadScanUSB, NGPInstallSolution,
+    BrowseIP, DriverSelection, DriverSelectionPdl, DriverSelectionScan
 }

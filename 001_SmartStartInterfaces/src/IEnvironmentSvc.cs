@@ -52,5 +52,9 @@ namespace SmartStartInterfaces
         /// True when the system needs V3 drivers rather than V4.
         /// </summary>
         bool RequiresV3(); 
+
+        bool IsArm64Device();
+
+        bool IsAppRunningAsAdmin { get; }
     }
 }

@@ -31,7 +31,7 @@ namespace SmartStartInterfaces
         /// </summary>
         int AddDriverToStore(string infFileName, bool disableRedirection);
         uint AddPrinterDriver(string name, int version, string path);
-        string GetInstalledDesktopVersion();
+        string GetInstalledDesktopVersion(bool bUseReg = true);
         string GetInstalledVersion(string driverId);
         /// <summary>
         /// IsSuccessful is passed by ref and reports whether a usable port name was produced.

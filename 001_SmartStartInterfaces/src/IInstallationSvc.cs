@@ -99,6 +99,8 @@ namespace SmartStartInterfaces
         /// </summary>
         bool NeedsReboot { get; }
 
+        bool NeedToInstallWSDA();
+
         bool InstallerCurrentlyRunning();
 
         bool IsSpoolerRunning();

@@ -24,5 +24,9 @@ namespace SmartStartInterfaces
         void Reset();
 
         bool UsesPublishing { get; }
+
+        System.Collections.Generic.Dictionary<string, System.Tuple<string, string>> GetInstalledObrefenIPPPrintQueueProperties();
+
+        bool CheckIfRequiredDriversInstalled(string ModelName);
     }
 }

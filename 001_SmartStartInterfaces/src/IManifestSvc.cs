@@ -69,6 +69,12 @@ namespace SmartStartInterfaces
         /// </summary>
         IEnumerable<PDL> GetPdlsSupportedByModel(XElement modelInfo);       
 
+        List<System.Tuple<string, string>> GetV3DriverNamesWithPdlInfo(XElement Driverinfo);
+
+        List<string> GetAlternateDriverNames();
+
+        bool SupportsScan(XElement modelXml);
+
         /// <summary>
         /// Lookup the bitmap Data name for a given model
         /// </summary>

@@ -16,9 +16,9 @@ namespace SmartStartInterfaces
         string GetResponse(string ip, string message);
 
         /// <summary>
-        /// Queries the address and returns its name, sysObjectId and model through out parameters.
+        /// Queries the address and returns its name, sysObjectId and serial number through out parameters.
         /// </summary>
-        void IdentifyAddress(string address, out string friendlyName, out string sysobjectid, out string modelName);
+        void IdentifyAddress(string address, out string friendlyName, out string sysobjectid, out string serialNumber);
 
         /// <summary>
         /// Reads the printer address configured for a queue through the bidi schema.

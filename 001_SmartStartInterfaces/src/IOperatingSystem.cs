@@ -80,7 +80,7 @@ namespace SmartStartInterfaces
         void SetRegistryMachine(string path, string item, object value);
 
         /// <summary>
-        /// Calls func for each key found; func returns false to stop the walk early.
+        /// Calls func for each key found; true when any call returned true.
         /// </summary>
         bool IterateRegistryKeysMachine(string path, string item, Func<string, string, object, bool> func);
         bool IterateRegistryKeysUser(string path, string item, Func<string, string, object, bool> func);
@@ -98,5 +98,7 @@ namespace SmartStartInterfaces
         /// Dictionary lookup helper for a key that may be missing.
         /// </summary>
         T GetKey<T>(Dictionary<string, T> dic, string key);
+
+        void LogEvent(string message, bool mandatory = false);
     }
 }

@@ -209,5 +209,7 @@ namespace SmartStartInterfaces
         XElement PrinterModelInfoFromManifest { get; set; }
 
         List<PDL> SupportedPDLs { get; }
+
+        bool RecommendedDriverFound { get; set; }
     }
 }

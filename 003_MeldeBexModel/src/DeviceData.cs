@@ -1,4 +1,3 @@
-using MeldeBex.Interfaces;
 
 namespace MeldeBex.Model
 {

@@ -10,7 +10,6 @@ using System.Runtime.InteropServices;
 using System.Xml.Linq;
 using Obrefen.Telemetry;
 using System.IO;
-using MeldeBex.Common;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Net;
@@ -642,10 +641,10 @@ PrintMessageAndExit ""Success!""
         public string GetInstalledDesktopVersion(bool bUseReg = true)
         {          
             OSTypes osType = environmentSvc.GetCurrentOSType();
-            if (osType == OSTypes.ARM || osType == OSTypes.XP)
+            if (osType == OSTypes.Unsupported)
             {
                 log.LogEvent("Desktop Application: OS does not support", false);
-                DesktopStatus = DesktopApplicationStatus.OSNotSupported;
+                DesktopStatus = DesktopApplicationStatus.NOT_APPLICABLE;
                 return null;
             }
 
@@ -678,7 +677,7 @@ PrintMessageAndExit ""Success!""
                     }
 
                     log.LogEvent("Desktop Application: not installed", false);
-                    DesktopStatus = DesktopApplicationStatus.NotInstalled;
+                    DesktopStatus = DesktopApplicationStatus.NOT_INSTALLED;
                     return null;
                 }
 
@@ -687,7 +686,7 @@ PrintMessageAndExit ""Success!""
                 if (DriverVersion == null)
                 {
                     log.LogEvent("Desktop Application: not installed", false);
-                    DesktopStatus = DesktopApplicationStatus.NotInstalled;
+                    DesktopStatus = DesktopApplicationStatus.NOT_INSTALLED;
                     return null;
                 }
 
@@ -847,8 +846,8 @@ PrintMessageAndExit ""Success!""
                 entry["FirstName"] = ParmWithLength(parms, "FirstName", MaxScanNameLength);
                 entry["DisplayName"] = ParmWithLength(parms, "DisplayName", MaxDisplayNameLength);              // limitation of print
                 entry["ScanNickName"] = ParmWithLength(parms, "DisplayName", MaxScanNameLength); // need for workflow post-processing                 
-                entry["E-mailAddress"] = ParmWithLength(parms, "E-mailAddress", MaxFaxLength);
-                entry["FaxNumber"] = ParmWithLength(parms, "FaxNumber", MaxEmailLength);  // also MaxScanNameLength + "-LocalFax" limitation
+                entry["E-mailAddress"] = ParmWithLength(parms, "E-mailAddress", MaxEmailLength);
+                entry["FaxNumber"] = ParmWithLength(parms, "FaxNumber", MaxFaxLength);  // also MaxScanNameLength + "-LocalFax" limitation
                 entry["Company"] = ParmWithLength(parms, "Company", MaxScanNameLength);
                 entry["ScanSMBShare"] = shareName;
                 entry["ScanDocumentPath"] = "";

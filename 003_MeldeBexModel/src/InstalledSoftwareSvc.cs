@@ -367,7 +367,7 @@ namespace MeldeBex.Model
 				V3DriverNamesWithPdl = _svc.Manifest.GetV3DriverNamesWithPdlInfo(modelDefinition);
 			}
 			//Check if the model contains only Obrefen or Alternative driver. if not remove the keyword Obrefen from the keyword.
-			string DriverNameWithoutObrefenKeyword = (ModelName.Contains("Obrefen ")) ? ModelName.Substring(6) : ModelName;
+			string DriverNameWithoutObrefenKeyword = (ModelName.StartsWith("Obrefen ")) ? ModelName.Substring(8) : ModelName;
 			//Get the V4 Drivers
 			V4PsFound = _InstalledObrefenPrinterDrivers.Where(d => (d.Item1.Contains(ModelName) || d.Item1.Contains(DriverNameWithoutObrefenKeyword)) && ((d.Item2.ToLower() == "ps") && d.Item3.Equals("4"))).Count() > 0;
 			V4Pcl6Found = _InstalledObrefenPrinterDrivers.Where(d => (d.Item1.Contains(ModelName) || d.Item1.Contains(DriverNameWithoutObrefenKeyword)) && ((d.Item2.ToLower() == "pcl6") && d.Item3.Equals("4"))).Count() > 0;
@@ -448,11 +448,11 @@ namespace MeldeBex.Model
 				V3DriverNamesWithPdl = _svc.Manifest.GetV3DriverNamesWithPdlInfo(modelDefinition);
 			}
 			//Check if the model contains only Obrefen or Alternative driver. if not remove the keyword Obrefen from the keyword.
-			string DriverNameWithoutObrefenKeyword = (ModelName.Contains("Obrefen ")) ? ModelName.Substring(6) : ModelName;
+			string DriverNameWithoutObrefenKeyword = (ModelName.StartsWith("Obrefen ")) ? ModelName.Substring(8) : ModelName;
 			//Check for 4.0 drivers first.
 			if (_InstalledObrefenPrinterDrivers.Where(d => (d.Item1.Contains(ModelName) || d.Item1.Contains(DriverNameWithoutObrefenKeyword)) && d.Item3.Equals("4")).Count() > 0)
 			{
-				_installedDriverTypes = InstalledDriverTypes.V4;
+				_installedDriverTypes = InstalledDriverTypes.V4_ONLY_INSTALLED;
 				Found = true;
 			}
 			//check for 3.0 drivers now
@@ -462,7 +462,7 @@ namespace MeldeBex.Model
 				{
 					if (_InstalledObrefenPrinterDrivers.Where(d => (d.Item1.Contains(V3DriverNameWithPdl.Item2) || d.Item1.Contains("Obrefen GPD")) && d.Item3.Equals("3")).Count() > 0)
 					{
-						_installedDriverTypes = InstalledDriverTypes.V3;
+						_installedDriverTypes = InstalledDriverTypes.V3_ONLY_INSTALLED;
 						Found = true;
 						break;
 					}
@@ -470,7 +470,7 @@ namespace MeldeBex.Model
 				//if still not found check if Obrefen GPD exists
 				if (_InstalledObrefenPrinterDrivers.Where(d => (d.Item1.Contains("Obrefen Global Print Driver ") || d.Item1.Contains("Obrefen GPD")) && d.Item3.Equals("3")).Count() > 0)
 				{
-					_installedDriverTypes = InstalledDriverTypes.V3;
+					_installedDriverTypes = InstalledDriverTypes.V3_ONLY_INSTALLED;
 					Found = true;
 				}
 			}

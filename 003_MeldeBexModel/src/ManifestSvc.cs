@@ -85,7 +85,7 @@ namespace MeldeBex.Model
                     }
 
                     ManifestSource = url;
-                    if (!network.LoadFileFromUri(url, _pathToTestManifestFolder + @"DRADATIAManifest.xml"))
+                    if (!network.LoadFileFromUri(url, _pathToTestManifestFolder + _os.PRODUCT_NAME + "Manifest.xml"))
                     {
                         return new ManifestResult { Result = ManifestSuccess.FailedToLoadManifest };
                     }
@@ -98,7 +98,7 @@ namespace MeldeBex.Model
 
                 ManifestResult success = (ManifestResult)InitializeFromFile(_pathToTestManifestFolder + _os.PRODUCT_NAME
                     + "Manifest.xml");
-                if (success.Result != ManifestSuccess.Ok)
+                if (success.Result != ManifestSuccess.Success)
                 {
                     string telemetryMode = System.Environment.GetEnvironmentVariable("xTelemetryMode")?.ToLower();
                     if (telemetryMode == null || telemetryMode == "prod")
@@ -150,7 +150,7 @@ namespace MeldeBex.Model
             Version version = new Version(VersionAndDate.VersionAndDate.XABOUT_BOX_VERSION_WO_DATE_STRING);
             string CurrentSmartStartVersion = printerManifestXML.XPathSelectElement("//CurrentSmartStartVersion")?.Value;
 
-            ManifestSuccess warning = ManifestSuccess.Ok;
+            ManifestSuccess warning = ManifestSuccess.Success;
             if (CurrentSmartStartVersion != null)
             {
                 Version msiVersion = new Version(CurrentSmartStartVersion);
@@ -285,7 +285,7 @@ namespace MeldeBex.Model
                 else
                 {
                     string osType = ostype.Value;
-                    if (_svc.Env.GetCurrentOSType() == _svc.Env.GetCurrentOSType())
+                    if (_svc.Env.GetCurrentOSType() == _svc.Env.MapOsType(osType))
                     {
                         XAttribute min = desktopApp.Attribute("min");
                         if (min == null)
@@ -1010,7 +1010,7 @@ namespace MeldeBex.Model
                     string pdl = v4.XPathSelectElement("./DriverPdl")?.Value;
                     success &= UrlGood(baseDirV4 + v4.XPathSelectElement("./x64Driver")?.Value, output, name + " V4 x64Driver for " + pdl);
                     success &= UrlGood(baseDirV4 + v4.XPathSelectElement("./x86Driver")?.Value, output, name + " V4 x86Driver for " + pdl);
-                    success &= UrlGood(baseDirV3 + v4.XPathSelectElement("./Arm64Driver")?.Value, output, name + " V4 Arm64Driver for " + pdl);
+                    success &= UrlGood(baseDirV4 + v4.XPathSelectElement("./Arm64Driver")?.Value, output, name + " V4 Arm64Driver for " + pdl);
                 }
                 foreach (var v3 in model.XPathSelectElements(".//Drivers/V3"))
                 {

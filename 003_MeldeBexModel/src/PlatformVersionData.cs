@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using MeldeBex.Interfaces;
 namespace MeldeBex.Model
 {
     public class PlatformVersionData: IPlatformVersionData

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.ComponentModel;
 using System.Xml.Linq;
-using MeldeBex.Interfaces;
 
 namespace MeldeBex.Model
 {
@@ -20,7 +19,7 @@ namespace MeldeBex.Model
         {
             this.Name = xml.Element("Name")?.Value;
             // Takes every SysObjectIds child; if there are none the list is empty.
-            this.SysObjectIds = xml.Elements("SysObjectIds").Cast<XElement>().Select(i => i.Value).ToList();
+            this.SysObjectIds = xml.Elements("SysObjectIds").Elements().Select(i => i.Value).ToList();
             this.USBProductId = xml.Element("USBProductId")?.Value;
             this.USBVendor = xml.Element("USBVendor")?.Value;
             this.USBPnpId = xml.Element("USBPnpId")?.Value;
@@ -31,7 +30,7 @@ namespace MeldeBex.Model
             // Only an exact "PS" gives PS and anything else gives PCL; likewise only "V4" gives
             // V4. A missing element throws.
             this.RecommendedPdl = xml.Element("RecommendedPdl").Value == "PS" ? PDL.PS : PDL.PCL;
-            this.RecommendedPlatform = xml.Element("RecommendedPlatform").Value == "V4" ? PlatformVersion.V4 : PlatformVersion.V2;
+            this.RecommendedPlatform = xml.Element("RecommendedPlatform").Value == "V4" ? PlatformVersion.V4 : PlatformVersion.V3;
             this.ScanManager = xml.Element("ScanManager")?.Value;
             // Starts empty; nothing in this constructor fills it.
             this.Drivers = new IDriverItem[] { };

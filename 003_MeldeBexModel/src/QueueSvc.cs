@@ -31,7 +31,6 @@ namespace MeldeBex.Model
         private static IServiceProvider serviceProvider;
 
         List<string> _namesOfAllPrintQueuesInOs = new List<string>();
-        private PowerShell PowerShellConsole = PowerShell.Create();
 
         private ObservableCollection<IQueueInfo> _installedSupportedPrinterQueues;
         private ConcurrentDictionary<string,IPrinterItem> _prediscoveredPrinters = new ConcurrentDictionary<string, IPrinterItem>();
@@ -130,6 +129,17 @@ namespace MeldeBex.Model
             qsvc = this;
             osvc = _os;
             queueTask = Task.Factory.StartNew(() => UpdateInstalledPrintQueuesWork());
+        }
+
+        /// <summary>
+        /// Drops the queues still waiting for an address and stops tracking the map tasks, so the
+        /// running discovery ends; true when one was running.
+        /// </summary>
+        public bool Cancel()
+        {
+            while (queuesWithUnmatchedIps.TryDequeue(out _)) { }
+            mapTasks.Clear();
+            return QueueDiscoveryInProgress;
         }
 
         public bool WaitForQueueDiscoveryToFinish()
@@ -541,7 +551,7 @@ namespace MeldeBex.Model
                 if (string.IsNullOrEmpty(friendlyName)) { friendlyName = modelName; }
                 log.LogEvent("Prediscovered Printer " + friendlyName + " with Driver (" + sDriverName + ") on port " + sQueuePortname + ": queue (" + sQueueName + ")");
                 DiscoveryTypes discoveryType = (sQueuePortname.StartsWith("USB"))
-                                                ? DiscoveryTypes.USB : DiscoveryTypes.MDNS;
+                                                ? DiscoveryTypes.DT_USB : DiscoveryTypes.DT_MDNS;
                 printerItem = new PrinterItem(serviceProvider, _svc, discoveryType, ip ?? address, serialNum, sysObjId)
                 {
                     FriendlyName = sQueueName,
@@ -703,7 +713,7 @@ USBPRINT\XEROXPH3020_8000E01F13904E9400\7&3376a31d&0&15
             {
                 case PDL.PS:
                     return (" PS");
-                case PDL.PCL5:
+                case PDL.PCL:
                     return (" PCL5");
                 case PDL.PCL6:
                     return (" PCL6");

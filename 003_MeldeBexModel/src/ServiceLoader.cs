@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Microsoft.Extensions.DependencyInjection;
 
 namespace MeldeBex.Model
 {
@@ -17,6 +18,18 @@ namespace MeldeBex.Model
 
         public ServiceLoader()
         {
+        }
+
+        /// <summary>
+        /// Registers what the services take from the IServiceProvider: the log, the one environment
+        /// service of the program, and the install functions.
+        /// </summary>
+        public static IServiceCollection AddModelServices(IServiceCollection services)
+        {
+            services.AddSingleton<ILogEvent, LoggingSvc>();
+            services.AddSingleton<IEnvironmentSvc>(sp => new EnvironmentInfo(sp));
+            services.AddSingleton<IInstallFunctions, InstallFunctions>();
+            return services;
         }
         public void CreateServices(
 
@@ -36,7 +49,7 @@ namespace MeldeBex.Model
             // When parms marks "env" as a test, the listener's environment is used and then handed
             // back to the listener, so both sides share one instance; a null testListener with
             // that flag set would throw here.
-            Env = IsTest(parms, "env") ? testListener.Env : new EnvironmentInfo(serviceProvider);
+            Env = IsTest(parms, "env") ? testListener.Env : serviceProvider.GetService(typeof(IEnvironmentSvc)) as IEnvironmentSvc ?? new EnvironmentInfo(serviceProvider);
             _svc.Env = Env;
             if (testListener != null)
             {
@@ -54,7 +67,7 @@ namespace MeldeBex.Model
             Network = _svc.Network = IsTest(parms, "network") ? testListener.Network : new NetworkSvc(serviceProvider, OperatingSystem);
             // The manifest and the other services take svc so they can reach the services already
             // assigned to it, which makes the order of these assignments matter.
-            _svc.Manifest = new ManifestSvc(serviceProvider, svc);
+            Manifest = _svc.Manifest = new ManifestSvc(serviceProvider, svc);
             InstalledSoftware = _svc.InstalledSoftware = IsTest(parms, "software") ? testListener.Software : new InstalledSoftwareSvc(serviceProvider, svc, installFunctions);
             UserPreference = _svc.UserPreference = new UserPreferenceSvc(OperatingSystem);
             Installation = _svc.Installation = IsTest(parms, "install") ? testListener.Installation : new InstallationSvc(serviceProvider, svc);

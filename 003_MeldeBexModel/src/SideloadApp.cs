@@ -1,5 +1,4 @@
 using System;
-using MeldeBex.Interfaces;
 
 namespace MeldeBex.Model
 {

@@ -10,7 +10,6 @@ namespace MeldeBex.Model
         private ILogEvent log ;
         private IServices _svc;
         private IOperatingSystem _file;
-        private System.Management.Automation.PowerShell PowerShellConsole = System.Management.Automation.PowerShell.Create();
         public StatusSvc(IServiceProvider sp, IServices viewModelServices, IInstallFunctions functions)
         {
             _svc = viewModelServices;
@@ -64,10 +63,10 @@ namespace MeldeBex.Model
         public ScanStatus GetScanStatus(IPrinterItem IPrinterItem)
         {
             log.LogEvent("Checking scan status for " + IPrinterItem.DisplayName);
-            if (IPrinterItem.DiscoveryMethod == DiscoveryTypes.USB)
+            if (IPrinterItem.DiscoveryMethod == DiscoveryTypes.DT_USB)
             {
                 log.LogEvent("Scan status USB");
-                return ScanStatus.NO_SCAN_DRIVER;
+                return ScanStatus.UNSUPPORTED;
             }
             bool isScanCapable = false;
             InstallationCapabilitiesData installCapData = new InstallationCapabilitiesData(_svc, IPrinterItem);
@@ -78,20 +77,20 @@ namespace MeldeBex.Model
             if(!isScanCapable)
             {
                 log.LogEvent("Scan status UNSUPPORTED");
-                return ScanStatus.NO_SCAN_DRIVER;
+                return ScanStatus.UNSUPPORTED;
             }
             var isInstalledRes = _svc.Installation.GetScanDriverStatus(IPrinterItem);
             if (isInstalledRes == ScanDriverStatus.INSTALLED)
             {
                 log.LogEvent("Scan status already INSTALLED");
-                return ScanStatus.SCANDRIVERINSTALLED;
+                return ScanStatus.INSTALLED;
             }
 
             if (isInstalledRes == ScanDriverStatus.IS_CUSTOM)
                 return ScanStatus.CUSTOM_NEED_TWAIN;
             //scan driver install needed
             log.LogEvent("Scan status INSTALL_REQUIRED");
-            return ScanStatus.SCANDRIVERINSTALL_REQUIRED;
+            return ScanStatus.INSTALL_REQUIRED;
         }
 
         /// <summary>
@@ -170,7 +169,7 @@ namespace MeldeBex.Model
         /// </summary>
         public void CalculateQueueStatus(IPrinterItem printerItem, IQueueInfo queue, ComponentStatus componentStatus)
         {
-            QueueItemStatus addStatus = QueueItemStatus.Installed;
+            QueueItemStatus addStatus = QueueItemStatus.PREVIOUSLY_INSTALLED;
 
 
             string queueName = queue.QueueName;
@@ -189,25 +188,25 @@ namespace MeldeBex.Model
 
             //if driver is up to date and is the correct platform then we're done; otherwise fall
             //through to one of these other cases
-            if (driverStatus == UpToDateStatus.Yes && !isDriverNameUnsupprted)
+            if (driverStatus == UpToDateStatus.UPTODATE && !isDriverNameUnsupprted)
                 return;
             // An outdated or missing driver package on another platform than the recommended one
             // becomes a choice; on the same platform it becomes an update.
-            if (driverStatus == UpToDateStatus.No || driverStatus == UpToDateStatus.PackageNotInstalled)
+            if (driverStatus == UpToDateStatus.OUTOFDATE || driverStatus == UpToDateStatus.NOTINSTALLED)
             {
                 if (platformOfExistingQueue != recPlatform)
-                    addStatus = QueueItemStatus.CanSelect;
+                    addStatus = QueueItemStatus.NEW_OR_UPDATE_AVAILABLE;
                 else
-                    addStatus = QueueItemStatus.UpdateOption2;
+                    addStatus = QueueItemStatus.UPDATES_AVAILABLE;
             }
             else
             {
-                addStatus = QueueItemStatus.Installed;
+                addStatus = QueueItemStatus.PREVIOUSLY_INSTALLED;
                 // A current V3 queue still needs a V3 update when the desktop component is missing
                 // or older than the manifest asks for.
-                if (_svc.Installation.GetPlatformVersionFromDriverName(queue.DriverName) == PlatformVersion.V3 && componentStatus != ComponentStatus.Installed)
+                if (_svc.Installation.GetPlatformVersionFromDriverName(queue.DriverName) == PlatformVersion.V3 && componentStatus != ComponentStatus.INSTALLED)
                 {
-                    addStatus = QueueItemStatus.V3Update;
+                    addStatus = QueueItemStatus.MISSING_COMPONENTS;
                 }
             }
             var other = new QueueItem(queueName, addStatus, printerItem);
@@ -224,14 +223,14 @@ namespace MeldeBex.Model
         public ComponentStatus GetComponentStatus(string speccedVersion)
         {
             if (speccedVersion == null)
-                return ComponentStatus.Installed;
+                return ComponentStatus.INSTALLED;
 
-            string installedVersion = installFunctions.GetInstalledDesktopVersion(recursive: true);
+            string installedVersion = installFunctions.GetInstalledDesktopVersion(bUseReg: true);
             if (installedVersion == null)
-                return ComponentStatus.NotInstalled;
+                return ComponentStatus.COMPONENT_MISSING;
             if (new Version(speccedVersion) > new Version(installedVersion))
-                return ComponentStatus.NeedUpdate;
-            return ComponentStatus.Installed;
+                return ComponentStatus.COMPONENT_OUT_OF_DATE;
+            return ComponentStatus.INSTALLED;
         }
         /// <summary>
         /// USB queues match when the port name equals the printer's address text; network queues
@@ -239,7 +238,7 @@ namespace MeldeBex.Model
         /// </summary>
         private bool DoesQueueBelongToPrinter(IPrinterItem item, QInfo installedQueue)
         {
-            if (item.DiscoveryMethod == DiscoveryTypes.USB)
+            if (item.DiscoveryMethod == DiscoveryTypes.DT_USB)
             {
                 //match if the physical ports are the same
                 string itemIP = item.IpAddress;
@@ -258,7 +257,7 @@ namespace MeldeBex.Model
                     if (!match)
                     {
                         //otherwise match by name and serial number
-                        string oldQueueName = installedQueue.DeviceInfo.Name;
+                        string oldQueueName = installedQueue.DeviceInfo?.Name;
                         if (item.FriendlyName == oldQueueName)
                         {
 
@@ -268,10 +267,10 @@ namespace MeldeBex.Model
                             string serialNumber = "";
                             string queueSerialNumber = "";
                             var di = MiviRa.Utils.SNMPHelper.GetDeviceBasicInfo(item.IpAddress, 1000, "public");
-                            if (di != null && di.ProductName == installedQueue.DeviceInfo.ProductName)
+                            if (di != null && di.ProductName == installedQueue.DeviceInfo?.ProductName)
                                 serialNumber = di.SerialNumber;
                             di = MiviRa.Utils.SNMPHelper.GetDeviceBasicInfo(installedQueue.Address, 1000, "public");
-                            if (di != null && di.ProductName == installedQueue.DeviceInfo.ProductName)
+                            if (di != null && di.ProductName == installedQueue.DeviceInfo?.ProductName)
                                 queueSerialNumber = di.SerialNumber;
                             match = queueSerialNumber == serialNumber;
                         }
@@ -320,24 +319,24 @@ namespace MeldeBex.Model
             // counting.
             foreach (var queue in printer.AllQueues.ToArray())
             {
-                if (queue.Status == QueueItemStatus.UpdateOption2)
+                if (queue.Status == QueueItemStatus.UPDATES_AVAILABLE)
                 {
                     updateCount++;
                 }
 
-                else if (queue.Status == QueueItemStatus.V3Update)
+                else if (queue.Status == QueueItemStatus.MISSING_COMPONENTS)
                 {
                     componentUpdateNeeded = true;
                 }
-                else if (queue.Status == QueueItemStatus.BadInstallationPlatform)
+                else if (queue.Status == QueueItemStatus.NOT_RECOMMENDED)
                 {
                     replaceCount++;
                 }
-                else if (queue.Status == QueueItemStatus.CanSelect)
+                else if (queue.Status == QueueItemStatus.NEW_OR_UPDATE_AVAILABLE)
                 {
                     choiceCount++;
                 }
-                else if (queue.Status == QueueItemStatus.Installed)
+                else if (queue.Status == QueueItemStatus.PREVIOUSLY_INSTALLED)
                 {
                     installedCount++;
                     // Only an installed queue whose driver platform equals the recommended

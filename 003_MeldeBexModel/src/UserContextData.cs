@@ -1,5 +1,3 @@
-using MeldeBex.Services.Interfaces;
-using MeldeBex.Manifest;
 using System;
 using System.Management;
 using System.Text;

@@ -487,7 +487,7 @@ namespace Obrefen.Telemetry
         const int VER_SUITE_SINGLEUSERTS = 256;
         const int VER_SUITE_PERSONAL = 512;
         const int VER_SUITE_BLADE = 1024;
-        static int buildNumber;
+        public static int buildNumber { get; private set; }
 
         [StructLayout(LayoutKind.Sequential)]
         private struct OSVERSIONINFOEX
@@ -509,7 +509,7 @@ namespace Obrefen.Telemetry
         [DllImport("kernel32.dll")]
         static extern bool GetVersionEx(ref OSVERSIONINFOEX osVersionInfo);
 
-        string GetCurrentOS()
+        public static string GetCurrentOS()
         {
             OSVERSIONINFOEX osVersionInfo = new OSVERSIONINFOEX();
             // GetVersionEx requires the size field to be set first so that it fills the extended
@@ -643,7 +643,7 @@ namespace Obrefen.Telemetry
         static extern int GetGeoInfo(int geoid, int geoType, StringBuilder lpGeoData, int cchData, int langid);
 
         const int GEO_FRIENDLYNAME = 8;
-        public string GetPlace()
+        public static string GetPlace()
         {
             var country = GetUserGeoID(RegionClass.Country);
             var lcid = GetUserDefaultLCID();
