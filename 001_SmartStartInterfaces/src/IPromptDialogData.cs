@@ -35,5 +35,13 @@ namespace SmartStartInterfaces
         /// Called when the selected choice changes, with the choice as its argument.
         /// </summary>
         Action<object> ChoiceChanged { get; set; }
+
+        /// <summary>
+        /// Used only when Button1Text is the update text: show the shield image on Button1, and
+        /// give its image and its text their margins.
+        /// </summary>
+        bool ISDialogShieldIconVisibility { get; set; }
+        bool IsDialogButton1ImageMargin { get; set; }
+        bool IsDialogButton1TextMargin { get; set; }
     }
 }

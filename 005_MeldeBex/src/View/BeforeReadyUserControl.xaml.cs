@@ -79,7 +79,7 @@ namespace MeldeBex.View
         /// </summary>
         private void OnQuickInstallClick(object sender, RoutedEventArgs e)
         {
-            ApplicationStates appState = this._svc.StateManager.GetCurrentState();
+            DradatiaState appState = this._svc.StateManager.GetCurrentState();
             IPrinterItem pthing = _svc.Printers.GetSelectedPrinter();
 
             // if the process is not running as admin - launch copy of self
@@ -93,10 +93,10 @@ namespace MeldeBex.View
                     // Screen id is 7 for an offline printer. Otherwise it is 5 for a driver update
                     // and 2 for anything else.
                     string screenID = pthing.Offline ? "7" :
-                        ((_viewModel.Operation == UpdateType.Driver) ? "5" : "2");
+                        ((_viewModel.Operation == UpdateType.UPDATE) ? "5" : "2");
 
                     // Outside Discovery mode, screenArgs stays null.
-                    if (_svc.CmdArgs.Mode == DRADATIAMode.Discovery)
+                    if (_svc.CmdArgs.Mode == DRADATIAMode.NORMAL)
                     {
                         screenArgs = (pthing.Offline) ?
                             "-offlineinstall -autoaccept" :
@@ -106,7 +106,7 @@ namespace MeldeBex.View
                     var mapEvent = new Dictionary<string, string>()
                                                 {
                                                     {"UserActionId", "133" },
-                                                    {"ScreeenNameId" ,screenID }
+                                                    {"ScreenNameId" ,screenID }
                                                 };
 
                     // The event is flushed before RunAsAdmin instead of waiting for a later batch.
@@ -122,11 +122,11 @@ namespace MeldeBex.View
             // CurrentInstallationData from it.
             ViewUtility.Svcs.StateManager.InstallationItem = ViewUtility.Svcs.Installation.InitializeInstallationItem(pthing);
 
-            if (_viewModel.Operation == UpdateType.OmniFull)
+            if (_viewModel.Operation == UpdateType.INSTALL)
             {
                 pthing.OnQuickInstall();
             }
-            else if (_viewModel.Operation == UpdateType.Driver)
+            else if (_viewModel.Operation == UpdateType.UPDATE)
             {
                 // we need to test queues for any failures for the Driver Update...
                 int pending;
@@ -184,9 +184,9 @@ namespace MeldeBex.View
             diagDialogData.IsTwoButton = true;
             diagDialogData.HeaderText = IDS_NEW_SOFTWARE_INSTALL;
             // Any OS other than Windows 10 gets the Windows 7 text.
-            diagDialogData.BodyText = (_svc.Env.GetCurrentOSType() == OSTypes.WIN_10) ? IDS_NEW_APP_WARNING_WIN_10 : IDS_NEW_APP_WARNING_WIN_7;
-            diagDialogData.Button1Text = IDS_BACK;
-            diagDialogData.Button2Text = IDS_CONTINUE;
+            diagDialogData.BodyText = (_svc.Env.GetCurrentOSType() == OSTypes.Windows10) ? IDS_NEW_APP_WARNING_WIN_10 : IDS_NEW_APP_WARNING_WIN_7;
+            diagDialogData.Button1Text = IDS_CONTINUE;
+            diagDialogData.Button2Text = IDS_BACK;
             diagDialogData.IsDoNotShowAgain = true;
             diagDialogData.DoNotShowAgain = false;
 

@@ -237,9 +237,9 @@ namespace MeldeBex.View
             foreach (var item in itemsControl.Items)
             {
                 var printerItem = item as IPrinterItem;
-                if (null != item)
+                if (null != printerItem)
                 {
-                    printerItem.MatchesPattern = (printerItem.ModelName.ToLower().Contains(text) ||
+                    printerItem.MatchesPattern = (printerItem.ModelName?.ToLower()?.Contains(text) == true ||
                                                 printerItem.DisplayName.ToLower()?.Contains(text) == true ||
                                                 printerItem.ProductName?.ToLower()?.Contains(text) == true);
                 }

@@ -2,7 +2,6 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using MeldeBex.Model;
 using MeldeBex.ViewModel;
 
 namespace MeldeBex.View
@@ -11,17 +10,29 @@ namespace MeldeBex.View
     {
         private DriverAttributeSelectorBaseVM _viewModel;
 
+        public string TypeTag
+        {
+            get { return this.GetType().Name; }
+        }
 
         /// <summary>
-        /// Keeps the given view model. Every click and Space handler forwards to it, so it must be
-        /// non-null.
+        /// Every click and Space handler forwards to the view model that SetViewModel gives, so it
+        /// must have run first.
         /// </summary>
-        public DriverSelectionWizardUserControl(DriverAttributeSelectorBaseVM vm)
+        public DriverSelectionWizardUserControl()
         {
             InitializeComponent();
 
-            _viewModel = vm;
             Loaded += OnLoaded;            
+        }
+
+        /// <summary>
+        /// The type, PDL and scan pages share this view, so each call rebinds it to its page.
+        /// </summary>
+        public void SetViewModel(IViewModel vm)
+        {
+            _viewModel = (DriverAttributeSelectorBaseVM)vm;
+            DataContext = _viewModel;
         }
 
         private void OnLoaded(object sender, RoutedEventArgs e)

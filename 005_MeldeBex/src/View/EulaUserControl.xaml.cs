@@ -73,11 +73,11 @@ namespace MeldeBex.View
                 {
                     if (_svcs.CmdArgs.OfflineInstall)
                     {
-                        _svcs.StateManager.DetermineStartModeByCmdLineArgs(DradatiaState.Install);
+                        _svcs.StateManager.DetermineStartModeByCmdLineArgs(DradatiaState.ModelSelection);
                         return; // that's all
                     }
 
-                    _svcs.StateManager.DetermineStartModeByCmdLineArgs(DradatiaState.Normal);
+                    _svcs.StateManager.DetermineStartModeByCmdLineArgs(DradatiaState.DeviceSelectionScanning);
                 }
             }
             else
@@ -112,7 +112,7 @@ namespace MeldeBex.View
         private void OnAgreeButtonClick(object sender, RoutedEventArgs e)
         {
             ViewUtility.Logger.LogEvent("Agree", false);
-            _svcs.StateManager.DetermineStartModeByCmdLineArgs(DradatiaState.Normal);
+            _svcs.StateManager.DetermineStartModeByCmdLineArgs(DradatiaState.DeviceSelectionScanning);
             // Reporting the acceptance runs on a worker thread so a slow network call cannot hold
             // up the UI.
             Task.Run ( () => { _svcs.Printers.TrackUserEulaAction(); });

@@ -42,19 +42,15 @@ public class InstallSelectorTemplateSelector : DataTemplateSelector
             var queues = printerItem.AllQueues.ToArray();
 
             // Update is sticky: once one queue needs it, later queues cannot revert to Installed.
-            // Unsupported queues never change the result.
+            // Other statuses never change the result.
             foreach (var queue in queues)
             {
                 ViewUtility.Logger.LogEvent(string.Format("SelectTemplate queue={0}", queue.Status));
 
                 switch (queue.Status)
                 {
-                    case QueueItemStatus.CompletelyUnsupported:
-                    case QueueItemStatus.Unsupported:
-                        continue;
-
-                    case QueueItemStatus.ComponentMissingOrOutOfDate:
-                    case QueueItemStatus.Updatable:
+                    case QueueItemStatus.MISSING_COMPONENTS:
+                    case QueueItemStatus.UPDATES_AVAILABLE:
                         ViewUtility.Logger.LogEvent("SelectTemplate Update Or ComponentMissingOrOutOfDate");
 
                         ret = UpdateQueueListItemTemplate;

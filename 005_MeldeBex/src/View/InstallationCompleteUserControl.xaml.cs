@@ -31,7 +31,7 @@ namespace MeldeBex.View
         /// <summary>
         /// Always reports Success on this screen.
         /// </summary>
-        public InstallationStatus PushScanStatus => InstallationStatus.Success;
+        public InstallationStatus PushScanStatus => InstallationStatus.SUCCESS;
 
         private void InstallationCompleteUserControl_Loaded(object sender, System.Windows.RoutedEventArgs e)
         {

@@ -44,7 +44,7 @@ namespace MeldeBex.View
 
         // Using a DependencyProperty as the backing store for Status.  This enables animation, styling, binding, etc...
         public static readonly DependencyProperty StatusProperty =
-            DependencyProperty.Register("Status", typeof(InstallationStatus), typeof(InstallationReport), new PropertyMetadata(InstallationStatus.NoChange, new PropertyChangedCallback(StatusChanged)));
+            DependencyProperty.Register("Status", typeof(InstallationStatus), typeof(InstallationReport), new PropertyMetadata(InstallationStatus.INSTALLATION_NOT_NECESSARY, new PropertyChangedCallback(StatusChanged)));
 
         /// <summary>
         /// Glyph and GlyphBrush are computed from Status and have no notification of their own, so
@@ -76,8 +76,8 @@ namespace MeldeBex.View
         {
             switch (status)
             {
-                case InstallationStatus.Failed:
-                case InstallationStatus.Success:
+                case InstallationStatus.FAILURE:
+                case InstallationStatus.SUCCESS:
                     {
                         return Visibility.Visible;
                     }
@@ -103,13 +103,13 @@ namespace MeldeBex.View
         /// </summary>
         public string Glyph
         {
-            get => Status == InstallationStatus.Success ? "\uE0DC" : "\uE018";
+            get => Status == InstallationStatus.SUCCESS ? "\uE0DC" : "\uE018";
         }
 
         /// <summary>
         /// The `as` cast gives null if the resource is not a SolidColorBrush.
         /// </summary>
-        public Brush GlyphBrush => (Status == InstallationStatus.Success ? Application.Current.Resources["SuccessColor"] : Application.Current.Resources["FailureColor"]) as SolidColorBrush;
+        public Brush GlyphBrush => (Status == InstallationStatus.SUCCESS ? Application.Current.Resources["SuccessColor"] : Application.Current.Resources["FailureColor"]) as SolidColorBrush;
 
         protected virtual void OnPropertyChanged([System.Runtime.CompilerServices.CallerMemberName] string propertyName = null)
         {

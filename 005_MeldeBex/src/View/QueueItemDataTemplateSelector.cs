@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using MeldeBex.Model;
 
 namespace MeldeBex.View
 {
@@ -31,33 +30,33 @@ namespace MeldeBex.View
         }
 
         /// <summary>
-        /// Picks one of four row templates from the item's status. Searching, found and not-found
-        /// states share the new-driver row. Completed and failed installs share the installed row.
+        /// Picks one of four row templates from the item's status. New, recommended, incomplete and
+        /// ready queues share the new-queue row. Just and previously installed share the installed row.
         /// </summary>
         public override DataTemplate SelectTemplate(object item, DependencyObject container)
         {
-            QueueItem qItem = item as QueueItem;
+            IQueueItem qItem = item as IQueueItem;
 
             if (qItem != null)
             {
                 switch (qItem.Status)
                 {
-                    case QueueItem.QueueItemStatus.NewDriver:
-                    case QueueItem.QueueItemStatus.FindingDrivers:
-                    case QueueItem.QueueItemStatus.UnableToLocateDriver:
-                    case QueueItem.QueueItemStatus.DriversFound:
+                    case QueueItemStatus.NEW_QUEUE:
+                    case QueueItemStatus.NEW_SOFTWARE_RECOMMENDED:
+                    case QueueItemStatus.MISSING_COMPONENTS:
+                    case QueueItemStatus.READY_TO_INSTALL:
                         return NewQueueListItemTemplate;
-                    case QueueItem.QueueItemStatus.DriverInstallationComplete:
-                    case QueueItem.QueueItemStatus.DriverFailedInstallation:
+                    case QueueItemStatus.JUST_INSTALLED:
+                    case QueueItemStatus.PREVIOUSLY_INSTALLED:
                         return InstalledQueueListItemTemplate;
-                    case QueueItem.QueueItemStatus.ScanSetupAvailable:
+                    case QueueItemStatus.NO_SCAN_DRIVER:
                         return ScanListItemTemplate;
-                    case QueueItem.QueueItemStatus.DriverUpdateAvailable:
+                    case QueueItemStatus.UPDATES_AVAILABLE:
                         return UpdateQueueListItemTemplate;
                 }
             }
 
-            // Items that aren't a QueueItem, and statuses not listed above, get null, so no
+            // Items that aren't a queue item, and statuses not listed above, get null, so no
             // template is chosen here.
             return null;
         }         

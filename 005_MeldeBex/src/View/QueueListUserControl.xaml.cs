@@ -1,6 +1,5 @@
 using System.Windows.Controls;
 using System.Windows;
-using MeldeBex.Model;
 
 namespace MeldeBex.View
 {
@@ -26,15 +25,15 @@ namespace MeldeBex.View
         /// Shows the new-software warning, using the Windows 10 text on Windows 10 and the Windows
         /// 7 text otherwise. Returns the dialog result.
         /// </summary>
-        private bool DoQuickInstall(MeldeBex.Model.IServices _svc, string dialogId)
+        private bool DoQuickInstall(IServices _svc, string dialogId)
         {
             PromptDialogData upData = new PromptDialogData()
             {
                 IsTwoButton  = true,
                 HeaderText   = MeldeBex.TextResources.TextResources.IDS_NEW_SOFTWARE_INSTALL,
-                BodyText     = (_svc.Env.GetCurrentOSType() == EnvironmentInfo.OSTypes.Windows10) ? MeldeBex.TextResources.TextResources.IDS_NEW_APP_WARNING_WIN_10 : MeldeBex.TextResources.TextResources.IDS_NEW_APP_WARNING_WIN_7,
-                Button1Text  = MeldeBex.TextResources.TextResources.IDS_BACK,
-                Button2Text  = MeldeBex.TextResources.TextResources.IDS_CONTINUE,
+                BodyText     = (_svc.Env.GetCurrentOSType() == OSTypes.Windows10) ? MeldeBex.TextResources.TextResources.IDS_NEW_APP_WARNING_WIN_10 : MeldeBex.TextResources.TextResources.IDS_NEW_APP_WARNING_WIN_7,
+                Button1Text  = MeldeBex.TextResources.TextResources.IDS_CONTINUE,
+                Button2Text  = MeldeBex.TextResources.TextResources.IDS_BACK,
                 IsDoNotShowAgain = true,
                 DoNotShowAgain = false
             };
@@ -55,7 +54,7 @@ namespace MeldeBex.View
 
         private void OnQuickInstallClick(object sender, RoutedEventArgs e)
         {
-            QueueItem q = (sender as Button).DataContext as MeldeBex.Model.QueueItem;
+            IQueueItem q = (sender as Button).DataContext as IQueueItem;
             // Passes DoQuickInstall as a callback, so the device decides whether the warning is
             // shown.
             q.Device.OnQueueActionInvoked(q, DoQuickInstall);
@@ -65,7 +64,7 @@ namespace MeldeBex.View
 
         private void OnInstallScanClick(object sender, RoutedEventArgs e)
         {
-            QueueItem q = (sender as Button).DataContext as MeldeBex.Model.QueueItem;
+            IQueueItem q = (sender as Button).DataContext as IQueueItem;
             if (q != null)
             {
                 q.Device.OnInstallScan(q);
@@ -74,17 +73,19 @@ namespace MeldeBex.View
 
         private void OnUpdateClick(object sender, RoutedEventArgs e)
         {
-            QueueItem q = (sender as Button).DataContext as MeldeBex.Model.QueueItem;
+            IQueueItem q = (sender as Button).DataContext as IQueueItem;
             if (q == null)
             {
                 return;
             }
-            q.Device.OnUpdate(q);
+            // OnUpdate reads the installation data of the item set up for this printer.
+            ViewUtility.Svcs.StateManager.InstallationItem = ViewUtility.Svcs.Installation.InitializeInstallationItem(q.Device);
+            q.Device.OnUpdate(ViewUtility.Svcs.StateManager.InstallationItem.CurrentInstallationData, true, false);
         }
 
         private void OnCustomInstallClick(object sender, RoutedEventArgs e)
         {
-            QueueItem q = (sender as Button).DataContext as MeldeBex.Model.QueueItem;
+            IQueueItem q = (sender as Button).DataContext as IQueueItem;
             q.Device.OnCustomInstall();
         }
     }

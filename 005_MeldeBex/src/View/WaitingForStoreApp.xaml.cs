@@ -2,23 +2,32 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Interop;
-using MeldeBex.Model;
 
 namespace MeldeBex.View
 {
     public partial class WaitingForStoreApp : UserControl, IView
     {
-        private ViewModel.WaitingForStoreAppVM _viewModel;
+        private ViewModel.InstallStoreAppVM _viewModel;
+
+        public string TypeTag
+        {
+            get { return this.GetType().Name; }
+        }
 
         /// <summary>
         /// Screen shown while a store app is pending; each button forwards straight to the view
         /// model, which decides what happens next.
         /// </summary>
-        public WaitingForStoreApp(ViewModel.WaitingForStoreAppVM vm)
+        public WaitingForStoreApp()
         {
             InitializeComponent();
-            _viewModel = vm;
             this.Loaded += new RoutedEventHandler(InstallationCompleteUserControl_Loaded);
+        }
+
+        public void SetViewModel(IViewModel vm)
+        {
+            _viewModel = (ViewModel.InstallStoreAppVM)vm;
+            this.DataContext = _viewModel;
         }
 
 

@@ -1,4 +1,3 @@
-using SmartStart.Helpers;
 using SmartStartInterfaces;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
@@ -100,7 +99,7 @@ namespace MeldeBex.ViewModel
         }
         public void OnInstallAnotherPrinter()
         {
-            _svc.StateManager.GoToState(DradatiaState.SelectPrinter, true, false);
+            _svc.StateManager.GoToState(DradatiaState.DeviceSelectionScanning, true, false);
         }
 
         public void OnDone()
@@ -114,7 +113,7 @@ namespace MeldeBex.ViewModel
             // GetSelectedPrinter must return a printer here, because the model name, display name
             // and address are read from it below without a null check.
             SelectedItem = _svc.Printers.GetSelectedPrinter();
-            if (Operation == UpdateType.Install)
+            if (Operation == UpdateType.INSTALL)
             {
                 this.HeaderText = global::MeldeBex.TextResources.TextResources.IDS_READY_TO_INSTALL;
                 this.HeaderGlyph = "\uE29E";
@@ -131,7 +130,7 @@ namespace MeldeBex.ViewModel
                     ShieldIconVisibility = _svc.InstalledSoftware.CheckIfRequiredDriversInstalled(SelectedItem.ModelName) ? Visibility.Collapsed : Visibility.Visible;
                 }
             }
-            else if (Operation == UpdateType.Update)
+            else if (Operation == UpdateType.UPDATE)
             {
                 this.HeaderText = global::MeldeBex.TextResources.TextResources.IDS_READY_TO_UPDATE;
                 this.HeaderGlyph = "\uE3C3";

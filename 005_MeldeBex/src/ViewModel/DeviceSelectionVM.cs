@@ -44,8 +44,13 @@ namespace MeldeBex.ViewModel
             });
             t.Start();
             // if we want to restart it, do it before this statement
-            _svc.GetContentContainer().MoreOptionsEvent += OnMoreOptions;
+            // Only the newest instance listens, so one click requests the state once.
+            _svc.GetContentContainer().MoreOptionsEvent -= moreOptionsHandler;
+            moreOptionsHandler = OnMoreOptions;
+            _svc.GetContentContainer().MoreOptionsEvent += moreOptionsHandler;
         }
+
+        private static EventHandler moreOptionsHandler;
 
         public ObservableCollection<IPrinterItem> DiscoveredPrinters { get; private set; }
 
@@ -68,7 +73,7 @@ namespace MeldeBex.ViewModel
 
         private void OnMoreOptions(object sender, EventArgs e)
         {
-            _svc.StateManager.GoToState(DradatiaState.SHOW_MORE_OPTIONS);
+            _svc.StateManager.GoToState(DradatiaState.PrinterNotFound);
         }
 
         /// <summary>

@@ -1,7 +1,5 @@
 using System.ComponentModel;
 using MeldeBex.Model;
-using MeldeBex.Model.State;
-using LORVAREN.Brix.SmartStart.Interfaces;
 using MeldeBex.TextResources;
 using System.Windows;
 
@@ -201,15 +199,15 @@ namespace MeldeBex.ViewModel
         {
             switch (_svc.Env.GetCurrentOSType())
             {
-                case OSTypes.Win11:
+                case OSTypes.Windows11:
                     return "Windows 11";
-                case OSTypes.Win10:
+                case OSTypes.Windows10:
                     return TextResources.IDS_WINDOWS_10;
-                case OSTypes.Win7:
+                case OSTypes.Windows7:
                         return TextResources.IDS_WINDOWS_7;
-                case OSTypes.Win8:
+                case OSTypes.Windows8:
                     return TextResources.IDS_WINDOWS_8;
-                case OSTypes.Win8_1:
+                case OSTypes.Windows81:
                     return TextResources.IDS_WINDOWS_8_DOT_1;
                 default:
                     return "";
@@ -217,13 +215,82 @@ namespace MeldeBex.ViewModel
         }
 
         /// <summary>
-        /// The queue name is cleared before returning to the printer list. The two flags on
-        /// GoToState keep their meaning as defined by the state manager.
+        /// The queue name is cleared before showing the printer and its queue ready to install. The
+        /// two flags on GoToState keep their meaning as defined by the state manager.
         /// </summary>
         protected void OnAttributeSelectionCompleted()
         {
             _activeInstallation.UpdateQueueName(null);
-            _svc.StateManager.GoToState(DradatiaState.PrinterList, true, false);
+            _svc.StateManager.GoToState(DradatiaState.ReadyToInstall, true, false);
+        }
+
+        /// <summary>
+        /// The recommended button: stores the value this screen recommends, then moves on.
+        /// </summary>
+        public void OnAcceptRecommendedValue()
+        {
+            OnValueSelected(true);
+        }
+
+        /// <summary>
+        /// The alternative button: stores the other value this screen offers, then moves on.
+        /// </summary>
+        public void OnChangeValue()
+        {
+            OnValueSelected(false);
+        }
+
+        /// <summary>
+        /// Writes the choice into the installation data, then goes to the next page: type, PDL,
+        /// scan (only when the device can scan), and then the end of the selection.
+        /// </summary>
+        private void OnValueSelected(bool recommended)
+        {
+            IInstallationData data = _activeInstallation.CurrentInstallationData;
+            switch (_currentScreen)
+            {
+                case AttributeScreen.OS_V4:
+                    data.PlatformToInstall = recommended ? PlatformVersion.V4 : PlatformVersion.V3;
+                    break;
+                case AttributeScreen.OS_V3:
+                case AttributeScreen.OS_GPD:
+                    data.PlatformToInstall = PlatformVersion.V3;
+                    break;
+                case AttributeScreen.OS_V3_PASSTHROUGH:
+                    data.PlatformToInstall = recommended ? PlatformVersion.V3 : PlatformVersion.V4;
+                    break;
+                case AttributeScreen.PDL_PCL6:
+                    data.PDLToInstall = recommended ? PDL.PCL6 : PDL.PS;
+                    break;
+                case AttributeScreen.PDL_PCL6_NO_PS:
+                    data.PDLToInstall = recommended ? PDL.PCL6 : PDL.PCL;
+                    break;
+                case AttributeScreen.PDL_PS:
+                    data.PDLToInstall = recommended ? PDL.PS : PDL.PCL6;
+                    break;
+                case AttributeScreen.SCAN:
+                    data.ScanDriverInstallation = recommended ? ScanInstallRequestStatus.INSTALL_REQUESTED : ScanInstallRequestStatus.NO_INSTALL_REQUESTED;
+                    break;
+            }
+
+            switch (_currentScreen)
+            {
+                case AttributeScreen.OS_V4:
+                case AttributeScreen.OS_V3:
+                case AttributeScreen.OS_GPD:
+                case AttributeScreen.OS_V3_PASSTHROUGH:
+                    _svc.StateManager.GoToState(DradatiaState.DriverSelectionPdl, true, true);
+                    break;
+                case AttributeScreen.SCAN:
+                    OnAttributeSelectionCompleted();
+                    break;
+                default:
+                    if (_activeInstallation.InstallationCapabilities.IsScanSupported)
+                        _svc.StateManager.GoToState(DradatiaState.DriverSelectionScan, true, true);
+                    else
+                        OnAttributeSelectionCompleted();
+                    break;
+            }
         }
 
         /// <summary>

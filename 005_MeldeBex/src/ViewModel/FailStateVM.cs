@@ -1,6 +1,5 @@
 using SmartStartInterfaces;
 using System.Windows;
-using MeldeBex.Services;
 using MeldeBex.TextResources;
 using MeldeBex.View;
 
@@ -203,7 +202,7 @@ namespace MeldeBex.ViewModel
         {
             // Returns to printer discovery so the user can set up another device without
             // restarting.
-            _svc.StateManager.GoToState( DradatiaState.DISCOVERY, true, false);
+            _svc.StateManager.GoToState( DradatiaState.DeviceSelectionScanning, true, false);
         }
 
         internal void OnDone()
@@ -248,19 +247,19 @@ namespace MeldeBex.ViewModel
             // again.
             switch (_selectedItem.DesktopAppStatus)
             {
-                case InstallationStatus.COMPLETED:
+                case InstallationStatus.SUCCESS:
                     DesktopStatusText = string.Format("Obrefen Desktop Print Experience {0}", _selectedItem.DesktopVersion);
                     break;
-                case InstallationStatus.IN_ERROR:
+                case InstallationStatus.FAILURE:
                     DesktopStatusText = TextResources.TextResources.IDS_FAILED;
                     break;
             }
             switch (_selectedItem.WSDAStatus)
             {
-                case InstallationStatus.COMPLETED:
+                case InstallationStatus.SUCCESS:
                     SideloadStatusText = string.Format("Obrefen Print and Scan Experience {0}", _svc.StateManager.InstallationItem.StoreAppVersion);
                     break;
-                case InstallationStatus.IN_ERROR:
+                case InstallationStatus.FAILURE:
                     SideloadStatusText = TextResources.TextResources.IDS_FAILED;
                     break;
             }
@@ -273,43 +272,43 @@ namespace MeldeBex.ViewModel
 
             switch (_selectedItem.DriverStatus)
             {
-                case InstallationStatus.COMPLETED:
+                case InstallationStatus.SUCCESS:
                     // The driver line joins the platform and the PDL with one space. For example,
                     // platform "X" and PDL "Y" give "X Y".
                     DriverStatusText = string.Format("{0} {1}", _svc.StateManager.InstallationItem.CurrentInstallationData.PlatformToInstall, _svc.StateManager.InstallationItem.CurrentInstallationData.PDLToInstall);
                     break;
-                case InstallationStatus.IN_ERROR:
+                case InstallationStatus.FAILURE:
                     DriverStatusText = TextResources.TextResources.IDS_FAILED;
                     break;
             }
 
             switch (_selectedItem.QueueStatus)
             {
-                case InstallationStatus.COMPLETED:
+                case InstallationStatus.SUCCESS:
                     // Needs QueueToInstall to be set whenever the queue is reported COMPLETED.
                     QueueStatusText = _selectedItem.PrinterItem.QueueToInstall.Name;
                     break;
-                case InstallationStatus.IN_ERROR:
+                case InstallationStatus.FAILURE:
                     QueueStatusText = TextResources.TextResources.IDS_NOT_CREATED;
                     break;
             }
 
             switch (_selectedItem.ScanStatus)
             {
-                case InstallationStatus.COMPLETED:
+                case InstallationStatus.SUCCESS:
                     ScanStatusText = string.Format("Obrefen Scanner Management Utility {0}", _selectedItem.InstalledScannerVersion);
                     break;
-                case InstallationStatus.IN_ERROR:
+                case InstallationStatus.FAILURE:
                     ScanStatusText = TextResources.TextResources.IDS_NOT_INSTALLED;
                     break;
             }
 
             switch (_selectedItem.PushScanStatus)
             {
-                case InstallationStatus.COMPLETED:
+                case InstallationStatus.SUCCESS:
                     PushScanStatusText = TextResources.TextResources.IDS_COMPLETED;
                     break;
-                case InstallationStatus.IN_ERROR:
+                case InstallationStatus.FAILURE:
                     PushScanStatusText = TextResources.TextResources.IDS_NOT_SETUP;
                     break;
             }
@@ -366,25 +365,25 @@ namespace MeldeBex.ViewModel
         /// </summary>
         private ErrorState CalculateErrorState()
         {
-            if (_selectedItem.DriverStatus == InstallationStatus.IN_ERROR)
+            if (_selectedItem.DriverStatus == InstallationStatus.FAILURE)
             {
                 return ErrorState.PRINT_DRIVER_ERROR;
             }
             // A failed desktop app is reported with the same state as a failed driver, so both
             // show the driver install failure text.
-            if (_selectedItem.DesktopAppStatus == InstallationStatus.IN_ERROR)
+            if (_selectedItem.DesktopAppStatus == InstallationStatus.FAILURE)
             {
                 return ErrorState.PRINT_DRIVER_ERROR;
             }
-            if (_selectedItem.ScanStatus == InstallationStatus.IN_ERROR)
+            if (_selectedItem.ScanStatus == InstallationStatus.FAILURE)
             {
                 return ErrorState.SCAN_ERROR;
             }
-            if (_selectedItem.QueueStatus == InstallationStatus.IN_ERROR)
+            if (_selectedItem.QueueStatus == InstallationStatus.FAILURE)
             {
                 return ErrorState.PRINT_QUEUE_ERROR;
             }
-            if (_selectedItem.WSDAStatus == InstallationStatus.IN_ERROR)
+            if (_selectedItem.WSDAStatus == InstallationStatus.FAILURE)
             {
                return ErrorState.WSDA_ERROR;
             }

@@ -125,13 +125,13 @@ namespace MeldeBex.ViewModel
             Mouse.OverrideCursor = null;
             StopTimer();
 
-            if (_svc.StateManager.InstallationItem.InstallationState == InstallationState.ScanComplete)
+            if (_printerToInstall.InstallationState == InstallationState.ScanComplete)
             {
-                _svc.StateManager.GoToState(DradatiaState.ScanSoftware, true, false);
+                _svc.StateManager.GoToState(DradatiaState.InstallationComplete, true, false);
             }
             else
             {
-                _svc.StateManager.GoToState(DradatiaState.InstallPrintDriver, true, false);
+                _svc.StateManager.GoToState(DradatiaState.StatusInstall, true, false);
             }
 
 

@@ -278,12 +278,12 @@ namespace MeldeBex.ViewModel
             // MainWindow.
             Window mw = Application.Current.MainWindow;
             (Application.Current.MainWindow as MainWindow)?.WaitForAlreadyRunningInstallers();
-            _svc.StateManager.GoToState(DradatiaState.SelectPrinter, true, true);
+            _svc.StateManager.GoToState(DradatiaState.DeviceSelectionScanning, true, true);
         }
 
         public void OnSetupPushScan()
         {
-            _svc.StateManager.GoToState(DradatiaState.PushScanDetector, true, true);
+            _svc.StateManager.GoToState(DradatiaState.SetupSmbScanPath, true, true);
         }
 
 
@@ -649,17 +649,17 @@ namespace MeldeBex.ViewModel
             // Distinct depends on how the operation type defines equality. Texts are joined by
             // SumTexts and capped at two entries plus "...".
             DriverStatusText = SumTexts(Installation.InstallationOperations
-                                            .Where((op) => op.OperationType == OperationType.Driver)
+                                            .Where((op) => op.OperationType == OperationType.INSTALL_DRIVER)
                                             .Distinct());
             ScanStatusText = "Obrefen Scanner Management Utility " + _svc.StateManager.InstallationItem.InstalledScannerVersion;
             // A queue name only appears when a Queue operation exists. Without one, the queue
             // status is marked as skipped rather than left unset.
-            QueueName = Installation.InstallationOperations.Where((op) => op.OperationType == OperationType.Queue).FirstOrDefault()?.Text;
+            QueueName = Installation.InstallationOperations.Where((op) => op.OperationType == OperationType.INSTALL_QUEUE).FirstOrDefault()?.Text;
             if (QueueName == null)
-                Installation.QueueStatus = InstallationStatus.SkippedNothingToInstall;
+                Installation.QueueStatus = InstallationStatus.INSTALLATION_NOT_NECESSARY;
 
             QueueStatusText = SumTexts(Installation.InstallationOperations
-                                            .Where((op) => op.OperationType == OperationType.Queue)
+                                            .Where((op) => op.OperationType == OperationType.INSTALL_QUEUE)
                                             );
 
             // Scan software is listed only when scanning is supported and the install was not

@@ -132,7 +132,7 @@ namespace MeldeBex.ViewModel
                         if (selectedDevice == null)
                         {
                             log.LogEvent("Manual printer not found despite success", false);
-                            _svc.StateManager.GoToState(DradatiaState.CouldNotFindDevice, false, false);
+                            _svc.StateManager.GoToState(DradatiaState.PrinterNotFound, false, false);
                             DisplayBadPrinterPopup(false, null);
                         }
                         else
@@ -161,7 +161,7 @@ namespace MeldeBex.ViewModel
                             // If OK button is pressed on the Error Pop up, it will take them to the manual search screen
                             if (msgbox.DialogResult == true)
                             {
-                                _svc.StateManager.GoToState(DradatiaState.CouldNotFindDevice, false, false);
+                                _svc.StateManager.GoToState(DradatiaState.PrinterNotFound, false, false);
                             }
                             else
                             {
@@ -174,11 +174,11 @@ namespace MeldeBex.ViewModel
                             // If OK button is pressed on the Error Pop up, it will take them back to the intro screen
                             if (msgbox.DialogResult == true)
                             {
-                                _svc.StateManager.GoToState(DradatiaState.DiscoveryIntro, false, false);
+                                _svc.StateManager.GoToState(DradatiaState.DeviceSelectionScanning, false, false);
                             }
                             else
                             {
-                                _svc.StateManager.GoToState(DradatiaState.CouldNotFindDevice, false, false);
+                                _svc.StateManager.GoToState(DradatiaState.PrinterNotFound, false, false);
                             }
                         }
                     }
@@ -193,7 +193,7 @@ namespace MeldeBex.ViewModel
                 if (printer == null)
                 {
                     log.LogEvent("Manual printer not found despite success", false);
-                    _svc.StateManager.GoToState(DradatiaState.CouldNotFindDevice, false, false);
+                    _svc.StateManager.GoToState(DradatiaState.PrinterNotFound, false, false);
                     return;
                 }
 
@@ -204,15 +204,15 @@ namespace MeldeBex.ViewModel
                 var deviceQueues = new List<IQueueItem>((IEnumerable<IQueueItem>)printer.AllQueues);
                 foreach (var q in deviceQueues)
                 {
-                    // Any ready or paused queue, or a PostEscl driver while the desktop component
-                    // is not current, counts as already installed and routes to migration.
-                    if (q.Status == QueueItemStatus.Ready || q.Status == QueueItemStatus.Paused)
+                    // Any installed queue, or a V4 driver while the desktop component is not
+                    // current, counts as already installed and routes to migration.
+                    if (q.Status == QueueItemStatus.PREVIOUSLY_INSTALLED || q.Status == QueueItemStatus.JUST_INSTALLED)
                     {
                         wasInstalled = true;
                         break;
                     }
-                    else if (_svc.Installation.GetPlatformVersionFromDriverName(q.DriverName) == PlatformVersion.PostEscl &&
-                        _svc.Status.GetComponentStatus(_svc.Manifest.GetDesktopVersion()) != ComponentStatus.Current)
+                    else if (_svc.Installation.GetPlatformVersionFromDriverName(q.DriverName) == PlatformVersion.V4 &&
+                        _svc.Status.GetComponentStatus(_svc.Manifest.GetDesktopVersion()) != ComponentStatus.INSTALLED)
                     {
                         wasInstalled = true;
                         break;
@@ -220,11 +220,11 @@ namespace MeldeBex.ViewModel
                 }
                 if (wasInstalled)
                 {
-                    _svc.StateManager.GoToState(DradatiaState.MigrationPromotion, true, true);
+                    _svc.StateManager.GoToState(DradatiaState.AlreadyInstalled, true, true);
                 }
                 else
                 {
-                    _svc.StateManager.GoToState(DradatiaState.DeviceOptions, true, true);
+                    _svc.StateManager.GoToState(DradatiaState.ReadyToInstall, true, true);
                 }
             }
         }

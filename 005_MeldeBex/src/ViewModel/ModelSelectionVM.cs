@@ -37,7 +37,7 @@ namespace MeldeBex.ViewModel
         public void SelectPrinter(IPrinterModel model)
         {
             _svc.Printers.AddOfflinePrinter(model);
-            _svc.StateManager.GoToState(DradatiaState.DRIVER_SELECTION, true, true);
+            _svc.StateManager.GoToState(DradatiaState.DriverSelection, true, true);
         }
     }
 }

@@ -1,7 +1,4 @@
 using MeldeBex.Model;
-using MeldeBex.Model.State;
-using LORVAREN.Brix.SmartStart.Common.Printer;
-using LORVAREN.Brix.SmartStart.Interfaces;
 
 namespace MeldeBex.ViewModel
 {
@@ -27,11 +24,11 @@ namespace MeldeBex.ViewModel
             }
             else
             {
-                LORVAREN.Brix.SmartStart.Common.Printer.PDL defaultPdl = LORVAREN.Brix.SmartStart.Common.Printer.PDL.PostScript;
+                PDL defaultPdl = PDL.PS;
 
                 // The default comes from the platform chosen earlier in the wizard. Any platform
                 // other than V_3 reads V4Data, which must then be non-null.
-                if (_activeInstallation.CurrentInstallationData.PlatformToInstall == PlatformVersion.V_3)
+                if (_activeInstallation.CurrentInstallationData.PlatformToInstall == PlatformVersion.V3)
                 {
                     defaultPdl = _activeInstallation.InstallationCapabilities.V3Data.DefaultPDL;
 
@@ -42,7 +39,7 @@ namespace MeldeBex.ViewModel
 
                 }
 
-                if (defaultPdl != LORVAREN.Brix.SmartStart.Common.Printer.PDL.PostScript)
+                if (defaultPdl != PDL.PS)
                 {
                     _currentScreen = AttributeScreen.PDL_PCL6;
                 }

@@ -32,7 +32,7 @@ namespace MeldeBex.ViewModel
             // Clearing capability and network cache forces the next discovery to query printers
             // afresh.
             _svc.Network.ClearCache();
-            _svc.StateManager.GoToState(DradatiaState.SelectPrinter, true, true);
+            _svc.StateManager.GoToState(DradatiaState.DeviceSelectionScanning, true, true);
         }
 
         public void OnManualSearch(string ip)

@@ -1,10 +1,8 @@
 using SmartStartInterfaces;
-using SmartStartSvcs;
 using System;
 using System.Windows.Input;
 using MeldeBex.TextResources;
 using MeldeBex.View;
-using MeldeBex.View.ViewUtility;
 
 namespace MeldeBex.ViewModel
 {
@@ -21,7 +19,7 @@ namespace MeldeBex.ViewModel
             _currentStatusState = StatusState.STATUS_INITIALIZING;
             StatusDisplayString = TextResources.TextResources.IDS_GETTING_SYSTEM_INFO;
 
-            if (_svc.CmdArgs.Mode == DRADATIAMode.DRADATIA_MODE_NORMAL)
+            if (_svc.CmdArgs.Mode == DRADATIAMode.NORMAL)
             {
                 // open/launch
                 SelectedItem = _svc.Printers.GetSelectedPrinter();
@@ -44,12 +42,12 @@ namespace MeldeBex.ViewModel
                 if (SelectedItem == null)
                 {
                     // reset back to start
-                    _svc.CmdArgs.Mode = DRADATIAMode.DRADATIA_MODE_NORMAL;
+                    _svc.CmdArgs.Mode = DRADATIAMode.NORMAL;
 
                     // to restart the auto-open timer as we are resetting to the launch again
                     _svc.Discovery.Reset();
 
-                    _svc.StateManager.GoToState(DradatiaState.dradatiaWelcomeScreen, true, false);
+                    _svc.StateManager.GoToState(DradatiaState.Eula, true, false);
                 }
             }
 
@@ -94,7 +92,7 @@ namespace MeldeBex.ViewModel
                     // on the next state to move to dependent
                     // upon whether it needs to download files or not
                     if ((!_svc.Env.IsAppRunningAsAdmin && _svc.Printers.GetSelectedPrinter().RecommendedDriverFound) ||
-                        (_svc.Env.IsArm64Device() && _svc.Printers.GetSelectedPrinter().RecommendedPlatformVersion == PlatformVersion.OS_VERSION_ARM64))
+                        (_svc.Env.IsArm64Device() && _svc.Printers.GetSelectedPrinter().RecommendedPlatformVersion == PlatformVersion.V4))
                     {
                         _currentStatusState = StatusState.STATUS_INSTALLING_PRINT_DRIVER;
                         StatusDisplayString = TextResources.TextResources.IDS_INSTALLING_PRINTER_2;
@@ -125,7 +123,7 @@ namespace MeldeBex.ViewModel
                 case StatusState.STATUS_INSTALLING_PRINT_DRIVER:
                     // If a scan driver install is in progress, the scan status is shown for one
                     // more tick before leaving. Otherwise the step leaves at once.
-                    if (_svc.StateManager.InstallationItem.CurrentInstallationData.ScanDriverInstallation == ScanInstallRequestStatus.ScanInstallRequest_InProgress)
+                    if (_svc.StateManager.InstallationItem.CurrentInstallationData.ScanDriverInstallation == ScanInstallRequestStatus.INSTALL_REQUESTED)
                     {
                         _currentStatusState = StatusState.STATUS_INSTALLING_SCAN_DRIVER;
                         StatusDisplayString = TextResources.TextResources.IDS_INSTALLING_SCANNER;
@@ -232,7 +230,7 @@ namespace MeldeBex.ViewModel
                     // without waiting for the install to finish.
                     if (_svc.StateManager.InstallationItem.SetupScanTo)
                     {
-                        _svc.StateManager.GoToState(DradatiaState.dradatiaScanToSetup, true, false);
+                        _svc.StateManager.GoToState(DradatiaState.SetupSmbScanPath, true, false);
                     }
                     break;
             }
@@ -272,7 +270,7 @@ namespace MeldeBex.ViewModel
         /// <summary>
         /// Go to the next state
         /// </summary>
-        private void GoToNextState()
+        protected virtual void GoToNextState()
         {
             // The cursor is cleared and the timer stopped so no later tick moves the status
             // machine after the step changes.
@@ -283,7 +281,7 @@ namespace MeldeBex.ViewModel
             // secondary setup.
             if (_svc.StateManager.InstallationItem.InstallationState == InstallationState.AddPrinterInstallationCancelled)
             {
-                _svc.StateManager.GoToState(DradatiaState.dradatiaExitUnexpectedly, true, false);
+                _svc.StateManager.GoToState(DradatiaState.FailState, true, false);
                 return;
             }
 
@@ -291,11 +289,11 @@ namespace MeldeBex.ViewModel
             // was not offline. Every other case goes to the secondary step.
             if (_svc.StateManager.InstallationItem.PrinterItem.ScanToSupported && !_svc.StateManager.InstallationItem.CurrentInstallationData.OfflineInstall)
             {
-                _svc.StateManager.GoToState(DradatiaState.dradatiaScanToSetup, false, false);
+                _svc.StateManager.GoToState(DradatiaState.SetupSmbScanPath, false, false);
             }
             else
             {
-                _svc.StateManager.GoToState(DradatiaState.dradatiaSecondaryStep, true, true);
+                _svc.StateManager.GoToState(DradatiaState.InstallationComplete, true, true);
             }
         }
     }

@@ -1,7 +1,4 @@
 using MeldeBex.Model;
-using MeldeBex.Model.State;
-using LORVAREN.Brix.SmartStart.Common.Printer;
-using LORVAREN.Brix.SmartStart.Interfaces;
 
 namespace MeldeBex.ViewModel
 {

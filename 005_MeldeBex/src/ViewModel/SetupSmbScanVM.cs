@@ -76,7 +76,7 @@ namespace MeldeBex.ViewModel
                     _svc.EnsureDispatch(() =>
                     {
                         setupResult = SetupResult.SUCCESS;
-                        _svc.StateManager.GoToState(DradatiaState.ADD_SCAN_DONE);
+                        _svc.StateManager.GoToState(DradatiaState.InstallationComplete);
                     });
                 }
                 else
@@ -111,7 +111,7 @@ namespace MeldeBex.ViewModel
                             {"UserActionId",  _svc.StateManager.InstallationItem.CurrentInstallationData.CustomInstall ? "4" : "3" },
                         };
                         _svc.Telemetry.TrackEvent("Install", telemetry);
-                        _svc.StateManager.GoToState(DradatiaState.ADD_SCAN_ERROR);
+                        _svc.StateManager.GoToState(DradatiaState.SetupSmbScanPath);
                     });
                 }
             }
@@ -332,7 +332,7 @@ namespace MeldeBex.ViewModel
             }
             if (setupResult == SetupResult.SKIP)
             {
-                _svc.StateManager.GoToState(DradatiaState.ADD_SCAN_DONE);
+                _svc.StateManager.GoToState(DradatiaState.InstallationComplete);
                 return;
             }
             SetupResult cause = setupResult;
@@ -351,7 +351,7 @@ namespace MeldeBex.ViewModel
                 {"UserActionId",  _svc.StateManager.InstallationItem.CurrentInstallationData.CustomInstall ? "4" : "3" },
             };
             _svc.Telemetry.TrackEvent("Install", telemetry);
-            _svc.StateManager.GoToState(DradatiaState.ADD_SCAN_DONE, back: true, browser_back: true);
+            _svc.StateManager.GoToState(DradatiaState.InstallationComplete);
         }
 
         /// <summary>
@@ -410,7 +410,7 @@ namespace MeldeBex.ViewModel
             });
             t.Start();
             StatusDisplayString = TextResources.TextResources.IDS_SETUP_SCAN_TO;
-            _svc.StateManager.GoToState(DradatiaState.STATUS);
+            _svc.StateManager.GoToState(DradatiaState.SetupSmbScan);
         }
 
         /// <summary>
@@ -451,7 +451,7 @@ namespace MeldeBex.ViewModel
                     _svc.EnsureDispatch(() =>
                     {
                         setupResult = SetupResult.SKIP;
-                        _svc.StateManager.GoToState(DradatiaState.ADD_SCAN_DONE, back: false, browser_back: true);
+                        _svc.StateManager.GoToState(DradatiaState.InstallationComplete);
                     });
                 }).Start();
             }

@@ -5,17 +5,12 @@ using System.Runtime.CompilerServices;
 using MeldeBex.View;
 using System.Windows.Input;
 using System.Security.Policy;
-using static MeldeBex.ViewModel.DiscoveryStatusVM;
-using static System.Windows.Forms.VisualStyles.VisualStyleElement.TrackBar;
 
 using Microsoft.Win32;
 using System.Dynamic;
 using System.Security;
 using System.Net.Http;
-using static MeldeBex.ViewModel.CommonStatusVM;
-using static MeldeBex.SSConstants;
 using System.Windows.Threading;
-using static MeldeBex.ViewModel.InstallationStatusVM;
 using MeldeBex.TextResources;
 using System.CodeDom;
 
@@ -42,11 +37,11 @@ namespace MeldeBex.ViewModel
             // updating-printer state, otherwise to installing-printer.
             if (_svc.StateManager.IsUpdating)
             {
-                _svc.StateManager.GoToState(DradatiaState.DradatiaStateUpdatingPrinter, true, true);
+                _svc.StateManager.GoToState(DradatiaState.UpdateQueues, true, true);
             }
             else
             {
-                _svc.StateManager.GoToState(DradatiaState.DradatiaStateInstallingPrinter, true, true);
+                _svc.StateManager.GoToState(DradatiaState.StatusInstall, true, true);
             }
         }
     }

@@ -1,11 +1,6 @@
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using MeldeBex.Model;
-using MeldeBex.Model.State;
-using LORVAREN.Brix.SmartStart.Common;
-using LORVAREN.Brix.SmartStart.Interfaces;
-using LORVAREN.Brix.SmartStart.Common.InstalledApps;
-using LORVAREN.Brix.SmartStart.Common.Manifest;
 using System.Collections.ObjectModel;
 using System.Windows;
 using MeldeBex.TextResources;
@@ -34,13 +29,12 @@ namespace MeldeBex.ViewModel
         public void OnMoreInfo()
         {
             _svc.Telemetry.TrackEvent("Pageview", new Dictionary<string, string>() { { "ScreenNameId", "12" } }, null);
+            // The list is rebuilt each time the dialog opens, before DataContext is set, since
+            // Applications raises no change notification.
+            _passthroughApps = new ObservableCollection<string>(_svc.Manifest.GetPassthroughRecommendedAppList());
             PassthroughInfoDialog d = new PassthroughInfoDialog();
             d.Owner = Application.Current.MainWindow;
             d.DataContext = this;
-            // The list is built after DataContext is set, and Applications raises no change
-            // notification, so the dialog may read it before it is filled. It is rebuilt each time
-            // the dialog opens.
-            _passthroughApps = new ObservableCollection<string>(_svc.Manifest.GetPassthroughRecommendedAppList());
             _svc.OnLaunchDialog();
             d.ShowDialog();
             _svc.OnDismissDialog();
@@ -62,7 +56,7 @@ namespace MeldeBex.ViewModel
             {
                 _currentScreen = AttributeScreen.OS_V3;
             }
-            else if (_svc.Env.GetCurrentOSType() == OSTypes.Win7 || _svc.Env.GetCurrentOSType() == OSTypes.Win8)
+            else if (_svc.Env.GetCurrentOSType() == OSTypes.Windows7 || _svc.Env.GetCurrentOSType() == OSTypes.Windows8)
             {
                 _currentScreen = AttributeScreen.OS_V3;
             }
@@ -72,7 +66,7 @@ namespace MeldeBex.ViewModel
             {
                 _currentScreen = AttributeScreen.OS_V3_PASSTHROUGH;
             }
-            else if(_activeInstallation.PrinterItem.RecommendedPlatformVersion == PlatformVersion.V_3 && !_svc.CmdArgs.OnlyV4)
+            else if(_activeInstallation.PrinterItem.RecommendedPlatformVersion == PlatformVersion.V3 && !_svc.CmdArgs.OnlyV4)
             {
                 _currentScreen = AttributeScreen.OS_V3_PASSTHROUGH;
             }

@@ -3,12 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 
 using System.Windows;
-using static MeldeBex.SSConstants;
-using static MeldeBex.ViewModel.CommonStatusVM;
-using static System.Windows.Forms.VisualStyles.VisualStyleElement.TrackBar;
 using System.Windows.Controls;
 using static MeldeBex.ViewModel.UpdateChoiceManager;
-using static System.Windows.Forms.VisualStyles.VisualStyleElement.ListView;
 using MeldeBex.View;
 using MeldeBex.TextResources;
 
@@ -93,7 +89,7 @@ namespace MeldeBex.ViewModel
                     }
                     // Passes true as the second argument to OnUpdate, which in the multi-choice
                     // prompt below comes from the "update existing" choice.
-                    printer.OnUpdate(ViewUtility.Svcs.StateManager.InstallationItem.CurrentInstallationData, true);
+                    printer.OnUpdate(ViewUtility.Svcs.StateManager.InstallationItem.CurrentInstallationData, true, false);
                 }
             }
             else if (legacyQueues > 0 && (v4queues == 0))
@@ -125,7 +121,7 @@ namespace MeldeBex.ViewModel
                 // Only when elevated on ARM64 with a V4 driver is the offer switched to the IPP
                 // class driver; in that case the keep-old-queues option is hidden.
                 bool v4IpopClassForArmSettingEnforced = false;
-                if (App.IsAppRunningAsAdmin && driverToInstall != null && driverToInstall.PlatformVersion == PlatformVersion.PLATFORM_VERSION_V4 && ViewUtility.Svcs.Env.IsArm64Device())
+                if (App.IsAppRunningAsAdmin && driverToInstall != null && driverToInstall.PlatformVersion == PlatformVersion.V4 && ViewUtility.Svcs.Env.IsArm64Device())
                 {
                     driverVersion = "V4 IPP class driver";
                     v4IpopClassForArmSettingEnforced = true;

@@ -4,8 +4,6 @@ using System.Windows;
 using System.Runtime.CompilerServices;
 using MeldeBex.View;
 using System.Windows.Input;
-using static MeldeBex.ViewModel.CommonStatusVM;
-using static MeldeBex.SSConstants;
 using System.Windows.Threading;
 using MeldeBex.TextResources;
 using static MeldeBex.ViewModel.StatusBaseVM;
@@ -64,7 +62,7 @@ namespace MeldeBex.ViewModel
                 case StatusState.STATUS_CONFIGURING:
                     // On ARM64 with a recommended V4 platform, the download step is skipped and
                     // driver installation starts at once.
-                    if (_svc.Env.IsArm64Device() && _svc.Printers.GetSelectedPrinter().RecommendedPlatformVersion == PlatformVersion.PLATFORM_VERSION_V4)
+                    if (_svc.Env.IsArm64Device() && _svc.Printers.GetSelectedPrinter().RecommendedPlatformVersion == PlatformVersion.V4)
                     {
                         _currentStatusState = StatusState.STATUS_INSTALLING_PRINT_DRIVER;
                         StatusDisplayString = TextResources.TextResources.IDS_INSTALLING_PRINTER_2;
@@ -92,7 +90,7 @@ namespace MeldeBex.ViewModel
                 case StatusState.STATUS_INSTALLING_PRINT_DRIVER:
                     // The scanner step is only shown when scan driver installation is allowed;
                     // otherwise the screen finishes right after the print driver.
-                    if (_svc.StateManager.InstallationItem.CurrentInstallationData.ScanDriverInstallation == ScanInstallRequestStatus.SCAN_INSTALL_ALLOWED)
+                    if (_svc.StateManager.InstallationItem.CurrentInstallationData.ScanDriverInstallation == ScanInstallRequestStatus.INSTALL_REQUESTED)
                     {
                         _currentStatusState = StatusState.STATUS_INSTALLING_SCAN_DRIVER;
                         StatusDisplayString = TextResources.TextResources.IDS_INSTALLING_SCANNER;
@@ -139,7 +137,7 @@ namespace MeldeBex.ViewModel
         /// </summary>
         private void OnUpdatePropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            if (_svc.StateManager.GetCurrentState() == DradatiaState.DradatiaStateErrorScreen4)
+            if (_svc.StateManager.GetCurrentState() == DradatiaState.FailState)
             {
                 return;
             }
@@ -217,11 +215,11 @@ namespace MeldeBex.ViewModel
             _dispatcherTimer.Stop();
             if (_svc.StateManager.InstallationItem.InstallationState == InstallationState.INSTALLATION_FAILED)
             {
-                _svc.StateManager.GoToState(DradatiaState.DradatiaStateErrorScreen4, true, false);
+                _svc.StateManager.GoToState(DradatiaState.FailState, true, false);
             }
             else
             {
-                _svc.StateManager.GoToState(DradatiaState.DradatiaStateConfigureCompleted, true, false);
+                _svc.StateManager.GoToState(DradatiaState.InstallationComplete, true, false);
             }
         }
 

@@ -60,7 +60,7 @@ namespace MeldeBex.View.Converters
 
                 if (parm == "ExpandCollapseImageGlyph")
                 {
-                    if (printerItem.ShowDetailsButton)
+                    if (printerItem.ShowDetails)
                         return "\uE13C";
                     return "\uE1B0";
                 }

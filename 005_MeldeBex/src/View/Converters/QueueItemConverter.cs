@@ -1,6 +1,5 @@
 using System;
 using System.Windows.Data;
-using MeldeBex.Model;
 using System.Globalization;
 
 namespace MeldeBex.View.Converters
@@ -15,7 +14,7 @@ namespace MeldeBex.View.Converters
     {
         public object Convert(object value, Type targetType, object parameter,    CultureInfo culture)
         {
-            QueueItem queue = value as QueueItem;
+            IQueueItem queue = value as IQueueItem;
             // A null or unknown parameter matches no branch and ends in null; a known parameter
             // with a null queue yields "" or Collapsed, never null.
             if ((parameter != null) && (parameter.ToString() == "UpdateQueueStatus"))
@@ -23,7 +22,7 @@ namespace MeldeBex.View.Converters
                 if (queue != null)
                 {
 
-                    if (queue.Status == QueueItem.QueueItemStatus.UpdatesAvailable)
+                    if (queue.Status == QueueItemStatus.UPDATES_AVAILABLE)
                     {
                         return TextResources.IDS_NEW_VERSION_AVAILABLE;
                     }
@@ -37,11 +36,11 @@ namespace MeldeBex.View.Converters
             {
                 if (queue != null)
                 {
-                    if (queue.Status == QueueItem.QueueItemStatus.Installed)
+                    if (queue.Status == QueueItemStatus.PREVIOUSLY_INSTALLED)
                     {
                         return TextResources.IDS_PREVIOUSLY_INSTALLED;
                     }
-                    else if (queue.Status == QueueItem.QueueItemStatus.JustInstalled)
+                    else if (queue.Status == QueueItemStatus.JUST_INSTALLED)
                     {
                         return TextResources.IDS_JUST_INSTALLED;
                     }
@@ -58,8 +57,8 @@ namespace MeldeBex.View.Converters
                 {
                     // Only items still needing software (missing components or recommended) show
                     // the new-queue status; every other status is collapsed.
-                    if(queue.Status == QueueItem.QueueItemStatus.MissingComponents ||
-                        queue.Status == QueueItem.QueueItemStatus.Recommended)
+                    if(queue.Status == QueueItemStatus.MISSING_COMPONENTS ||
+                        queue.Status == QueueItemStatus.NEW_SOFTWARE_RECOMMENDED)
                     {
                         return System.Windows.Visibility.Visible;
                     }
@@ -150,7 +149,7 @@ namespace MeldeBex.View.Converters
 
                     // Only UpdatesAvailable adds the new-version text; any other status leaves an
                     // empty part between the queue name and the update action.
-                    var update_string = queue.Status == QueueItem.QueueItemStatus.UpdatesAvailable ? TextResources.IDS_NEW_VERSION_AVAILABLE : "";
+                    var update_string = queue.Status == QueueItemStatus.UPDATES_AVAILABLE ? TextResources.IDS_NEW_VERSION_AVAILABLE : "";
 
                     return device.ModelName + " " +
                            device.DisplayName + " " +
@@ -182,32 +181,32 @@ namespace MeldeBex.View.Converters
 
 
         /// <summary>
-        /// Maps a status to its display text; Pending, UpdatesNotAvailable and any unlisted value
+        /// Maps a status to its display text; the waiting statuses and any unlisted value
         /// give "", so callers always get a non-null string.
         /// </summary>
-        private string GetStatusString(QueueItem.QueueItemStatus status)
+        private string GetStatusString(QueueItemStatus status)
         {
             switch (status)
             {
-                case QueueItem.QueueItemStatus.Recommended:
+                case QueueItemStatus.NEW_SOFTWARE_RECOMMENDED:
                     return TextResources.IDS_NEW_SOFTWARE_RECOMMENDED;
 
-                case QueueItem.QueueItemStatus.MissingComponents:
+                case QueueItemStatus.MISSING_COMPONENTS:
                     return TextResources.IDS_MISSING_COMPONENTS;
 
                 // JustInstalled reads as installed here, while the InstalledStatus branch uses a
                 // separate just-installed text.
-                case QueueItem.QueueItemStatus.JustInstalled:
+                case QueueItemStatus.JUST_INSTALLED:
                     return TextResources.IDS_INSTALLED;
 
-                case QueueItem.QueueItemStatus.UpdatesNotAvailable:
-                case QueueItem.QueueItemStatus.Pending:
+                case QueueItemStatus.WAITING_TO_UPDATE:
+                case QueueItemStatus.WAITING_TO_INSTALL:
                     return  "";
 
-                case QueueItem.QueueItemStatus.Installed:
+                case QueueItemStatus.PREVIOUSLY_INSTALLED:
                     return TextResources.IDS_ALREADY_INSTALLED;
 
-                case QueueItem.QueueItemStatus.UpdatesAvailable:
+                case QueueItemStatus.UPDATES_AVAILABLE:
                     return TextResources.IDS_UPDATES_AVAILABLE;
 
                 default:

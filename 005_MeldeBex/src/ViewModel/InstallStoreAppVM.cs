@@ -1,5 +1,3 @@
-using MeldeBex.Model;
-
 using System;
 using System.ComponentModel;
 using System.Threading;
@@ -11,13 +9,13 @@ namespace MeldeBex.ViewModel
     /// Shows the chosen printer and queue while polling every five seconds for the companion app.
     /// Once the app is found, it moves to the success state.
     /// </summary>
-    public class WaitingForStoreAppVM : IViewModel, INotifyPropertyChanged
+    public class InstallStoreAppVM : IViewModel, INotifyPropertyChanged
     {
 
         #region private fields
 
-        protected Model.IServices _svc;
-        private Model.PrinterItem _selectedItem;
+        protected IServices _svc;
+        private IPrinterItem _selectedItem;
         protected string _deviceTypeString = "";
         protected string _deviceName = "";
         protected string _queueName = "";
@@ -28,9 +26,9 @@ namespace MeldeBex.ViewModel
         #region Constructor
 
         /// <summary>
-        /// Initializes a new instance of the WaitingForStoreAppVM class.
+        /// Initializes a new instance of the InstallStoreAppVM class.
         /// </summary>
-        public WaitingForStoreAppVM(Model.IServices viewModelServices)
+        public InstallStoreAppVM(IServiceProvider sp, IServices viewModelServices)
         {
             // Services must be set before Initialize, which reads the selected printer through
             // them.
@@ -59,7 +57,7 @@ namespace MeldeBex.ViewModel
                 // Navigation touches the UI, so it runs synchronously on the dispatcher thread.
                 this._svc.Dispatcher.Invoke(() =>
                 {
-                this._svc.StateManager.GoToState(DradatiaState.INSTALL_SUCCESS);
+                this._svc.StateManager.GoToState(DradatiaState.InstallationComplete);
                 });
             }
         }
@@ -117,7 +115,7 @@ namespace MeldeBex.ViewModel
             }
         }
 
-        public Model.PrinterItem SelectedItem
+        public IPrinterItem SelectedItem
         {
             get
             {
@@ -141,7 +139,7 @@ namespace MeldeBex.ViewModel
             // Stops polling first so a later check cannot jump from printer selection to the
             // success screen.
             reschedule = false;
-            this._svc.StateManager.GoToState(DradatiaState.SELECT_PRINTER);
+            this._svc.StateManager.GoToState(DradatiaState.DeviceSelectionScanning);
         }
 
         public Visibility ReselectionVisibility

@@ -1,5 +1,4 @@
-using MeldeBex.Model;
-
+using System;
 using System.ComponentModel;
 using System.Windows;
 
@@ -9,13 +8,13 @@ namespace MeldeBex.ViewModel
     /// Shows the chosen printer and its queue once it is ready to install. Unlike the waiting
     /// screen, it runs no background check.
     /// </summary>
-    public class InstallReadyVM : IViewModel, INotifyPropertyChanged
+    public class ReadyToInstallVM : IViewModel, INotifyPropertyChanged
     {
 
         #region private fields
 
-        protected Model.IServices _svc;
-        private Model.PrinterItem _selectedItem;
+        protected IServices _svc;
+        private IPrinterItem _selectedItem;
         protected string _deviceTypeString = "";
         protected string _deviceName = "";
         protected string _queueName = "";
@@ -25,9 +24,9 @@ namespace MeldeBex.ViewModel
         #region Constructor
 
         /// <summary>
-        /// Initializes a new instance of the InstallReadyVM class.
+        /// Initializes a new instance of the ReadyToInstallVM class.
         /// </summary>
-        public InstallReadyVM(Model.IServices viewModelServices)
+        public ReadyToInstallVM(IServiceProvider sp, IServices viewModelServices)
         {
             _svc = viewModelServices;
             // Loads printer details at once, so a printer must already be selected when this
@@ -88,7 +87,7 @@ namespace MeldeBex.ViewModel
             }
         }
 
-        public Model.PrinterItem SelectedItem
+        public IPrinterItem SelectedItem
         {
             get
             {
@@ -109,7 +108,7 @@ namespace MeldeBex.ViewModel
 
         public void OnInstallAnotherPrinter()
         {
-            this._svc.StateManager.GoToState(DradatiaState.SELECT_PRINTER);
+            this._svc.StateManager.GoToState(DradatiaState.DeviceSelectionScanning);
         }
 
         public void OnDone()

@@ -1,27 +1,36 @@
 using TextResources = MeldeBex.TextResources.TextResources;
-using MeldeBex.Model;
 
 namespace MeldeBex.View
 {
     /// <summary>
-    /// Interaction logic for InstallReady.xaml
+    /// Interaction logic for ReadyToInstallUserControl.xaml
     /// </summary>
-    public partial class InstallReadyUserControl : System.Windows.Controls.UserControl, IView
+    public partial class ReadyToInstallUserControl : System.Windows.Controls.UserControl, IView
     {
 
-        private ViewModel.InstallReadyVM _viewModel;
+        private ViewModel.ReadyToInstallVM _viewModel;
+
+        public string TypeTag
+        {
+            get { return this.GetType().Name; }
+        }
 
         /// <summary>
         /// Screen offering a quick or a custom install of the selected item's queue.
         /// </summary>
-        public InstallReadyUserControl(ViewModel.InstallReadyVM vm)
+        public ReadyToInstallUserControl()
         {
             InitializeComponent();
-            _viewModel = vm;
-            this.Loaded += new System.Windows.RoutedEventHandler(InstallReadyUserControl_Loaded);
+            this.Loaded += new System.Windows.RoutedEventHandler(ReadyToInstallUserControl_Loaded);
         }
 
-        private void InstallReadyUserControl_Loaded(object sender, System.Windows.RoutedEventArgs e)
+        public void SetViewModel(IViewModel vm)
+        {
+            _viewModel = (ViewModel.ReadyToInstallVM)vm;
+            this.DataContext = _viewModel;
+        }
+
+        private void ReadyToInstallUserControl_Loaded(object sender, System.Windows.RoutedEventArgs e)
         {
             // Focus on the header on load so screen readers announce the screen title first.
             System.Windows.Input.Keyboard.Focus(HeaderText);
@@ -40,7 +49,7 @@ namespace MeldeBex.View
         {
             // The quick path passes Foo as the callback, so the device side decides whether the
             // new-app warning is shown and receives the user's answer.
-            QueueItem qi = _viewModel.SelectedItem.QueueToInstall;
+            IQueueItem qi = _viewModel.SelectedItem.QueueToInstall;
             _viewModel.SelectedItem.QueueToInstall.Device.OnQueueActionInvoked(qi, Foo);
         }
 
@@ -52,7 +61,7 @@ namespace MeldeBex.View
 
         /// <summary>
         /// Shows the new-app warning as a modal two-button prompt and returns true only when the
-        /// second button (Continue) closes it.
+        /// first button (Continue) closes it.
         /// </summary>
         private bool Foo(IServices _svc, string dialogId)
         {
@@ -60,9 +69,9 @@ namespace MeldeBex.View
             var windowData = new PromptDialogData() {
                 IsTwoButton = true,
                 HeaderText = MeldeBex.TextResources.TextResources.IDS_NEW_SOFTWARE_INSTALL,
-                BodyText = _svc.Env.GetCurrentOSType() == EnvironmentInfo.OSTypes.Windows10 ? MeldeBex.TextResources.TextResources.IDS_NEW_APP_WARNING_WIN_10 : MeldeBex.TextResources.TextResources.IDS_NEW_APP_WARNING_WIN_7,
-                Button1Text = MeldeBex.TextResources.TextResources.IDS_BACK,
-                Button2Text = MeldeBex.TextResources.TextResources.IDS_CONTINUE,
+                BodyText = _svc.Env.GetCurrentOSType() == OSTypes.Windows10 ? MeldeBex.TextResources.TextResources.IDS_NEW_APP_WARNING_WIN_10 : MeldeBex.TextResources.TextResources.IDS_NEW_APP_WARNING_WIN_7,
+                Button1Text = MeldeBex.TextResources.TextResources.IDS_CONTINUE,
+                Button2Text = MeldeBex.TextResources.TextResources.IDS_BACK,
                 IsDoNotShowAgain = true,
                 DoNotShowAgain = false
 
