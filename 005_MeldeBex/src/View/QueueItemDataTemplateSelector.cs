@@ -31,7 +31,7 @@ namespace MeldeBex.View
 
         /// <summary>
         /// Picks one of four row templates from the item's status. New, recommended, incomplete and
-        /// ready queues share the new-queue row. Just and previously installed share the installed row.
+        /// new-or-update queues share the new-queue row. Just and previously installed share the installed row.
         /// </summary>
         public override DataTemplate SelectTemplate(object item, DependencyObject container)
         {
@@ -44,7 +44,7 @@ namespace MeldeBex.View
                     case QueueItemStatus.NEW_QUEUE:
                     case QueueItemStatus.NEW_SOFTWARE_RECOMMENDED:
                     case QueueItemStatus.MISSING_COMPONENTS:
-                    case QueueItemStatus.READY_TO_INSTALL:
+                    case QueueItemStatus.NEW_OR_UPDATE_AVAILABLE:
                         return NewQueueListItemTemplate;
                     case QueueItemStatus.JUST_INSTALLED:
                     case QueueItemStatus.PREVIOUSLY_INSTALLED:
