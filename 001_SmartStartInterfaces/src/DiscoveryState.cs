@@ -9,7 +9,8 @@ namespace SmartStartInterfaces
         ACTIVE,
         INACTIVE,
         COMPLETING,
-        COMPLETE
+        COMPLETE,
+        NoPrintersFound
     }
 
 }

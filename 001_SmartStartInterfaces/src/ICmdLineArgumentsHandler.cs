@@ -19,5 +19,15 @@ namespace SmartStartInterfaces
         bool Prompt { get; set; }
 
         string TestConfiguration { get; }
+
+        /// <summary>
+        /// -autoaccept: the licence is taken as accepted.
+        /// </summary>
+        bool AutoAccept { get; }
+
+        /// <summary>
+        /// -offlineinstall: go on with the offline printer chosen before the elevated relaunch.
+        /// </summary>
+        bool OfflineInstall { get; }
     }
 }

@@ -49,5 +49,13 @@ namespace SmartStartInterfaces
         /// Starts a search for the printer given on the command line.
         /// </summary>
         bool SearchForSpecificDevice();
+        /// <summary>
+        /// Re-reads the installed drivers and queues of the listed printers after an installation.
+        /// </summary>
+        void RefreshDiscoveredPrinterDriverState();
+        /// <summary>
+        /// Reports the accepted licence to telemetry.
+        /// </summary>
+        void TrackUserEulaAction();
     }
 }

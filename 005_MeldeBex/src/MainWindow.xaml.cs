@@ -69,7 +69,7 @@ namespace MeldeBex
             MapColors();
             // Starting in Discovering makes the first switch to NoPrintersFound count as the first
             // one.
-            _currentDiscoveryState = DiscoveryState.Discovering;
+            _currentDiscoveryState = DiscoveryState.ACTIVE;
         }      
    
 
@@ -270,7 +270,7 @@ namespace MeldeBex
         /// <returns></returns>
         private bool IsSupportedOperatingSystem()
         {
-            return App.OSType != SupportedOsType.Unsupported;
+            return App.OSType != OSTypes.Unsupported;
         }
        
         private void OnMouseLeftButtonUp(object sender, System.Windows.Input.MouseButtonEventArgs e)
@@ -328,7 +328,7 @@ namespace MeldeBex
         { get; set; } = false;
         public void UpdateDiscoveryState(bool check)
         {
-            DiscoveryState newState = DiscoveryState.Complete;
+            DiscoveryState newState = DiscoveryState.COMPLETE;
 
             // A false check marks the timeout and leaves newState at Complete, even if discovery
             // is still active.
@@ -341,22 +341,21 @@ namespace MeldeBex
             {
                 if (_svcs.Discovery.IsActive || _svcs.Queue.QueueDiscoveryInProgress)
                 {
-                    newState = DiscoveryState.Discovering;
+                    newState = DiscoveryState.ACTIVE;
                 }
             }
 
             var activityIndicatorVisibility = Visibility.Visible;
             var printerNotFoundRowVisibility = Visibility.Collapsed;
 
-            if (newState != DiscoveryState.Discovering)
+            if (newState != DiscoveryState.ACTIVE)
             {
                 activityIndicatorVisibility = Visibility.Collapsed;
             }
 
             switch (_svcs.StateManager.GetRequestedState())
             {
-                case DradatiaState.SelectLandingPage:
-                case DradatiaState.SelectOrConnect:
+                case DradatiaState.DeviceSelectionScanning:
                     //scenarios covered:
                     //1) normal startup with cups pritner state
 
@@ -365,7 +364,7 @@ namespace MeldeBex
                         // _currentDiscoveryState is only written inside the queued dispatcher
                         // delegate, so this reads the last state the UI applied, not any update
                         // still queued.
-                        if (_currentDiscoveryState == DiscoveryState.Discovering)
+                        if (_currentDiscoveryState == DiscoveryState.ACTIVE)
                         {
                             printerNotFoundRowVisibility = Visibility.Visible;
                         }
@@ -376,7 +375,7 @@ namespace MeldeBex
                             return;
                         }
                     }
-                    else if (newState == DiscoveryState.Complete)
+                    else if (newState == DiscoveryState.COMPLETE)
                     {//Can't tell from the state if cups are on. Quiestion for the discovery object
                         printerNotFoundRowVisibility = Visibility.Visible;
                     }
@@ -420,7 +419,7 @@ namespace MeldeBex
                             // Storing Complete rather than NoPrintersFound means a later
                             // NoPrintersFound update takes the early return, so the not-found row
                             // and its animation appear only once.
-                            if (_currentDiscoveryState == DiscoveryState.Discovering && newState == DiscoveryState.NoPrintersFound)
+                            if (_currentDiscoveryState == DiscoveryState.ACTIVE && newState == DiscoveryState.NoPrintersFound)
                             {//transition between 1-2 
                                 PrinterNotFoundGrid.Visibility = printerNotFoundRowVisibility;
                                 Storyboard sb = this.Resources["DiscoveryCompleteAnimation"] as Storyboard;
@@ -428,7 +427,7 @@ namespace MeldeBex
                                 {
                                     sb.Begin();
                                 }
-                                newState = DiscoveryState.Complete;
+                                newState = DiscoveryState.COMPLETE;
                             }
                             else
                             {

@@ -24,8 +24,8 @@ public class ViewUtility
 
         switch (osType)
         {
-            case OSTypes.Windows_10:
-            case OSTypes.Windows_11:
+            case OSTypes.Windows10:
+            case OSTypes.Windows11:
 
                 return new SolidColorBrush(SystemParameters.WindowGlassColor);
             default:

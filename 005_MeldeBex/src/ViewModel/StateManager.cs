@@ -105,7 +105,7 @@ namespace MeldeBex.ViewModel
         {
             log.LogEvent($"Mode argument specified: -mode={_svc.CmdArgs.Mode} -target={_svc.CmdArgs.TargetDeviceIP}");
             targetReturnState = returnState;
-            if (_svc.CmdArgs.Mode == DRADATIAMode.Default)
+            if (_svc.CmdArgs.Mode == DRADATIAMode.NORMAL)
             {
                 GoToState(returnState);
                 return;
@@ -167,7 +167,7 @@ namespace MeldeBex.ViewModel
                     // screens act as an ordinary scan.
                     if (unavailable.HeaderText == TextResources.TextResources.IDS_UNSUPPORTED_PRINTER)
                     {
-                        _svc.CmdArgs.Mode = DRADATIAMode.Default;
+                        _svc.CmdArgs.Mode = DRADATIAMode.NORMAL;
                         _svc.Discovery.Reset();
                         _svc.EnsureDispatch(new Action(() =>
                         {
@@ -187,6 +187,8 @@ namespace MeldeBex.ViewModel
 
             int updateCount = 0;
             int queuesInstalledNeedingUpdate = 0;
+            var canonical = _svc.Network.Canonical(target.IpAddress);
+            Func<IQueueInfo, bool> isTargetQueue = queueInfo => _svc.Network.Canonical(queueInfo.PrinterItem.IpAddress) == canonical || ((target.ModelName == queueInfo.PrinterItem.ModelName && target.SerialNumber == queueInfo.PrinterItem.SerialNumber));
             // Installed queues are checked again while queue discovery is still running, because
             // queues found late can change the result. The counters are cleared on each pass so
             // only the last pass counts.
@@ -196,29 +198,28 @@ namespace MeldeBex.ViewModel
                 updateCount = 0;
                 queuesInstalledNeedingUpdate = 0;
                 var currentlyInstalledQueues = _svc.Queue.GetCurrentlyInstalledPrintQueues();
-                var canonical = _svc.Network.Canonical(target.IpAddress);
                 foreach (IQueueInfo queueInfo in currentlyInstalledQueues)
                 {
                     // A queue belongs to the target if its canonical address matches, or if both
                     // model name and serial number match, so a printer whose address changed is
                     // still recognised.
-                    if (_svc.Network.Canonical(queueInfo.PrinterItem.IpAddress) == canonical || ((target.ModelName == queueInfo.PrinterItem.ModelName && target.SerialNumber == queueInfo.PrinterItem.SerialNumber)))
+                    if (isTargetQueue(queueInfo))
                     {
                         var updateStatus = _svc.Installation.IsDriverUpToDate(queueInfo.PrinterItem, queueInfo);
-                        if (updateStatus != UpToDateStatus.Ok)
+                        if (updateStatus != UpToDateStatus.UPTODATE)
                         {
                             DeviceSelectionVM.IsFirstTime = false;
 
-                            if (updateStatus == UpToDateStatus.Update)
+                            if (updateStatus == UpToDateStatus.OUTOFDATE)
                             {
                                 var platformVersion = _svc.Installation.GetPlatformVersionFromDriverName(queueInfo.DriverName);
                                 // For this platform an available update counts only when the
                                 // desktop component is Ready; otherwise the queue is treated as
                                 // Outdated.
-                                if (platformVersion == PlatformVersion.Xpsdrv_Obrefen)
+                                if (platformVersion == PlatformVersion.V4)
                                 {
                                     var desk = _svc.Status.GetComponentStatus(_svc.Manifest.GetDesktopVersion());
-                                    if (desk != ComponentStatus.Ready)
+                                    if (desk != ComponentStatus.INSTALLED)
                                         updateStatus = UpToDateStatus.Outdated;
                                     else
                                         updateCount++;
@@ -275,7 +276,7 @@ namespace MeldeBex.ViewModel
                 }
 
                 //Update driver and/or queues if user does not already have installed
-                var targetQueueInfo= _svc.Queue.GetCurrentlyInstalledPrintQueues().Where(info=>info.PrinterItem.IpAddress==target.IpAddress).FirstOrDefault();
+                var targetQueueInfo= _svc.Queue.GetCurrentlyInstalledPrintQueues().Where(isTargetQueue).FirstOrDefault();
                 var q = targetQueueInfo.PrinterItem.AllQueues.Where(i => i.Name == targetQueueInfo.QueueName).FirstOrDefault();
                 printers.AddSelectedPrinter(targetQueueInfo.PrinterItem, q);
                 _svc.EnsureDispatch(new Action(() =>
@@ -412,7 +413,11 @@ namespace MeldeBex.ViewModel
                     break;
             }
             _svc.GetContentContainer().UpdateDiscoveryState();
+            bool cached = !resetInstance && _viewModelMappings.ContainsKey(state);
             var newStateMapping = GetViewModelMapping(state, resetInstance);
+            // Several states share one view, so a cached pair puts its own view model back.
+            if (cached)
+                newStateMapping.Item2.SetViewModel(newStateMapping.Item1);
 
             _state = state;
             
@@ -500,7 +505,7 @@ namespace MeldeBex.ViewModel
                         if (_svc.CmdArgs.Mode != DRADATIAMode.QuickSetup)
                         {
                             // maintain selected mode
-                            _svc.CmdArgs.Mode = DRADATIAMode.Default;
+                            _svc.CmdArgs.Mode = DRADATIAMode.NORMAL;
                         }
 
                         var vm = new InstallationCompleteVM(_svc);
@@ -599,14 +604,14 @@ namespace MeldeBex.ViewModel
                 case DradatiaState.AlreadyInstalled:
                 case DradatiaState.DriverUpdate:
                     {
-                        var updateType = UpdateType.NotSet;
+                        var updateType = UpdateType.NONE;
                         if (state == DradatiaState.AlreadyInstalled)
                         {
-                            updateType = UpdateType.NewQueue;
+                            updateType = UpdateType.INSTALL;
                         }
                         else
                         {
-                            updateType = UpdateType.NewDriver;
+                            updateType = UpdateType.UPDATE;
                         }
 
                         var vm = new BeforeReadyVM (_svc, updateType);
@@ -646,7 +651,7 @@ namespace MeldeBex.ViewModel
                         if (_svc.CmdArgs.Mode != DRADATIAMode.QuickSetup)
                         {
                             // maintain selected mode
-                            _svc.CmdArgs.Mode = DRADATIAMode.Default;
+                            _svc.CmdArgs.Mode = DRADATIAMode.NORMAL;
                         }
                         view.SetViewModel(vm);
                         result = new Tuple<IViewModel, IView>(vm, view);
@@ -707,7 +712,25 @@ namespace MeldeBex.ViewModel
                 case DradatiaState.NGPInstallSolution:
                     {
                         var vm = new InstallStoreAppVM(serviceProvider, _svc);
-                        var view = GetView("StatusUserControl"); 
+                        var view = GetView("WaitingForStoreApp");
+                        view.SetViewModel(vm);
+                        result = new Tuple<IViewModel, IView>(vm, view);
+                        _viewModelMappings.Add(state, result);
+                        break;
+                    }
+
+                case DradatiaState.DriverSelection:
+                case DradatiaState.DriverSelectionPdl:
+                case DradatiaState.DriverSelectionScan:
+                    {
+                        DriverAttributeSelectorBaseVM vm;
+                        if (state == DradatiaState.DriverSelection)
+                            vm = new TypeSelectorVM(_svc);
+                        else if (state == DradatiaState.DriverSelectionPdl)
+                            vm = new PdlSelectorVM(_svc);
+                        else
+                            vm = new ScanSelectorVM(_svc);
+                        var view = GetView("DriverSelectionWizardUserControl");
                         view.SetViewModel(vm);
                         result = new Tuple<IViewModel, IView>(vm, view);
                         _viewModelMappings.Add(state, result);

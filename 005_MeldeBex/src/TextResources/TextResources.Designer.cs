@@ -1,0 +1,130 @@
+// The strongly typed access to TextResources.resx, one property a string; keep it in step with the .resx.
+using System.Globalization;
+using System.Resources;
+
+namespace MeldeBex.TextResources
+{
+    public class TextResources
+    {
+        private static ResourceManager resourceMan;
+
+        public static ResourceManager ResourceManager => resourceMan ?? (resourceMan = new ResourceManager("MeldeBex.TextResources.TextResources", typeof(TextResources).Assembly));
+
+        public static CultureInfo Culture { get; set; }
+
+        public static string IDS_ADD_QUEUE => ResourceManager.GetString("IDS_ADD_QUEUE", Culture);
+        public static string IDS_ADVANCED_INSTALL => ResourceManager.GetString("IDS_ADVANCED_INSTALL", Culture);
+        public static string IDS_ALREADY_INSTALLED => ResourceManager.GetString("IDS_ALREADY_INSTALLED", Culture);
+        public static string IDS_APP_AUTO_INSTALL_MSG => ResourceManager.GetString("IDS_APP_AUTO_INSTALL_MSG", Culture);
+        public static string IDS_APP_NOT_INSTALLED_MORE_INFO => ResourceManager.GetString("IDS_APP_NOT_INSTALLED_MORE_INFO", Culture);
+        public static string IDS_APP_NOT_SUPPORTED_MSG => ResourceManager.GetString("IDS_APP_NOT_SUPPORTED_MSG", Culture);
+        public static string IDS_BACK => ResourceManager.GetString("IDS_BACK", Culture);
+        public static string IDS_CANCEL => ResourceManager.GetString("IDS_CANCEL", Culture);
+        public static string IDS_CLOSE => ResourceManager.GetString("IDS_CLOSE", Culture);
+        public static string IDS_COMPLETED => ResourceManager.GetString("IDS_COMPLETED", Culture);
+        public static string IDS_CONNECTING => ResourceManager.GetString("IDS_CONNECTING", Culture);
+        public static string IDS_CONTINUE => ResourceManager.GetString("IDS_CONTINUE", Culture);
+        public static string IDS_CONTINUE_WITH_GPD => ResourceManager.GetString("IDS_CONTINUE_WITH_GPD", Culture);
+        public static string IDS_CONTINUE_WITH_PCL_6 => ResourceManager.GetString("IDS_CONTINUE_WITH_PCL_6", Culture);
+        public static string IDS_CONTINUE_WITH_POSTSCRIPT_2 => ResourceManager.GetString("IDS_CONTINUE_WITH_POSTSCRIPT_2", Culture);
+        public static string IDS_CONTINUE_WITH_TYPE_3 => ResourceManager.GetString("IDS_CONTINUE_WITH_TYPE_3", Culture);
+        public static string IDS_CONTINUE_WITH_TYPE_4_B => ResourceManager.GetString("IDS_CONTINUE_WITH_TYPE_4_B", Culture);
+        public static string IDS_DAB_IS_FULL => ResourceManager.GetString("IDS_DAB_IS_FULL", Culture);
+        public static string IDS_DETECTED_WINDOWS_10_FORMAT => ResourceManager.GetString("IDS_DETECTED_WINDOWS_10_FORMAT", Culture);
+        public static string IDS_DETECTED_WINDOWS_7_FORMAT => ResourceManager.GetString("IDS_DETECTED_WINDOWS_7_FORMAT", Culture);
+        public static string IDS_DISPLAY_NAME_ALREADY_EXISTS => ResourceManager.GetString("IDS_DISPLAY_NAME_ALREADY_EXISTS", Culture);
+        public static string IDS_DOWNLOADING_FILES => ResourceManager.GetString("IDS_DOWNLOADING_FILES", Culture);
+        public static string IDS_DO_NOT_INSTALL_SCAN_DRIVERS => ResourceManager.GetString("IDS_DO_NOT_INSTALL_SCAN_DRIVERS", Culture);
+        public static string IDS_DRIVER_PDL => ResourceManager.GetString("IDS_DRIVER_PDL", Culture);
+        public static string IDS_ENTER_NETWORK_CREDENTIALS => ResourceManager.GetString("IDS_ENTER_NETWORK_CREDENTIALS", Culture);
+        public static string IDS_ENTER_YOUR_CREDENTIALS => ResourceManager.GetString("IDS_ENTER_YOUR_CREDENTIALS", Culture);
+        public static string IDS_ERROR => ResourceManager.GetString("IDS_ERROR", Culture);
+        public static string IDS_ERROR_32_APP_ON_64_OS => ResourceManager.GetString("IDS_ERROR_32_APP_ON_64_OS", Culture);
+        public static string IDS_ERROR_64_APP_ON_32_OS => ResourceManager.GetString("IDS_ERROR_64_APP_ON_32_OS", Culture);
+        public static string IDS_ERROR_CODE_FORMAT => ResourceManager.GetString("IDS_ERROR_CODE_FORMAT", Culture);
+        public static string IDS_EULA => ResourceManager.GetString("IDS_EULA", Culture);
+        public static string IDS_FAILED => ResourceManager.GetString("IDS_FAILED", Culture);
+        public static string IDS_FAILED_TO_CREATE_PORT => ResourceManager.GetString("IDS_FAILED_TO_CREATE_PORT", Culture);
+        public static string IDS_FAILED_TO_CREATE_QUEUE => ResourceManager.GetString("IDS_FAILED_TO_CREATE_QUEUE", Culture);
+        public static string IDS_FAILED_TO_CREATE_SCANNER => ResourceManager.GetString("IDS_FAILED_TO_CREATE_SCANNER", Culture);
+        public static string IDS_FAILED_TO_INSTALL_PRINT_DRIVER => ResourceManager.GetString("IDS_FAILED_TO_INSTALL_PRINT_DRIVER", Culture);
+        public static string IDS_GETTING_PRINTER_PROFILE => ResourceManager.GetString("IDS_GETTING_PRINTER_PROFILE", Culture);
+        public static string IDS_GETTING_SYSTEM_INFO => ResourceManager.GetString("IDS_GETTING_SYSTEM_INFO", Culture);
+        public static string IDS_GET_APP => ResourceManager.GetString("IDS_GET_APP", Culture);
+        public static string IDS_INSTALL => ResourceManager.GetString("IDS_INSTALL", Culture);
+        public static string IDS_INSTALLED => ResourceManager.GetString("IDS_INSTALLED", Culture);
+        public static string IDS_INSTALLING_PRINTER => ResourceManager.GetString("IDS_INSTALLING_PRINTER", Culture);
+        public static string IDS_INSTALLING_PRINTER_2 => ResourceManager.GetString("IDS_INSTALLING_PRINTER_2", Culture);
+        public static string IDS_INSTALLING_SCANNER => ResourceManager.GetString("IDS_INSTALLING_SCANNER", Culture);
+        public static string IDS_INSTALL_INCOMPLETE => ResourceManager.GetString("IDS_INSTALL_INCOMPLETE", Culture);
+        public static string IDS_INSTALL_SCAN_DRIVER => ResourceManager.GetString("IDS_INSTALL_SCAN_DRIVER", Culture);
+        public static string IDS_INSTALL_SCAN_DRIVERS => ResourceManager.GetString("IDS_INSTALL_SCAN_DRIVERS", Culture);
+        public static string IDS_INSTALL_SW_RECOMMENDED => ResourceManager.GetString("IDS_INSTALL_SW_RECOMMENDED", Culture);
+        public static string IDS_JUST_INSTALLED => ResourceManager.GetString("IDS_JUST_INSTALLED", Culture);
+        public static string IDS_KEEP_OLD_QUEUES => ResourceManager.GetString("IDS_KEEP_OLD_QUEUES", Culture);
+        public static string IDS_MISSING_COMPONENTS => ResourceManager.GetString("IDS_MISSING_COMPONENTS", Culture);
+        public static string IDS_MISSING_SCAN_DRIVER => ResourceManager.GetString("IDS_MISSING_SCAN_DRIVER", Culture);
+        public static string IDS_MORE_INFORMATION => ResourceManager.GetString("IDS_MORE_INFORMATION", Culture);
+        public static string IDS_MORE_OPTIONS => ResourceManager.GetString("IDS_MORE_OPTIONS", Culture);
+        public static string IDS_NEW_APP_WARNING_WIN_10 => ResourceManager.GetString("IDS_NEW_APP_WARNING_WIN_10", Culture);
+        public static string IDS_NEW_APP_WARNING_WIN_7 => ResourceManager.GetString("IDS_NEW_APP_WARNING_WIN_7", Culture);
+        public static string IDS_NEW_SOFTWARE_INSTALL => ResourceManager.GetString("IDS_NEW_SOFTWARE_INSTALL", Culture);
+        public static string IDS_NEW_SOFTWARE_RECOMMENDED => ResourceManager.GetString("IDS_NEW_SOFTWARE_RECOMMENDED", Culture);
+        public static string IDS_NEW_VERSION_AVAILABLE => ResourceManager.GetString("IDS_NEW_VERSION_AVAILABLE", Culture);
+        public static string IDS_NOT_CREATED => ResourceManager.GetString("IDS_NOT_CREATED", Culture);
+        public static string IDS_NOT_INSTALLED => ResourceManager.GetString("IDS_NOT_INSTALLED", Culture);
+        public static string IDS_NOT_SETUP => ResourceManager.GetString("IDS_NOT_SETUP", Culture);
+        public static string IDS_NO_PRODUCT_SPECIFIC_DRIVER => ResourceManager.GetString("IDS_NO_PRODUCT_SPECIFIC_DRIVER", Culture);
+        public static string IDS_OBREFEN_PRINTER_INSTALLER => ResourceManager.GetString("IDS_OBREFEN_PRINTER_INSTALLER", Culture);
+        public static string IDS_OBREFEN_PRINT_EXPERIENCE_APPLICATION => ResourceManager.GetString("IDS_OBREFEN_PRINT_EXPERIENCE_APPLICATION", Culture);
+        public static string IDS_OPERATING_SYSTEM => ResourceManager.GetString("IDS_OPERATING_SYSTEM", Culture);
+        public static string IDS_PDL_PAGE_DESCRIPTION_LANGUAGE => ResourceManager.GetString("IDS_PDL_PAGE_DESCRIPTION_LANGUAGE", Culture);
+        public static string IDS_PREVIOUSLY_INSTALLED => ResourceManager.GetString("IDS_PREVIOUSLY_INSTALLED", Culture);
+        public static string IDS_PRINTER_ALREADY_INSTALLED => ResourceManager.GetString("IDS_PRINTER_ALREADY_INSTALLED", Culture);
+        public static string IDS_PRINTER_NOT_FOUND => ResourceManager.GetString("IDS_PRINTER_NOT_FOUND", Culture);
+        public static string IDS_PRINT_SYSTEM => ResourceManager.GetString("IDS_PRINT_SYSTEM", Culture);
+        public static string IDS_PRINT_TEST_PAGE => ResourceManager.GetString("IDS_PRINT_TEST_PAGE", Culture);
+        public static string IDS_QUICK_INSTALL => ResourceManager.GetString("IDS_QUICK_INSTALL", Culture);
+        public static string IDS_READY_TO_INSTALL => ResourceManager.GetString("IDS_READY_TO_INSTALL", Culture);
+        public static string IDS_READY_TO_UPDATE => ResourceManager.GetString("IDS_READY_TO_UPDATE", Culture);
+        public static string IDS_REBOOT_IS_REQUIRED_TO => ResourceManager.GetString("IDS_REBOOT_IS_REQUIRED_TO", Culture);
+        public static string IDS_REBOOT_REQUIRED => ResourceManager.GetString("IDS_REBOOT_REQUIRED", Culture);
+        public static string IDS_RECOMMENDED_UPDATE_AVAILABLE => ResourceManager.GetString("IDS_RECOMMENDED_UPDATE_AVAILABLE", Culture);
+        public static string IDS_RECOMMEND_PCL6_TEXT => ResourceManager.GetString("IDS_RECOMMEND_PCL6_TEXT", Culture);
+        public static string IDS_RECOMMEND_PCL_BODY => ResourceManager.GetString("IDS_RECOMMEND_PCL_BODY", Culture);
+        public static string IDS_RECOMMEND_PS_BODY => ResourceManager.GetString("IDS_RECOMMEND_PS_BODY", Culture);
+        public static string IDS_RECOMMEND_SCAN_BODY => ResourceManager.GetString("IDS_RECOMMEND_SCAN_BODY", Culture);
+        public static string IDS_REGISTER_THIS_DEVICE => ResourceManager.GetString("IDS_REGISTER_THIS_DEVICE", Culture);
+        public static string IDS_RETRY => ResourceManager.GetString("IDS_RETRY", Culture);
+        public static string IDS_RUNNING_ANOTHER_INSTALLER => ResourceManager.GetString("IDS_RUNNING_ANOTHER_INSTALLER", Culture);
+        public static string IDS_SCAN_SOFTWARE => ResourceManager.GetString("IDS_SCAN_SOFTWARE", Culture);
+        public static string IDS_SELECT_THIS_MODEL => ResourceManager.GetString("IDS_SELECT_THIS_MODEL", Culture);
+        public static string IDS_SETUP_PUSH_SCANNING => ResourceManager.GetString("IDS_SETUP_PUSH_SCANNING", Culture);
+        public static string IDS_SETUP_SCAN_TO => ResourceManager.GetString("IDS_SETUP_SCAN_TO", Culture);
+        public static string IDS_SWITCH_TO_PCL5 => ResourceManager.GetString("IDS_SWITCH_TO_PCL5", Culture);
+        public static string IDS_SWITCH_TO_PCL_6 => ResourceManager.GetString("IDS_SWITCH_TO_PCL_6", Culture);
+        public static string IDS_SWITCH_TO_PS => ResourceManager.GetString("IDS_SWITCH_TO_PS", Culture);
+        public static string IDS_SWITCH_TO_TYPE_3_2 => ResourceManager.GetString("IDS_SWITCH_TO_TYPE_3_2", Culture);
+        public static string IDS_SWITCH_TO_TYPE_4_2 => ResourceManager.GetString("IDS_SWITCH_TO_TYPE_4_2", Culture);
+        public static string IDS_TEST_PAGE_SENT => ResourceManager.GetString("IDS_TEST_PAGE_SENT", Culture);
+        public static string IDS_THIS_PRINTER_ALREADY_INSTALLED => ResourceManager.GetString("IDS_THIS_PRINTER_ALREADY_INSTALLED", Culture);
+        public static string IDS_TO_SETUP_PUSH_SCANNING => ResourceManager.GetString("IDS_TO_SETUP_PUSH_SCANNING", Culture);
+        public static string IDS_TWWI_SCAN_DRIVERS => ResourceManager.GetString("IDS_TWWI_SCAN_DRIVERS", Culture);
+        public static string IDS_UNABLE_TO_RUN => ResourceManager.GetString("IDS_UNABLE_TO_RUN", Culture);
+        public static string IDS_UNABLE_TO_VALIDATE => ResourceManager.GetString("IDS_UNABLE_TO_VALIDATE", Culture);
+        public static string IDS_UNEXPECTED_FAILUR => ResourceManager.GetString("IDS_UNEXPECTED_FAILUR", Culture);
+        public static string IDS_UNSUPPORTED_OS_TITLE => ResourceManager.GetString("IDS_UNSUPPORTED_OS_TITLE", Culture);
+        public static string IDS_UNSUPPORTED_PRINTER => ResourceManager.GetString("IDS_UNSUPPORTED_PRINTER", Culture);
+        public static string IDS_UPDATE => ResourceManager.GetString("IDS_UPDATE", Culture);
+        public static string IDS_UPDATES_AVAILABLE => ResourceManager.GetString("IDS_UPDATES_AVAILABLE", Culture);
+        public static string IDS_UPDATE_EXISTING => ResourceManager.GetString("IDS_UPDATE_EXISTING", Culture);
+        public static string IDS_UPDATE_INCOMPLETE => ResourceManager.GetString("IDS_UPDATE_INCOMPLETE", Culture);
+        public static string IDS_UPDATE_TO_THE_LATEST => ResourceManager.GetString("IDS_UPDATE_TO_THE_LATEST", Culture);
+        public static string IDS_WE_RECOMMEND_INSTALLING_NEW => ResourceManager.GetString("IDS_WE_RECOMMEND_INSTALLING_NEW", Culture);
+        public static string IDS_WIN10_AND_PS_PASSTHROUGH_FORMAT => ResourceManager.GetString("IDS_WIN10_AND_PS_PASSTHROUGH_FORMAT", Culture);
+        public static string IDS_WINDOWS_10 => ResourceManager.GetString("IDS_WINDOWS_10", Culture);
+        public static string IDS_WINDOWS_7 => ResourceManager.GetString("IDS_WINDOWS_7", Culture);
+        public static string IDS_WINDOWS_8 => ResourceManager.GetString("IDS_WINDOWS_8", Culture);
+        public static string IDS_WINDOWS_8_DOT_1 => ResourceManager.GetString("IDS_WINDOWS_8_DOT_1", Culture);
+    }
+}
