@@ -24,11 +24,11 @@ namespace MeldeBex.Model
         public string InstallationID { get => _telemetry.InstallationID; set => _telemetry.InstallationID = value; }
         public string OperatorId { get => _telemetry.OperatorId; set => _telemetry.OperatorId = value; }
         public string InstrumentationKey => _telemetry.InstrumentationKey;
-        public XElement Context { get => _telemetry.Context; set => _telemetry.Context = value; }
+        public XElement Context { get => _telemetry?.Context; set { if (_telemetry != null) _telemetry.Context = value; } }
 
         /// <summary>
         /// Every failure during setup is only logged, so _telemetry can stay null; the other
-        /// members guard for that, but the property accessors do not.
+        /// members and Context guard for that, but the other property accessors do not.
         /// </summary>
         public TelemetrySvc(IServiceProvider sp, string productName = "DRADATIA")
         {

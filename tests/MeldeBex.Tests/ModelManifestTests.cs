@@ -1,0 +1,50 @@
+using System;
+using System.Xml.Linq;
+using SmartStartInterfaces;
+using Xunit;
+
+namespace MeldeBex.Tests
+{
+    public class ModelManifestTests
+    {
+        [Fact]
+        public void SampleManifestLoadsThroughTheManifestSettingAndFindsTheModel()
+        {
+            var svc = ModelServices.Create(loadManifest: false).Svc;
+            Environment.SetEnvironmentVariable("DRADATIA_MANIFEST", new Uri(ModelServices.SampleManifest).AbsoluteUri);
+            IManifestResult result;
+            try
+            {
+                result = svc.Manifest.InitializePrinterDefinitions(svc.Network);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("DRADATIA_MANIFEST", null);
+            }
+            Assert.Equal(ManifestSuccess.Success, result.Result);
+            Assert.Equal(">Sample manifest", result.DebugText);
+
+            var model = svc.Manifest.GetPrinterDefinitionForModel("1.3.6.1.4.1.253.8.62.1.1.7", null);
+            Assert.Equal("Obrefen X100", svc.Manifest.GetNameFromModelDefinition(model));
+            Assert.Null(svc.Manifest.GetPrinterDefinitionForModel("1.3.6.1.4.1.253.8.62.2", null));
+            Assert.Same(model, svc.Manifest.GetPrinterDefinitionForModel(null, "Obrefen X100"));
+            Assert.Same(model, svc.Manifest.GetModelDefinitionByUsbPnpId("OBREFENX100C1D2"));
+
+            string arch = Environment.Is64BitOperatingSystem ? "x64" : "x86";
+            var drivers = model.Element("Drivers");
+            Assert.Equal($"http://127.0.0.1:8080/v4/X100_V4_PCL6_{arch}.zip", svc.Manifest.GetDriverUrl(drivers.Element("V4")));
+            Assert.Equal($"http://127.0.0.1:8080/v3/X100_V3_PCL6_{arch}.zip", svc.Manifest.GetDriverUrl(drivers.Element("V3")));
+        }
+
+        [Theory]
+        [InlineData("99.0.0.0", ManifestSuccess.NewSoftwareAvailable)]
+        [InlineData("1.0.0.0", ManifestSuccess.OlderSoftwareAvailable)]
+        public void ManifestVersionIsComparedWithTheProgramsVersion(string manifestVersion, ManifestSuccess expected)
+        {
+            var svc = ModelServices.Create(loadManifest: false).Svc;
+            var xml = XDocument.Load(ModelServices.SampleManifest);
+            xml.Root.Element("CurrentSmartStartVersion").Value = manifestVersion;
+            Assert.Equal(expected, svc.Manifest.InitializeFromXml(xml).Result);
+        }
+    }
+}

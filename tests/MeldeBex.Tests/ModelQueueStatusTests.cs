@@ -1,0 +1,45 @@
+using System.Linq;
+using MeldeBex.Model;
+using Xunit;
+
+namespace MeldeBex.Tests
+{
+    /// <summary>Rating a queue asks 127.0.0.1:161 for the device, so these join the SNMP collection.</summary>
+    [Collection("Snmp port 161")]
+    public class ModelQueueStatusTests
+    {
+        private static void AddInstalledQueue(ModelServices s, PrinterItem printer, string queue, string port, string driver, uint version)
+        {
+            s.Svc.Installation.AddNewPrinterDriver(driver, version);
+            s.Svc.Queue.AddNewlyInstalledPrintQueue(new QueueSvc.QueueInfo { QueueName = queue, QueuePortName = port, DriverName = driver, PrinterItem = printer }, printer.IpAddress);
+        }
+
+        [Fact]
+        public void NewQueueNamesAvoidTheInstalledOnes()
+        {
+            var s = ModelServices.Create(standInDiscovery: true);
+            AddInstalledQueue(s, s.X100(), "Office PCL6", "IP_127.0.0.1", "Obrefen X100 PCL6", 3);
+
+            Assert.Equal("Office PCL6-2", s.Svc.Queue.CreateUniqueQueueName("Office", "Obrefen X100", PDL.PCL6));
+            Assert.Equal("Obrefen X100 PS", s.Svc.Queue.CreateUniqueQueueName("", "Obrefen X100", PDL.PS));
+        }
+
+        [Fact]
+        public void StatusRatesThePrintersInstalledQueuesAgainstTheChosenDriver()
+        {
+            var s = ModelServices.Create(standInDiscovery: true);
+            var printer = s.X100();
+            AddInstalledQueue(s, printer, "X100 V3", "IP_127.0.0.1", "Obrefen X100 PCL6", 3);
+            AddInstalledQueue(s, printer, "X100 V4", "IP_127.0.0.1_1", "Obrefen X100 V4 PCL6", 4);
+
+            s.Svc.Status.AssociateQueues(printer, printer.PrinterModelInfoFromManifest);
+
+            Assert.Equal("Obrefen X100 V4 PCL6", printer.DriverToInstall.Name);
+            // No driver package is installed here: the V4 queue needs an update, the V3 one is a choice.
+            Assert.Equal(new[] { "X100 V4:UPDATES_AVAILABLE", "X100 V3:NEW_OR_UPDATE_AVAILABLE" },
+                printer.AllQueues.Select(q => q.Name + ":" + q.Status).ToArray());
+            s.Svc.Status.CountQueues(printer, out int update, out int replace, out int choice, out int installed, out bool recommended, out bool component);
+            Assert.Equal((1, 1, 0), (update, choice, installed));
+        }
+    }
+}
