@@ -35,10 +35,13 @@ namespace MeldeBex.ViewModel
                     });
                     _svc.Queue.Initialize();
                     _svc.Discovery.Reset();
+                    // Reset stops and clears discovery; it is started again for the new list.
+                    _svc.StartDiscovery();
                 }
                 else if (_svc.Discovery.WasDiscoveryStarted == false)
                 {
                     _svc.Discovery.Reset();
+                    _svc.StartDiscovery();
                 }
                 _svc.GetContentContainer().UpdateDiscoveryState();
             });
