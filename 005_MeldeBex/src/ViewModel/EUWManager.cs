@@ -229,7 +229,8 @@ namespace MeldeBex.ViewModel
             }
             else
             {
-                Dispatcher.Invoke(a);
+                // The Delegate overload is also the one Mono's WindowsBase has.
+                Dispatcher.Invoke((Delegate)a);
             }
         }
 
