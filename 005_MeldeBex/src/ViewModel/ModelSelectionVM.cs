@@ -32,11 +32,13 @@ namespace MeldeBex.ViewModel
 
         /// <summary>
         /// Registers the model as an offline printer before moving to driver selection, which reads
-        /// the selected printer.
+        /// the selected printer and its installation item.
         /// </summary>
         public void SelectPrinter(IPrinterModel model)
         {
             _svc.Printers.AddOfflinePrinter(model);
+            // Driver selection writes its choices into the installation item of this printer.
+            _svc.StateManager.InstallationItem = _svc.Installation.InitializeInstallationItem(_svc.Printers.GetSelectedPrinter());
             _svc.StateManager.GoToState(DradatiaState.DriverSelection, true, true);
         }
     }
