@@ -20,6 +20,7 @@ namespace MeldeBex.ViewModel
         protected string _deviceName = "";
         protected string _queueName = "";
         private bool reschedule = true;
+        private Thread _poller;
 
         #endregion private fields
 
@@ -34,16 +35,27 @@ namespace MeldeBex.ViewModel
             // them.
             _svc = viewModelServices;
             this.Initialize();
-            // Details are loaded before this thread starts. The first check runs at once, and
-            // later ones follow each 5000 ms sleep. The loop ends only once reschedule is false.
-            new Thread(() =>
+            this.StartPolling();
+        }
+
+        /// <summary>
+        /// Details are loaded before this thread starts. The first check runs at once, and later
+        /// ones follow each 5000 ms sleep. The loop ends only once reschedule is false; a loop
+        /// that is still running is not started twice.
+        /// </summary>
+        private void StartPolling()
+        {
+            if (_poller != null && _poller.IsAlive)
+                return;
+            _poller = new Thread(() =>
             {
                 while (reschedule)
                 {
                     this.CheckForApp();
                     Thread.Sleep(5000);
                 }
-            }).Start();
+            });
+            _poller.Start();
         }
 
         public virtual void CheckForApp()
@@ -201,9 +213,11 @@ namespace MeldeBex.ViewModel
 
         public virtual void Refresh()
         {
-            // Sets the flag back to true and reloads the printer details.
+            // Sets the flag back to true, reloads the printer details and polls again if the loop
+            // had ended.
             reschedule = true;
             Initialize();
+            StartPolling();
         }
         #endregion public methods
 
