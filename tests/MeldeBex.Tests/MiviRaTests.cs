@@ -11,7 +11,7 @@ using Xunit;
 
 namespace MeldeBex.Tests
 {
-    /// <summary>The tests here bind 127.0.0.x:161, so they share one collection and run one at a time.</summary>
+    /// <summary>The tests here bind 127.0.0.1:161, so they share one collection and run one at a time.</summary>
     [Collection("Snmp port 161")]
     public class MiviRaTests
     {
@@ -110,19 +110,29 @@ namespace MeldeBex.Tests
         [Fact]
         public async Task DevicesThatAnswerAfterStopAreNotReported()
         {
-            using (var first = new SnmpResponder("127.0.0.1", Enterprise, listDelayMs: 300))
-            using (var second = new SnmpResponder("127.0.0.2", Enterprise, listDelayMs: 300))
+            // The network search and the sweep each find the device, so two answers come late.
+            Environment.SetEnvironmentVariable("MIVIRA_BROADCAST", "127.0.0.1");
+            try
             {
-                var recorder = new Recorder();
-                var discoverer = new DeviceDiscoverer(recorder.On, 10000);
-                await discoverer.SearchExtendedNetworkAsync("30", "127.0.0.1");
-                Assert.True(first.ListRequested.Wait(3000) && second.ListRequested.Wait(3000));
-                discoverer.StopSearchingLocalAndNetworkDevices();
-                Thread.Sleep(800);
-                lock (recorder.Events)
+                using (var responder = new SnmpResponder("127.0.0.1", Enterprise, listDelayMs: 600))
                 {
-                    Assert.Equal(DiscoveryStatus.ALL_DISCOVERY_COMPLETE, Assert.Single(recorder.Events).Item1);
+                    var recorder = new Recorder();
+                    var discoverer = new DeviceDiscoverer(recorder.On, 3000);
+                    await discoverer.SearchLocalNetworkAsync();
+                    await discoverer.SearchExtendedNetworkAsync("255.255.255.255", "127.0.0.1");
+                    Assert.True(responder.ListRequests.Wait(3000) && responder.ListRequests.Wait(3000));
+                    discoverer.StopSearchingLocalAndNetworkDevices();
+                    Thread.Sleep(1000);
+                    lock (recorder.Events)
+                    {
+                        Assert.Contains(recorder.Events, e => e.Item1 == DiscoveryStatus.ALL_DISCOVERY_COMPLETE);
+                        Assert.DoesNotContain(recorder.Events, e => e.Item2 != null);
+                    }
                 }
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("MIVIRA_BROADCAST", null);
             }
         }
 

@@ -18,8 +18,8 @@ namespace MeldeBex.Tests
         private readonly Dictionary<string, byte[]> _values;
         private readonly int _listDelayMs;
 
-        /// <summary>Set when a GET for several OIDs (the device details) has arrived.</summary>
-        public readonly ManualResetEventSlim ListRequested = new ManualResetEventSlim();
+        /// <summary>Released once for each GET of several OIDs (the device details) that arrives.</summary>
+        public readonly SemaphoreSlim ListRequests = new SemaphoreSlim(0);
 
         public SnmpResponder(string address, string sysObjectId, bool withSerial = true, int listDelayMs = 0)
         {
@@ -49,14 +49,27 @@ namespace MeldeBex.Tests
                 while (true)
                 {
                     IPEndPoint from = null;
-                    byte[] reply = Answer(_udp.Receive(ref from));
-                    _udp.Send(reply, reply.Length, from);
+                    byte[] request = _udp.Receive(ref from);
+                    // Each request is answered on its own thread, so a delayed answer holds up no other.
+                    new Thread(() => Reply(request, from)) { IsBackground = true }.Start();
                 }
             }
             catch (ObjectDisposedException)
             {
             }
             catch (SocketException)
+            {
+            }
+        }
+
+        private void Reply(byte[] request, IPEndPoint to)
+        {
+            try
+            {
+                byte[] reply = Answer(request);
+                _udp.Send(reply, reply.Length, to);
+            }
+            catch (ObjectDisposedException)
             {
             }
         }
@@ -82,7 +95,7 @@ namespace MeldeBex.Tests
             }
             if (bindings.Count > 1)
             {
-                ListRequested.Set();
+                ListRequests.Release();
                 Thread.Sleep(_listDelayMs);
             }
             // v1: on noSuchName the bindings go back as they came.
