@@ -1,0 +1,95 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using Newtonsoft.Json.Linq;
+using SmartStartInterfaces;
+using Xunit;
+
+namespace MeldeBex.Tests
+{
+    public class ModelInstallationTests
+    {
+        [Fact]
+        public void InstallationDownloadsAndUnpacksTheDriverFromTheManifestsUrl()
+        {
+            var s = ModelServices.Create();
+            string source = Path.Combine(Path.GetTempPath(), "ModelInstall-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(source);
+            string zip = Path.Combine(source, "X100_V4_PCL6_" + (Environment.Is64BitOperatingSystem ? "x64" : "x86") + ".zip");
+            string package = Directory.CreateDirectory(Path.Combine(source, "package")).FullName;
+            File.WriteAllText(Path.Combine(package, "x100.inf"), "[Version]");
+            // The tests reference no compression assembly of their own, so the framework's ZipFile is reached by name.
+            Type.GetType("System.IO.Compression.ZipFile, System.IO.Compression.FileSystem, Version=4.0.0.0, Culture=neutral, PublicKeyToken=b77a5c561934e089")
+                .GetMethod("CreateFromDirectory", new[] { typeof(string), typeof(string) }).Invoke(null, new object[] { package, zip });
+            s.Svc.Manifest.Xml.Root.Element("BaseDirV4").Value = new Uri(source).AbsoluteUri + "/";
+
+            var item = s.Svc.Installation.InitializeInstallationItem(s.X100());
+            item.CurrentInstallationData.InstallQueue = false;
+            item.CurrentInstallationData.ScanDriverInstallation = ScanInstallRequestStatus.NO_INSTALL_REQUESTED;
+            var states = new List<InstallationState>();
+            item.PropertyChanged += (o, e) => { if (e.PropertyName == "InstallationState") lock (states) states.Add(item.InstallationState); };
+            var done = new ManualResetEventSlim();
+            s.Svc.Installation.PrinterInstallationComplete += (o, e) => done.Set();
+
+            s.Svc.Installation.PerformInstallationOperation(item, null);
+
+            Assert.True(done.Wait(30000));
+            string unpacked = Path.Combine(s.Svc.OperatingSystem.DownloadDirectory, Path.GetFileNameWithoutExtension(zip), "x100.inf");
+            Assert.True(File.Exists(unpacked));
+            Assert.Contains(InstallationState.Downloaded, states);
+            Directory.Delete(source, true);
+        }
+
+        [Theory]
+        [InlineData(200, "Successful Operation", "Scans", "init")]
+        [InlineData(400, "Addressbook is full.", "", "bookfull")]
+        [InlineData(409, "User already exists.", "", "duplicatedisplayname")]
+        public void ScanToEntryIsPostedToThePrinterAndItsAnswerRead(int code, string answer, string share, string status)
+        {
+            var s = ModelServices.Create();
+            var functions = (IInstallFunctions)s.Provider.GetService(typeof(IInstallFunctions));
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            using (var printer = new HttpListener())
+            {
+                printer.Prefixes.Add($"http://127.0.0.1:{port}/");
+                printer.Start();
+                string posted = null;
+                var serve = printer.GetContextAsync().ContinueWith(t =>
+                {
+                    var ctx = t.Result;
+                    posted = new StreamReader(ctx.Request.InputStream).ReadToEnd() + " " + ctx.Request.HttpMethod + " " + ctx.Request.Url.AbsolutePath;
+                    ctx.Response.StatusCode = code;
+                    byte[] body = Encoding.UTF8.GetBytes(answer);
+                    ctx.Response.OutputStream.Write(body, 0, body.Length);
+                    ctx.Response.Close();
+                });
+                var parms = new Dictionary<string, string>
+                {
+                    ["FirstName"] = "Ada", ["LastName"] = "Lovelace", ["DisplayName"] = "Ada", ["Company"] = "",
+                    ["E-mailAddress"] = new string('e', 100), ["FaxNumber"] = new string('1', 100),
+                    ["ScanLoginName"] = "DOMAIN\\ada", ["ScanLoginPassword"] = "secret", ["Status"] = "init"
+                };
+                var device = s.X100($"127.0.0.1:{port}");
+
+                string result = functions.SendEntryToPrinter(device, parms, "Scans", s.Svc.Manifest.Xml.Root.Element("bugs").Value.Split(','));
+
+                serve.Wait(10000);
+                Assert.Equal(share, result);
+                Assert.Equal(status, parms["Status"]);
+                Assert.EndsWith(" POST /v2/user", posted);
+                var entry = (JObject)JArray.Parse(posted.Substring(0, posted.LastIndexOf(" POST")))[0];
+                Assert.Equal(100, entry["E-mailAddress"].ToString().Length);
+                Assert.Equal(50, entry["FaxNumber"].ToString().Length);
+                Assert.Equal("Scans", entry["ScanSMBShare"].ToString());
+            }
+        }
+    }
+}
