@@ -169,8 +169,9 @@ namespace MeldeBex
             catch (BadImageFormatException)
             { //our serviceLib is not running under the right OS. The can happen only when buildig a win32 app for bot win64&win32
                 string appName = TextResources.TextResources.IDS_OBREFEN_PRINTER_INSTALLER;
-                // ARM64 devices get the same message as 64-bit systems.
-                if (_svcs.OperatingSystem.Is64BitOS() || _svcs.Env.IsArm64Device())
+                // ARM64 devices get the same message as 64-bit systems. The services do not exist
+                // yet here, so the process and App answer.
+                if (Environment.Is64BitOperatingSystem || App.isArm64.Value)
                 {//running on 64 bit os
                     MessageBox.Show(TextResources.TextResources.IDS_ERROR_32_APP_ON_64_OS, appName, MessageBoxButton.OK);
                 }
@@ -257,8 +258,12 @@ namespace MeldeBex
                 }
                 else
                 {
-                    // Hiding the search box also clears its text.
+                    // Hiding the search box also clears its text, and with it the filter.
                     tbox.Text = string.Empty;
+                    foreach (var printer in _svcs.Printers.GetPrinters())
+                    {
+                        printer.MatchesPattern = true;
+                    }
                 }
             }
         }
