@@ -159,7 +159,8 @@ namespace MeldeBex.View
 
         /// <summary>
         /// The clicked RadioButton is passed on as the sender, not the bound choice item. The
-        /// handler can read that item from its Content or DataContext.
+        /// handler can read that item from its DataContext; its Chosen is already written by the
+        /// binding.
         /// </summary>
         private void RadioButton_Click(object sender, RoutedEventArgs e)
         {
