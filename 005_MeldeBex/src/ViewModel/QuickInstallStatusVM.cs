@@ -257,6 +257,9 @@ namespace MeldeBex.ViewModel
             // exist before any tick. Setting _isTaskComplete to true lets the first tick leave
             // STATUS_INITIALIZING.
             Initialize();
+            // Without a printer Initialize has gone back to the start, so nothing is installed.
+            if (SelectedItem == null)
+                return;
 
             // Create the timer.
             HookTimer(OnDispatcherTimerTick);
