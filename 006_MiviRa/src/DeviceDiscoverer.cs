@@ -132,6 +132,7 @@ namespace MiviRa
         /// </summary>
         public async Task SearchExtendedNetworkAsync(string sSubnet = "", string sGateway = "")
         {
+            RestCancelToken();
             var tempTasks = new List<Task<string>>();
 
             bool filterUsable = true;
@@ -170,7 +171,6 @@ namespace MiviRa
             ConcurrentQueue<string> IPAddressList = IPHelper.GetIPV4AddressRangeAsStringList(sGateway, sSubnet, filterUsable);
             if (IPAddressList != null && IPAddressList.Count > 0)
             {
-                RestCancelToken();
                 _extendedNetworkDevicesDictionary.Clear();
                 StartDiscoveryTimer();
                 // The scan is started in the background and not awaited, so this method returns
