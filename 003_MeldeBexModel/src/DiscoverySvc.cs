@@ -186,27 +186,22 @@ namespace MeldeBex.Model
         }
 
         /// <summary>
-        /// Looks for one printer by address or host name.
+        /// Looks for one printer by address or host name; null when none answers or the manifest
+        /// lacks its model, and then errorMessage holds that model's name.
         /// </summary>
         public IPrinterItem GetManual(string searchString, out string errorMessage)
         {
             errorMessage = null;
             if (!_svc.Network.MapNetworkName(searchString, out string host, out string ip, true))
-            {
-                errorMessage = "Address not found: " + searchString;
                 return null;
-            }
             var device = MiviRa.Utils.SNMPHelper.GetDeviceBasicInfo(ip, 1000, "public");
             if (device == null)
-            {
-                errorMessage = "No printer answered at " + searchString;
                 return null;
-            }
             device.IPAddress = ip;
             device.DNSName = NonEmpty(device.DNSName, host);
             var printer = CreatePrinterItem(device, DiscoveryTypes.DT_SNMPSweep);
             if (printer == null)
-                errorMessage = "The printer at " + searchString + " is not supported";
+                errorMessage = NonEmpty(device.ModelName, device.ProductName);
             else
                 printer.ManualAddress = searchString;
             return printer;

@@ -25,7 +25,7 @@ using System.Security.Cryptography.X509Certificates;
 
 namespace MeldeBex.Model
 {
-    internal class InstallFunctions : IInstallFunctions
+    public class InstallFunctions : IInstallFunctions
     {
         static IServiceProvider serviceProvider;
         static ILogEvent log;

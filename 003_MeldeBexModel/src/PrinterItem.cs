@@ -130,13 +130,13 @@ namespace MeldeBex.Model
         public void OnCustomInstall()
         {
             Select(QueueToInstall, DradatiaProcess.ADVANCED);
-            _svc.StateManager.GoToState(DradatiaState.CUSTOM_SETUP_STATUS);
+            _svc.StateManager.GoToState(DradatiaState.CustomSetupStatus);
         }
 
         public void OnInstallScan(IQueueItem item)
         {
             Select(item, DradatiaProcess.QUICK);
-            _svc.StateManager.GoToState(DradatiaState.INSTALL_SCAN_STATUS);
+            _svc.StateManager.GoToState(DradatiaState.InstallScanStatus);
         }
 
         /// <summary>
@@ -153,7 +153,7 @@ namespace MeldeBex.Model
         public void OnQuickInstall()
         {
             Select(QueueToInstall, DradatiaProcess.QUICK);
-            _svc.StateManager.GoToState(DradatiaState.QUICK_INSTALL_STATUS);
+            _svc.StateManager.GoToState(DradatiaState.QuickInstallStatus);
         }
 
         public void OnUpdate(IInstallationData installationData, bool updateExisting, bool keepOldQueues)
@@ -162,7 +162,7 @@ namespace MeldeBex.Model
             installationData.UpdateExistingQueues = updateExisting;
             installationData.KeepOldQueues = keepOldQueues;
             Select(QueueToInstall, _svc.StateManager.CurrentProcess);
-            _svc.StateManager.GoToState(DradatiaState.UPDATE_SETUP_STATUS);
+            _svc.StateManager.GoToState(DradatiaState.UpdateQueues);
         }
 
         private void Select(IQueueItem queue, DradatiaProcess process)
