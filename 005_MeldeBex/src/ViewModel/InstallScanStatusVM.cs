@@ -146,8 +146,8 @@ namespace MeldeBex.ViewModel
             // shared state. Events come from the kept item, not the new one.
             _printerToInstall = _svc.StateManager.InstallationItem;
             ViewUtility.Svcs.StateManager.InstallationItem = _svc.Installation.InitializeInstallationItem(_svc.StateManager.InstallationItem.PrinterItem);
-            // Handlers are added on each call and never removed, so repeated installs on this
-            // instance stack duplicate handlers.
+            // The service is shared by every install screen, so the completion handler removes
+            // itself when it fires; a finished screen does not hear later installs.
             _svc.Installation.ScanInstallationComplete += ScanInstallationComplete;
             _printerToInstall.PropertyChanged += OnInstallationItemPropertyChanged;
             _svc.Installation.InstallScanDriver(installationItem);
@@ -183,6 +183,7 @@ namespace MeldeBex.ViewModel
         /// </summary>
         private void ScanInstallationComplete(object sender, EventArgs e)
         {
+            _svc.Installation.ScanInstallationComplete -= ScanInstallationComplete;
             _isTaskComplete = true;
             GoToNextState();
         }

@@ -156,8 +156,8 @@ namespace MeldeBex.ViewModel
             // InstallQueue is set on the installation data before the operation starts.
             ViewUtility.Svcs.StateManager.InstallationItem.CurrentInstallationData.InstallQueue = true;
 
-            // Each call adds these handlers again. InstallPrintDriver is reached from both the
-            // configuring and downloading cases.
+            // The service is shared by every install screen, so the completion handler removes
+            // itself when it fires; a finished screen does not hear later installs.
             installService.PrinterInstallationComplete += PrinterInstallationComplete;
             ViewUtility.Svcs.StateManager.InstallationItem.PropertyChanged += OnInstallationPropertyChanged;
             // The callback hands over the operation's cancellation source. It is passed to
@@ -243,6 +243,7 @@ namespace MeldeBex.ViewModel
         /// <param name="e">event args - empty</param>
         private void PrinterInstallationComplete(object sender, EventArgs e)
         {
+            _svc.Installation.PrinterInstallationComplete -= PrinterInstallationComplete;
             // The flag is set before leaving in case a timer tick is still pending.
             _isTaskComplete = true;
             GoToNextState();

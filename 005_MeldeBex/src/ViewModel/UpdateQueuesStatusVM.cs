@@ -125,8 +125,8 @@ namespace MeldeBex.ViewModel
             }
             // Forces a non-custom run for this update.
             ViewUtility.Svcs.StateManager.InstallationItem.CurrentInstallationData.CustomInstall = false;
-            // Handlers are added on every call and never removed here, so repeated runs attach
-            // them again.
+            // The service is shared by every install screen, so the completion handler removes
+            // itself when it fires; a finished screen does not hear later installs.
             installation.PrinterInstallationComplete += PrinterQueuesUpdateComplete;
             ViewUtility.Svcs.StateManager.InstallationItem.PropertyChanged += OnUpdatePropertyChanged;
             installation.PerformUpdateOperation(ViewUtility.Svcs.StateManager.InstallationItem);
@@ -201,6 +201,7 @@ namespace MeldeBex.ViewModel
         /// </summary>
         private void PrinterQueuesUpdateComplete(object sender, EventArgs e)
         {
+            _svc.Installation.PrinterInstallationComplete -= PrinterQueuesUpdateComplete;
             _isTaskComplete = true;
             GoToNextState();
         }
