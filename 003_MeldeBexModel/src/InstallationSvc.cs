@@ -244,12 +244,14 @@ namespace MeldeBex.Model
             item.InstallationState = InstallationState.InstallingScanDriver;
             if (GetScanDriverStatus(printer) != ScanDriverStatus.INSTALLED)
             {
+                item.InstallationState = InstallationState.DownloadingFiles;
                 string file = Download(_svc.Manifest.ScanDriverDownloadUrl(printer), token);
                 if (file == null)
                 {
                     Fail(item, "scan driver download failed", (i, d) => { i.ScanStatus = InstallationStatus.FAILURE; i.ScanStatusDescription = d; });
                     return;
                 }
+                item.InstallationState = InstallationState.DownloadingFilesComplete;
                 int exit = _functions.InstallDesktopApplication(file, Path.GetDirectoryName(file));
                 item.ScanStatus = exit == 0 ? InstallationStatus.SUCCESS : InstallationStatus.FAILURE;
                 if (exit != 0)
