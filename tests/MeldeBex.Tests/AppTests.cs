@@ -4,7 +4,10 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.IO;
 using System.Linq;
+using System.Net;
+using System.Threading;
 using MeldeBex.Model;
 using MeldeBex.ViewModel;
 using SmartStartInterfaces;
@@ -66,25 +69,34 @@ namespace MeldeBex.Tests
 
         public AppPrintersTests()
         {
+            _svc = Manager(_model);
+            _printers = new PrintersManager(_model.Provider, _svc);
+        }
+
+        /// <summary>
+        /// An EUWManager holding 003's services as ServiceLoader sets them in Initialize.
+        /// </summary>
+        internal static EUWManager Manager(ModelServices model)
+        {
             // The tests project has no WindowsBase reference: the constructor's Dispatcher type gives
             // this thread's dispatcher.
             var ctor = typeof(EUWManager).GetConstructors()[0];
             var dispatcher = ctor.GetParameters()[2].ParameterType.GetProperty("CurrentDispatcher").GetValue(null);
-            _svc = (EUWManager)ctor.Invoke(new[] { _model.Provider, null, dispatcher });
-            var s = _model.Svc;
-            _svc.OperatingSystem = s.OperatingSystem;
-            _svc.InstalledSoftware = s.InstalledSoftware;
-            _svc.Network = s.Network;
-            _svc.UserPreference = s.UserPreference;
-            _svc.Manifest = s.Manifest;
-            _svc.Env = s.Env;
-            _svc.Installation = s.Installation;
-            _svc.DriverSelection = s.DriverSelection;
-            _svc.Queue = s.Queue;
-            _svc.Discovery = s.Discovery;
-            _svc.Status = s.Status;
-            _svc.Telemetry = s.Telemetry;
-            _printers = new PrintersManager(_model.Provider, _svc);
+            var svc = (EUWManager)ctor.Invoke(new[] { model.Provider, null, dispatcher });
+            var s = model.Svc;
+            svc.OperatingSystem = s.OperatingSystem;
+            svc.InstalledSoftware = s.InstalledSoftware;
+            svc.Network = s.Network;
+            svc.UserPreference = s.UserPreference;
+            svc.Manifest = s.Manifest;
+            svc.Env = s.Env;
+            svc.Installation = s.Installation;
+            svc.DriverSelection = s.DriverSelection;
+            svc.Queue = s.Queue;
+            svc.Discovery = s.Discovery;
+            svc.Status = s.Status;
+            svc.Telemetry = s.Telemetry;
+            return svc;
         }
 
         private class SelectionListener : IPrinterSelectionChangedListener
@@ -164,6 +176,42 @@ namespace MeldeBex.Tests
             var unsupported = PrintersManager.GetBadPrinterError(true, "Obrefen Z9");
             Assert.False(unsupported.IsTwoButton);
             Assert.Equal(Texts.IDS_UNSUPPORTED_PRINTER, unsupported.HeaderText);
+        }
+    }
+
+    // The manifest download lands in the one temp file the 003 manifest test also writes, so this
+    // runs alone.
+    [CollectionDefinition("Manifest temp file", DisableParallelization = true)]
+    public class ManifestTempFile { }
+
+    [Collection("Manifest temp file")]
+    public class AppStartTests
+    {
+        [Fact]
+        public void TheSearchesStartOnlyOnceTheManifestIsLoaded()
+        {
+            var svc = AppPrintersTests.Manager(ModelServices.Create(loadManifest: false));
+            bool served = false;
+            var started = new List<string>();
+            svc.Network = StandIn.Of<INetworkSvc>(new Dictionary<string, object>
+            {
+                ["LoadFileFromUri"] = (Func<string, string, EventHandler<DownloadProgressChangedEventArgs>, bool>)((url, target, progress) =>
+                {
+                    if (served)
+                        File.Copy(ModelServices.SampleManifest, target, true);
+                    return served;
+                }),
+            });
+            svc.Queue = StandIn.Of<IQueue>(new Dictionary<string, object> { ["Initialize"] = (Func<bool>)(() => { started.Add("queues"); return true; }) });
+            svc.Discovery = StandIn.Of<IDiscoverySvc>(new Dictionary<string, object> { ["Initialize"] = (Func<AutoResetEvent, bool>)(done => { started.Add("printers"); return true; }) });
+
+            // No manifest: the licence screen closes the program and nothing is searched.
+            Assert.False(svc.MainProcessing());
+            Assert.Empty(started);
+
+            served = true;
+            Assert.True(svc.MainProcessing());
+            Assert.Equal(new[] { "queues", "printers" }, started);
         }
     }
 }
