@@ -202,14 +202,15 @@ namespace MeldeBex.ViewModel
         }
 
         /// <summary>
-        /// Empties the printer list, searches again and shows the list.
+        /// Empties the printer list, searches again and shows the list, once the licence is accepted.
         /// </summary>
         public void RediscoverAll()
         {
             Printers.ClearAllPrinters();
             Discovery.Reset();
             StartDiscovery();
-            EnsureDispatch(() => StateManager.GoToState(DradatiaState.DeviceSelectionScanning));
+            if (StateManager.GetCurrentState() != DradatiaState.Eula)
+                EnsureDispatch(() => StateManager.GoToState(DradatiaState.DeviceSelectionScanning));
         }
 
         /// <summary>
