@@ -67,8 +67,9 @@ namespace MeldeBex.View
 
             if (uic.MainProcessing())
             {
-                // Auto-accept comes from either the environment or the command line. Offline
-                // installs go straight to Install; others continue in Normal mode.
+                // Auto-accept comes from either the environment or the command line. An offline
+                // install relaunched elevated has no printer chosen yet, so it opens the model
+                // list; others open the printer list.
                 if ((_svcs?.Env?.AutoAccept == true) || _svcs.CmdArgs.AutoAccept)
                 {
                     if (_svcs.CmdArgs.OfflineInstall)

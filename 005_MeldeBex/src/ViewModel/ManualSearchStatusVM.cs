@@ -205,7 +205,7 @@ namespace MeldeBex.ViewModel
                 foreach (var q in deviceQueues)
                 {
                     // Any installed queue, or a V4 driver while the desktop component is not
-                    // current, counts as already installed and routes to migration.
+                    // current, counts as already installed and routes to the update screen.
                     if (q.Status == QueueItemStatus.PREVIOUSLY_INSTALLED || q.Status == QueueItemStatus.JUST_INSTALLED)
                     {
                         wasInstalled = true;
@@ -218,13 +218,16 @@ namespace MeldeBex.ViewModel
                         break;
                     }
                 }
+                // An installed printer opens the update screen, whose choices offer the newer
+                // software; any other opens the install screen, which offers quick and custom
+                // install of a printer with no queue chosen yet.
                 if (wasInstalled)
                 {
-                    _svc.StateManager.GoToState(DradatiaState.AlreadyInstalled, true, true);
+                    _svc.StateManager.GoToState(DradatiaState.DriverUpdate, true, true);
                 }
                 else
                 {
-                    _svc.StateManager.GoToState(DradatiaState.ReadyToInstall, true, true);
+                    _svc.StateManager.GoToState(DradatiaState.AlreadyInstalled, true, true);
                 }
             }
         }
