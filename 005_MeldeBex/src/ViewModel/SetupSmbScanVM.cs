@@ -410,7 +410,9 @@ namespace MeldeBex.ViewModel
             });
             t.Start();
             StatusDisplayString = TextResources.TextResources.IDS_SETUP_SCAN_TO;
-            _svc.StateManager.GoToState(DradatiaState.SetupSmbScan);
+            // A fresh pair, so the status screen shows this view model and not one cached by an
+            // earlier scan setup.
+            _svc.StateManager.GoToState(DradatiaState.SetupSmbScan, true, true);
         }
 
         /// <summary>
