@@ -213,5 +213,21 @@ namespace MeldeBex.Tests
             Assert.True(svc.MainProcessing());
             Assert.Equal(new[] { "queues", "printers" }, started);
         }
+
+        [Fact]
+        public void ClosingIsRefusedWhileAnInstallationRuns()
+        {
+            var svc = AppPrintersTests.Manager(ModelServices.Create());
+            var state = DradatiaState.DeviceSelectionScanning;
+            // Initialize makes the StateManager, which needs WPF: a stand-in answers the state.
+            typeof(EUWManager).GetProperty("StateManager").SetValue(svc, StandIn.Of<IStateManager>(new Dictionary<string, object>
+            {
+                ["GetCurrentState"] = (Func<DradatiaState>)(() => state),
+            }));
+
+            Assert.True(svc.OkToShutdown());
+            state = DradatiaState.QuickInstallStatus;
+            Assert.False(svc.OkToShutdown());
+        }
     }
 }
