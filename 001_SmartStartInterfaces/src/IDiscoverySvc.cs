@@ -44,10 +44,10 @@ namespace SmartStartInterfaces
         bool IsActive { get; set; }
 
         /// <summary>
-        /// Given a serial number extend the search mechanism targeting a specific printer
+        /// Extends the search to one more subnet, the one of an installed queue's printer
         /// </summary>
-        /// <param name="sn">serial number</param>
-        void ExtendSearch(string sn);
+        /// <param name="subnet">the subnet as "a.b.c.0"</param>
+        void ExtendSearch(string subnet);
 
 
         /// <summary>
