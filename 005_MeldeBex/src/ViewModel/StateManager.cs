@@ -428,7 +428,9 @@ namespace MeldeBex.ViewModel
             {
                 if (resetState)
                     newStateMapping.Item1.Refresh();
-                _contentContainer.SetContent(newStateMapping.Item2);
+                // A Refresh that asked for another state has already shown that state's screen.
+                if (_state == state)
+                    _contentContainer.SetContent(newStateMapping.Item2);
             }
 
             NotifyListeners();
