@@ -26,7 +26,7 @@ namespace SmartStartInterfaces
         bool AutoAccept { get; }
 
         /// <summary>
-        /// -offlineinstall: go on with the offline printer chosen before the elevated relaunch.
+        /// -offlineinstall: with AutoAccept, the elevated relaunch opens the model list to choose the offline printer again.
         /// </summary>
         bool OfflineInstall { get; }
     }
