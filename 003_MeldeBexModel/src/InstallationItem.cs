@@ -138,30 +138,4 @@ namespace MeldeBex.Model
         public InstallationStatus OperationStatus { get; }
         public string Text { get; }
     }
-
-    /// <summary>
-    /// The marketing link of the manifest's eConcierge template for a device. The maker's marketing
-    /// service is not part of the program, so no title, text or image is fetched and the device does
-    /// not count as a member.
-    /// </summary>
-    public class DeviceMarketing : IDeviceMarketing
-    {
-        public bool IsMarketingInformationReady { get; private set; }
-        public bool IsMemberOfeConcierge { get; private set; }
-        public bool IsRegistered { get; private set; }
-        public string MarketingTitle { get; private set; }
-        public string MarketingText { get; private set; }
-        public string MarketingImage { get; private set; }
-        public string MarketingUri { get; private set; }
-
-        public void Initialize(string uriTemplate, string serialNumber, string locale)
-        {
-            MarketingUri = string.IsNullOrEmpty(uriTemplate) ? null : string.Format(uriTemplate, serialNumber, locale);
-            IsMarketingInformationReady = true;
-        }
-
-        public void WaitUntilMarketingInformationReady()
-        {
-        }
-    }
 }
