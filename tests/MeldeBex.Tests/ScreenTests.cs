@@ -52,6 +52,30 @@ namespace MeldeBex.Tests
         }
 
         [Fact]
+        public void APrinterPickedFromTheListIsSelectedWithNoQueueAndOpensItsInstallScreen()
+        {
+            var requested = new List<DradatiaState>();
+            var selected = new List<Tuple<IPrinterItem, IQueueItem>>();
+            var printer = StandIn.Of<IPrinterItem>();
+            var svc = StandIn.Of<IServices>(new Dictionary<string, object>
+            {
+                ["GetContentContainer"] = StandIn.Of<IContentContainer>(),
+                ["Printers"] = StandIn.Of<IPrintersManager>(new Dictionary<string, object>
+                {
+                    ["GetPrinters"] = new ObservableCollection<IPrinterItem> { printer },
+                    ["AddSelectedPrinter"] = (Action<IPrinterItem, IQueueItem>)((p, q) => selected.Add(Tuple.Create(p, q))),
+                }),
+                ["Discovery"] = StandIn.Of<IDiscoverySvc>(new Dictionary<string, object> { ["WasDiscoveryStarted"] = true }),
+                ["StateManager"] = Recorder(requested),
+            });
+
+            new DeviceSelectionVM(svc, false).OnInstall(printer);
+
+            Assert.Equal(Tuple.Create(printer, (IQueueItem)null), Assert.Single(selected));
+            Assert.Equal(DradatiaState.AlreadyInstalled, Assert.Single(requested));
+        }
+
+        [Fact]
         public void PickingAModelByHandAddsItOfflineThenOpensDriverSelection()
         {
             var model = ModelServices.Create();

@@ -199,6 +199,20 @@ namespace MeldeBex.View
             }
         }
 
+        private void OnInstallPrinterClick(object sender, RoutedEventArgs e)
+        {
+            _viewModel.OnInstall((sender as FrameworkElement).DataContext as IPrinterItem);
+        }
+
+        /// <summary>
+        /// The update choices for the row's printer; the click goes on to the row, where
+        /// GettingInfo keeps it from toggling the details.
+        /// </summary>
+        private void OnUpdatePrinterClick(object sender, MouseButtonEventArgs e)
+        {
+            UpdateChoiceManager.SummonInfoWindow((sender as FrameworkElement).DataContext as IPrinterItem);
+        }
+
         private void InstallIt(object sender, RoutedEventArgs e)
         {
             MessageBox.Show(TextResources.TextResources.IDS_ERROR_32_APP_ON_64_OS, "install", MessageBoxButton.OK);

@@ -80,6 +80,16 @@ namespace MeldeBex.ViewModel
         }
 
         /// <summary>
+        /// A printer picked from the list becomes the selection, with no queue chosen yet, and its
+        /// install screen opens, which offers quick and custom install.
+        /// </summary>
+        public void OnInstall(IPrinterItem printer)
+        {
+            _svc.Printers.AddSelectedPrinter(printer, null);
+            _svc.StateManager.GoToState(DradatiaState.AlreadyInstalled, true, true);
+        }
+
+        /// <summary>
         /// Later visits re-query discovery and driver state and drop any in-progress installation
         /// item.
         /// </summary>
