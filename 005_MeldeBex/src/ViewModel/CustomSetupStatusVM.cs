@@ -14,22 +14,14 @@ namespace MeldeBex.ViewModel
         {
         }
 
-        /// <summary>
-        /// Keeps the installation item that driver selection filled for this printer; a custom
-        /// install started from the install screen has none yet, so one is made for the printer.
-        /// </summary>
         protected override void Initialize()
         {
             base.Initialize();
-            if (_selectedItem == null)
+            var installationData = _svc.StateManager.InstallationItem?.CurrentInstallationData;
+            if (installationData != null)
             {
-                return;
+                installationData.CustomInstall = true;
             }
-            if (_svc.StateManager.InstallationItem?.PrinterItem != _selectedItem)
-            {
-                _svc.StateManager.InstallationItem = _svc.Installation.InitializeInstallationItem(_selectedItem);
-            }
-            _svc.StateManager.InstallationItem.CurrentInstallationData.CustomInstall = true;
         }
     }
 }

@@ -52,6 +52,14 @@ namespace MeldeBex.ViewModel
             }
 
             SetDevice(_selectedItem);
+
+            // The install runs on the installation item of the selected printer. Driver selection
+            // and the install screen's quick install make it; a custom install, or an install
+            // from a queue row, has none yet, so it is made here.
+            if (_selectedItem != null && _svc.StateManager.InstallationItem?.PrinterItem != _selectedItem)
+            {
+                _svc.StateManager.InstallationItem = _svc.Installation.InitializeInstallationItem(_selectedItem);
+            }
         }
 
         /// <summary>
