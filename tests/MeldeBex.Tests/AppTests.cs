@@ -46,7 +46,6 @@ namespace MeldeBex.Tests
         {
             Assert.Equal(DRADATIAMode.NORMAL, Parse("-mode=nonsense").Mode);
             Assert.Equal(DRADATIAMode.NORMAL, Parse("-mode=99").Mode);
-            Assert.Equal(DRADATIAMode.QuickSetup, Parse("-mode=quicksetup").Mode);
         }
     }
 

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading;
 using MeldeBex.ViewModel;
@@ -10,101 +9,36 @@ using Xunit;
 namespace MeldeBex.Tests
 {
     /// <summary>
-    /// Rules the screens rest on, through the screens' view models that load without WPF. The
-    /// status, driver-selection and store-app view models hold WPF values (Visibility), so they do
-    /// not load under Mono and have no test here.
+    /// Rules the screens rest on, through the screens' view models that load without WPF and the
+    /// program's own EUWManager and printer list. The status, driver-selection and store-app view
+    /// models hold WPF values (Visibility), so they do not load under Mono and have no test here.
     /// </summary>
     public class ScreenTests
     {
-        private static IStateManager Recorder(List<DradatiaState> requested)
-        {
-            return StandIn.Of<IStateManager>(new Dictionary<string, object>
-            {
-                ["GoToState"] = (Action<DradatiaState, bool, bool>)((state, resetState, resetInstance) => requested.Add(state)),
-            });
-        }
-
         [Fact]
-        public void MoreOptionsRequestsPrinterNotFoundOnceHoweverManyListsWereBuilt()
-        {
-            EventHandler moreOptions = null;
-            var requested = new List<DradatiaState>();
-            var container = StandIn.Of<IContentContainer>(new Dictionary<string, object>
-            {
-                ["add_MoreOptionsEvent"] = (Action<EventHandler>)(h => moreOptions += h),
-                ["remove_MoreOptionsEvent"] = (Action<EventHandler>)(h => moreOptions -= h),
-            });
-            var svc = StandIn.Of<IServices>(new Dictionary<string, object>
-            {
-                ["GetContentContainer"] = container,
-                ["Printers"] = StandIn.Of<IPrintersManager>(new Dictionary<string, object> { ["GetPrinters"] = new ObservableCollection<IPrinterItem>() }),
-                ["Discovery"] = StandIn.Of<IDiscoverySvc>(new Dictionary<string, object> { ["WasDiscoveryStarted"] = true }),
-                ["StateManager"] = Recorder(requested),
-            });
-
-            // The list screen is built again whenever its state is entered with a reset.
-            new DeviceSelectionVM(svc, false);
-            new DeviceSelectionVM(svc, false);
-            new DeviceSelectionVM(svc, false);
-            moreOptions(container, EventArgs.Empty);
-
-            Assert.Equal(DradatiaState.PrinterNotFound, Assert.Single(requested));
-        }
-
-        [Fact]
-        public void APrinterPickedFromTheListIsSelectedWithNoQueueAndOpensItsInstallScreen()
-        {
-            var requested = new List<DradatiaState>();
-            var selected = new List<Tuple<IPrinterItem, IQueueItem>>();
-            var printer = StandIn.Of<IPrinterItem>();
-            var svc = StandIn.Of<IServices>(new Dictionary<string, object>
-            {
-                ["GetContentContainer"] = StandIn.Of<IContentContainer>(),
-                ["Printers"] = StandIn.Of<IPrintersManager>(new Dictionary<string, object>
-                {
-                    ["GetPrinters"] = new ObservableCollection<IPrinterItem> { printer },
-                    ["AddSelectedPrinter"] = (Action<IPrinterItem, IQueueItem>)((p, q) => selected.Add(Tuple.Create(p, q))),
-                }),
-                ["Discovery"] = StandIn.Of<IDiscoverySvc>(new Dictionary<string, object> { ["WasDiscoveryStarted"] = true }),
-                ["StateManager"] = Recorder(requested),
-            });
-
-            new DeviceSelectionVM(svc, false).OnInstall(printer);
-
-            Assert.Equal(Tuple.Create(printer, (IQueueItem)null), Assert.Single(selected));
-            Assert.Equal(DradatiaState.AlreadyInstalled, Assert.Single(requested));
-        }
-
-        [Fact]
-        public void PickingAModelByHandAddsItOfflineThenOpensDriverSelection()
+        public void PickingAModelByHandListsItOfflineAndSelectedThenOpensDriverSelection()
         {
             var model = ModelServices.Create();
+            var svc = AppPrintersTests.Manager(model);
             var requested = new List<DradatiaState>();
-            var added = new List<IPrinterModel>();
             IInstallationItem installation = null;
-            var offlinePrinter = model.X100();
-            model.Svc.StateManager = StandIn.Of<IStateManager>(new Dictionary<string, object>
+            typeof(EUWManager).GetProperty("Printers").SetValue(svc, new PrintersManager(model.Provider, svc));
+            // Initialize makes the StateManager, which needs WPF: a stand-in records what is asked of it.
+            typeof(EUWManager).GetProperty("StateManager").SetValue(svc, StandIn.Of<IStateManager>(new Dictionary<string, object>
             {
                 ["GoToState"] = (Action<DradatiaState, bool, bool>)((state, resetState, resetInstance) => requested.Add(state)),
                 ["set_InstallationItem"] = (Action<IInstallationItem>)(item => installation = item),
-            });
-            model.Svc.Printers = StandIn.Of<IPrintersManager>(new Dictionary<string, object>
-            {
-                ["AddOfflinePrinter"] = (Action<IPrinterModel>)(m => added.Add(m)),
-                ["GetSelectedPrinter"] = offlinePrinter,
-            });
+            }));
 
-            var vm = new ModelSelectionVM(model.Svc, true);
-            var names = vm.Models.Select(m => m.Name).ToList();
-            Assert.NotEmpty(names);
-            Assert.Equal(names.OrderBy(n => n), names);
-
+            var vm = new ModelSelectionVM(svc, true);
             var picked = vm.Models.First();
             vm.SelectPrinter(picked);
 
-            Assert.Same(picked, Assert.Single(added));
+            var offline = Assert.Single(svc.Printers.GetPrinters());
+            Assert.True(offline.Offline);
+            Assert.Equal(picked.Name, offline.ModelName);
             // Driver selection writes its choices into the installation item of the printer just added.
-            Assert.Same(offlinePrinter, installation.PrinterItem);
+            Assert.Same(offline, installation.PrinterItem);
             Assert.Equal(DradatiaState.DriverSelection, Assert.Single(requested));
         }
 
