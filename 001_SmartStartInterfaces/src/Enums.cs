@@ -14,14 +14,11 @@ public enum InstallationState
     /// </summary>
     SUCCESSFULLY_COMPLETED,
     COMPLETED_WITH_ERRORS,
-    // Steps the status screens follow.
-    Initializing, DownloadInProgress, Downloaded, DownloadingFiles, DownloadingFilesComplete,
-    InstallingApplication, InstallingDesktop, InstallingPrinterDriver,
-    InstallingPrinterDriverFailDriverDlByEmbSrv, InstallingScanDriver, ScanComplete,
-    AddPrinterInstallationFinish, AddPrinterInstallationCancelled,
-    ALREADY_OPENED, DOWNLOADING_APP_V2, INSTALLING_APP_V2, DOWNLOADING_PRINT_V4_DRIVER,
-    INSTALLING_PRINT_V4_DRIVER, DOWNLOADING_PRINT_V4_HFPP_DRIVER, INSTALLING_PRINT_V4_HFPP_DRIVER,
-    INSTALLING_SCAN_V4_DRIVER, INSTALLED, INSTALLATION_FAILED
+    // More steps the status screens follow; a cancelled install ends in
+    // AddPrinterInstallationCancelled and a scan driver install in ScanComplete.
+    Initializing, Downloaded, DownloadingFilesComplete, InstallingApplication,
+    InstallingPrinterDriverFailDriverDlByEmbSrv, ScanComplete, AddPrinterInstallationCancelled,
+    ALREADY_OPENED, DOWNLOADING_PRINT_V4_HFPP_DRIVER, INSTALLING_PRINT_V4_HFPP_DRIVER
 }
 
 public enum InstallationStatus
@@ -157,7 +154,7 @@ public enum ScanStatus
 public enum UpToDateStatus
 {
     /// <summary>
-    /// UNSUPPORTED is the last member, so it has the largest underlying value. Code that casts
+    /// Outdated is the last member, so it has the largest underlying value. Code that casts
     /// these values to integers should not assume the order ranks how current a component is.
     /// </summary>
     UPTODATE, OUTOFDATE, NOTINSTALLED, UNSUPPORTED, Outdated

@@ -94,7 +94,7 @@ namespace MeldeBex.Model
                     ok &= InstallQueue(item, driver);
                 if (data.ScanDriverInstallation == ScanInstallRequestStatus.INSTALL_REQUESTED)
                     InstallScan(item, token);
-                item.InstallationState = ok ? InstallationState.INSTALLED : InstallationState.INSTALLATION_FAILED;
+                item.InstallationState = ok ? InstallationState.SUCCESSFULLY_COMPLETED : InstallationState.COMPLETED_WITH_ERRORS;
             }
             catch (OperationCanceledException)
             {
@@ -104,7 +104,7 @@ namespace MeldeBex.Model
             {
                 log?.LogEvent("Install " + item.PrinterItem.DisplayName + ": " + e.Message, true);
                 item.ErrorCode = e.Message;
-                item.InstallationState = InstallationState.INSTALLATION_FAILED;
+                item.InstallationState = InstallationState.COMPLETED_WITH_ERRORS;
             }
             lock (_installed) _installed.Add(item);
             IsInstallingComponents = false;
@@ -125,11 +125,11 @@ namespace MeldeBex.Model
 
         private bool InstallDesktop(IInstallationItem item, CancellationToken token)
         {
-            item.InstallationState = InstallationState.DOWNLOADING_APP_V2;
+            item.InstallationState = InstallationState.DOWNLOADING_DESKTOP_APP;
             string file = Download(_svc.Manifest.GetDesktopUrl(), token);
             if (file == null)
                 return Fail(item, "desktop application download failed", (i, d) => { i.DesktopAppStatus = InstallationStatus.FAILURE; i.DesktopAppStatusDescription = d; });
-            item.InstallationState = InstallationState.INSTALLING_APP_V2;
+            item.InstallationState = InstallationState.INSTALLING_DESKTOP_APP;
             int exit = _functions.InstallDesktopApplication(file, Path.GetDirectoryName(file));
             item.DesktopAppStatus = exit == 0 ? InstallationStatus.SUCCESS : InstallationStatus.FAILURE;
             item.DesktopVersion = _functions.GetInstalledDesktopVersion();
@@ -140,7 +140,7 @@ namespace MeldeBex.Model
         private bool InstallDriver(IInstallationItem item, IDriverItem driver, CancellationToken token)
         {
             bool v4 = driver.PlatformVersion == PlatformVersion.V4;
-            item.InstallationState = v4 ? InstallationState.DOWNLOADING_PRINT_V4_DRIVER : InstallationState.DownloadInProgress;
+            item.InstallationState = InstallationState.DOWNLOADING_DRIVER;
             string file = Download(driver.DriverSource, token);
             if (file == null)
                 return Fail(item, "driver download failed: " + driver.DriverSource, (i, d) => { i.DriverStatus = InstallationStatus.FAILURE; i.DriverStatusDescription = d; });
@@ -149,7 +149,7 @@ namespace MeldeBex.Model
             if (inf == null)
                 return Fail(item, "no driver .inf in " + file, (i, d) => { i.DriverStatus = InstallationStatus.FAILURE; i.DriverStatusDescription = d; });
             token.ThrowIfCancellationRequested();
-            item.InstallationState = v4 ? InstallationState.INSTALLING_PRINT_V4_DRIVER : InstallationState.InstallingPrinterDriver;
+            item.InstallationState = InstallationState.INSTALLING_DRIVER;
             int store = _functions.AddDriverToStore(inf, false);
             uint added = _functions.AddPrinterDriver(driver.Name, v4 ? 4 : 3, inf);
             item.DriverStatus = added == 0 ? InstallationStatus.SUCCESS : InstallationStatus.FAILURE;
@@ -241,10 +241,10 @@ namespace MeldeBex.Model
         private void InstallScan(IInstallationItem item, CancellationToken token)
         {
             var printer = item.PrinterItem;
-            item.InstallationState = InstallationState.InstallingScanDriver;
+            item.InstallationState = InstallationState.INSTALLING_SCANNER;
             if (GetScanDriverStatus(printer) != ScanDriverStatus.INSTALLED)
             {
-                item.InstallationState = InstallationState.DownloadingFiles;
+                item.InstallationState = InstallationState.DOWNLOADING_SCAN_DRIVER;
                 string file = Download(_svc.Manifest.ScanDriverDownloadUrl(printer), token);
                 if (file == null)
                 {

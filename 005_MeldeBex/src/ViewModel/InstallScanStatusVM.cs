@@ -163,7 +163,7 @@ namespace MeldeBex.ViewModel
                         GoToNextStatusState();
                         StatusDisplayString = TextResources.IDS_INSTALLING_SCANNER;
                         break;
-                    case InstallationState.DownloadingFiles:
+                    case InstallationState.DOWNLOADING_SCAN_DRIVER:
                         StatusDisplayString = TextResources.IDS_DOWNLOADING_FILES;
                         break;
                     case InstallationState.ScanComplete:

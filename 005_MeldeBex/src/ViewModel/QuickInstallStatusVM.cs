@@ -202,14 +202,14 @@ namespace MeldeBex.ViewModel
                         case InstallationState.InstallingApplication:
                             StatusDisplayString = string.Format(TextResources.TextResources.IDS_INSTALLING_PRINTER, TextResources.TextResources.IDS_OBREFEN_PRINT_EXPERIENCE_APPLICATION);
                             break;
-                        case InstallationState.InstallingDesktop:
+                        case InstallationState.INSTALLING_DESKTOP_APP:
                             _currentStatusState = StatusState.STATUS_INSTALLING_DESKTOP;
                             StatusDisplayString = TextResources.TextResources.IDS_INSTALLING_PRINTER_2;
                             break;
-                        case InstallationState.DownloadInProgress:
+                        case InstallationState.DOWNLOADING_DRIVER:
                             _currentStatusState = StatusState.STATUS_DOWNLOADING;
                             break;
-                        case InstallationState.InstallingPrinterDriver:
+                        case InstallationState.INSTALLING_DRIVER:
                             _currentStatusState = StatusState.STATUS_INSTALLING_PRINT_DRIVER;
                             StatusDisplayString = TextResources.TextResources.IDS_INSTALLING_PRINTER_2;
                             // The timer restarts with the flag false, so its next tick just stops
@@ -221,13 +221,13 @@ namespace MeldeBex.ViewModel
                             _currentStatusState = StatusState.STATUS_INSTALLING_PRINT_DRIVER;
                             StatusDisplayString = TextResources.TextResources.IDS_INSTALLING_PRINTER_2;
                             break;
-                        case InstallationState.InstallingScanDriver:
+                        case InstallationState.INSTALLING_SCANNER:
                             _currentStatusState = StatusState.STATUS_INSTALLING_SCAN_DRIVER;
                             StatusDisplayString = TextResources.TextResources.IDS_INSTALLING_SCANNER;
                             break;
                         // Both finish and cancel mark the task complete. GoToNextState then routes
                         // a cancel to the error exit.
-                        case InstallationState.AddPrinterInstallationFinish:
+                        case InstallationState.SUCCESSFULLY_COMPLETED:
                         case InstallationState.AddPrinterInstallationCancelled:
                             _isTaskComplete = true;
                             break;

@@ -146,14 +146,14 @@ namespace MeldeBex.ViewModel
                 switch (_svc.StateManager.InstallationItem.InstallationState)
                 {
                     case InstallationState.ALREADY_OPENED:
-                    case InstallationState.DOWNLOADING_PRINT_V4_DRIVER:
+                    case InstallationState.DOWNLOADING_DRIVER:
                         StatusDisplayString = TextResources.TextResources.IDS_DOWNLOADING_FILES;
                         break;
-                    case InstallationState.DOWNLOADING_APP_V2:
+                    case InstallationState.DOWNLOADING_DESKTOP_APP:
                         StatusDisplayString = string.Format(TextResources.TextResources.IDS_INSTALLING_PRINTER, TextResources.TextResources.IDS_OBREFEN_PRINT_EXPERIENCE_APPLICATION);
                         break;
 
-                    case InstallationState.INSTALLING_APP_V2:
+                    case InstallationState.INSTALLING_DESKTOP_APP:
                         _currentStatusState = StatusState.STATUS_INSTALLING_DESKTOP;
                         StatusDisplayString = TextResources.TextResources.IDS_INSTALLING_PRINTER_2;
                         break;
@@ -170,12 +170,12 @@ namespace MeldeBex.ViewModel
                         StartTimer();
                         _isTaskComplete = false;
                         break;
-                    case InstallationState.INSTALLING_PRINT_V4_DRIVER:
+                    case InstallationState.INSTALLING_DRIVER:
                         _currentStatusState = StatusState.STATUS_INSTALLING_PRINT_DRIVER;
                         StatusDisplayString = TextResources.TextResources.IDS_INSTALLING_PRINTER_2;
                         break;
 
-                    case InstallationState.INSTALLING_SCAN_V4_DRIVER:
+                    case InstallationState.INSTALLING_SCANNER:
                         _currentStatusState = StatusState.STATUS_INSTALLING_SCAN_DRIVER;
                         StatusDisplayString = TextResources.TextResources.IDS_INSTALLING_SCANNER;
                         break;
@@ -183,8 +183,8 @@ namespace MeldeBex.ViewModel
 
                     // Success and failure both advance the sequence; GoToNextState then reads
                     // InstallationState to choose the completion page or the error page.
-                    case InstallationState.INSTALLED:
-                    case InstallationState.INSTALLATION_FAILED:
+                    case InstallationState.SUCCESSFULLY_COMPLETED:
+                    case InstallationState.COMPLETED_WITH_ERRORS:
                         _isTaskComplete = true;
                         GoToNextStatusState();
                         break;
@@ -214,7 +214,7 @@ namespace MeldeBex.ViewModel
         {
             Mouse.OverrideCursor = null;
             _dispatcherTimer.Stop();
-            if (_svc.StateManager.InstallationItem.InstallationState == InstallationState.INSTALLATION_FAILED)
+            if (_svc.StateManager.InstallationItem.InstallationState == InstallationState.COMPLETED_WITH_ERRORS)
             {
                 _svc.StateManager.GoToState(DradatiaState.FailState, true, false);
             }
