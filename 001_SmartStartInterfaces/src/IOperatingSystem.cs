@@ -85,7 +85,7 @@ namespace SmartStartInterfaces
         bool IterateRegistryKeysMachine(string path, string item, Func<string, string, object, bool> func);
         bool IterateRegistryKeysUser(string path, string item, Func<string, string, object, bool> func);
         /// <summary>
-        /// Calls func for each value under path; returning false stops the walk.
+        /// Calls func for each value under path; true when any call returned true.
         /// </summary>
         bool IterateRegistryValuesMachine(string path, Func<string, string, object, bool> func);
         bool IterateRegistryValuesUser(string path, Func<string, string, object, bool> func);

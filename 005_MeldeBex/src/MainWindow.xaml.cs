@@ -67,7 +67,7 @@ namespace MeldeBex
             // _svcs is created in the Loaded handler, so it stays null until Loaded runs.
             this.Loaded += new RoutedEventHandler(EndUserWizardMainWindow_Loaded);           
             MapColors();
-            // Starting in Discovering makes the first switch to NoPrintersFound count as the first
+            // Starting in ACTIVE makes the first switch to NoPrintersFound count as the first
             // one.
             _currentDiscoveryState = DiscoveryState.ACTIVE;
         }      
@@ -335,7 +335,7 @@ namespace MeldeBex
         {
             DiscoveryState newState = DiscoveryState.COMPLETE;
 
-            // A false check marks the timeout and leaves newState at Complete, even if discovery
+            // A false check marks the timeout and leaves newState at COMPLETE, even if discovery
             // is still active.
             if (!check)
             {
@@ -421,7 +421,7 @@ namespace MeldeBex
                         this.Dispatcher.BeginInvoke((Action)delegate ()
                     {                        
                             ActivityIndicator.Visibility = activityIndicatorVisibility;
-                            // Storing Complete rather than NoPrintersFound means a later
+                            // Storing COMPLETE rather than NoPrintersFound means a later
                             // NoPrintersFound update takes the early return, so the not-found row
                             // and its animation appear only once.
                             if (_currentDiscoveryState == DiscoveryState.ACTIVE && newState == DiscoveryState.NoPrintersFound)

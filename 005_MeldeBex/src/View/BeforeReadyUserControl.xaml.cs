@@ -95,7 +95,7 @@ namespace MeldeBex.View
                     string screenID = pthing.Offline ? "7" :
                         ((_viewModel.Operation == UpdateType.UPDATE) ? "5" : "2");
 
-                    // Outside Discovery mode, screenArgs stays null.
+                    // Outside NORMAL mode, screenArgs stays null.
                     if (_svc.CmdArgs.Mode == DRADATIAMode.NORMAL)
                     {
                         screenArgs = (pthing.Offline) ?

@@ -147,7 +147,7 @@ namespace MeldeBex.ViewModel
             _printerToInstall = _svc.StateManager.InstallationItem;
             ViewUtility.Svcs.StateManager.InstallationItem = _svc.Installation.InitializeInstallationItem(_svc.StateManager.InstallationItem.PrinterItem);
             // The service is shared by every install screen, so the completion handler removes
-            // itself when it fires; a finished screen does not hear later installs.
+            // itself when it fires; the item's handler is added on each call.
             _svc.Installation.ScanInstallationComplete += ScanInstallationComplete;
             _printerToInstall.PropertyChanged += OnInstallationItemPropertyChanged;
             _svc.Installation.InstallScanDriver(installationItem);

@@ -165,7 +165,7 @@ namespace MeldeBex.ViewModel
             ViewUtility.Svcs.StateManager.InstallationItem.CurrentInstallationData.InstallQueue = true;
 
             // The service is shared by every install screen, so the completion handler removes
-            // itself when it fires; a finished screen does not hear later installs.
+            // itself when it fires; the item's handler is added on each call.
             installService.PrinterInstallationComplete += PrinterInstallationComplete;
             ViewUtility.Svcs.StateManager.InstallationItem.PropertyChanged += OnInstallationPropertyChanged;
             // The callback hands over the operation's cancellation source. It is passed to

@@ -98,7 +98,7 @@ namespace MeldeBex.ViewModel
         public IInstallationItem InstallationItem { get; set; }
 
         /// <summary>
-        /// In Default mode this goes straight to returnState. Any other mode shows the blank status
+        /// In NORMAL mode this goes straight to returnState. Any other mode shows the blank status
         /// screen at once and resolves the target printer on a worker thread.
         /// </summary>
         public void DetermineStartModeByCmdLineArgs(DradatiaState returnState)
@@ -163,7 +163,7 @@ namespace MeldeBex.ViewModel
                 }
                 else
                 {
-                    // An unsupported printer drops the command-line mode back to Default, so later
+                    // An unsupported printer drops the command-line mode back to NORMAL, so later
                     // screens act as an ordinary scan.
                     if (unavailable.HeaderText == TextResources.TextResources.IDS_UNSUPPORTED_PRINTER)
                     {

@@ -126,7 +126,7 @@ namespace MeldeBex.ViewModel
             // Forces a non-custom run for this update.
             ViewUtility.Svcs.StateManager.InstallationItem.CurrentInstallationData.CustomInstall = false;
             // The service is shared by every install screen, so the completion handler removes
-            // itself when it fires; a finished screen does not hear later installs.
+            // itself when it fires; the item's handler is added on each call.
             installation.PrinterInstallationComplete += PrinterQueuesUpdateComplete;
             ViewUtility.Svcs.StateManager.InstallationItem.PropertyChanged += OnUpdatePropertyChanged;
             installation.PerformUpdateOperation(ViewUtility.Svcs.StateManager.InstallationItem);
