@@ -11,7 +11,7 @@ namespace MeldeBex.Model
 {
     /// <summary>
     /// Finds printers through MiviRa's DeviceDiscoverer; each device the manifest knows becomes a
-    /// PrinterItem with its installed queues and joins the printer list.
+    /// PrinterItem with its installed queues and is announced through PrinterDiscovered.
     /// </summary>
     public class DiscoverySvc : IDiscoverySvc
     {
@@ -167,7 +167,6 @@ namespace MeldeBex.Model
                 return;
             DidDiscoveryTakePlace = true;
             _svc.Status?.AssociateQueues(printer, printer.PrinterModelInfoFromManifest);
-            _svc.Printers?.AddDiscoveredPrinter(printer);
             PrinterDiscovered?.Invoke(this, new PrinterDiscoveredEventArgs { PrinterItem = printer });
         }
 

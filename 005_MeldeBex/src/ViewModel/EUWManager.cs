@@ -60,6 +60,7 @@ namespace MeldeBex.ViewModel
                 new ServiceLoader().CreateServices(this, _container, CmdArgs, new Dictionary<string, object>(), _sp, null);
                 Printers = new PrintersManager(_sp, this);
                 Queue.QueueDiscovered += (s, e) => Printers.AddDiscoveredPrinter(e.PrinterItem);
+                Discovery.PrinterDiscovered += (s, e) => Printers.AddDiscoveredPrinter(e.PrinterItem);
                 StateManager = new StateManager(_sp, this, _container);
                 StateManager.Initialize();
                 return true;
