@@ -7,7 +7,7 @@ namespace MeldeBex.Model
     /// <summary>
     /// Builds every service and copies each one both onto the given IServices and onto its own
     /// properties, so callers can use either object; its own control methods do nothing or throw
-    /// NotSupportedException.
+    /// NotSupportedException, and EnsureDispatch runs the action on the calling thread.
     /// </summary>
     public class ServiceLoader : IServiceLoader, IServices
     {
@@ -144,7 +144,7 @@ namespace MeldeBex.Model
 
         public void EnsureDispatch(Action a)
         {
-            throw new NotSupportedException();
+            a();
         }
     }
 }
