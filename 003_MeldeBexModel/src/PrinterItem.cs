@@ -216,6 +216,8 @@ namespace MeldeBex.Model
             }
             Offline |= offline;
             SetCapabilityVal(modelInfo);
+            // Chosen as soon as the model is known, so any queue of this printer can be rated.
+            DriverToInstall = _svc.DriverSelection.ChooseDriver(this);
         }
 
         public override string ToString()

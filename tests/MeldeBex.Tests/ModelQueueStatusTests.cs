@@ -1,5 +1,6 @@
 using System.Linq;
 using MeldeBex.Model;
+using SmartStartInterfaces;
 using Xunit;
 
 namespace MeldeBex.Tests
@@ -22,6 +23,19 @@ namespace MeldeBex.Tests
 
             Assert.Equal("Office PCL6-2", s.Svc.Queue.CreateUniqueQueueName("Office", "Obrefen X100", PDL.PCL6));
             Assert.Equal("Obrefen X100 PS", s.Svc.Queue.CreateUniqueQueueName("", "Obrefen X100", PDL.PS));
+        }
+
+        [Fact]
+        public void AQueuePrinterIsRatedAgainstTheDriverChosenForItsModel()
+        {
+            var s = ModelServices.Create(standInDiscovery: true);
+            // Made as QueueSvc makes the printer of an installed queue: the item, then its model.
+            var printer = s.X100();
+            AddInstalledQueue(s, printer, "X100 V4", "IP_127.0.0.1", "Obrefen X100 V4 PCL6", 4);
+
+            s.Svc.Status.CalculateQueueStatus(printer, s.Svc.Queue.GetCurrentlyInstalledPrintQueues().Single(), ComponentStatus.INSTALLED);
+
+            Assert.Equal("X100 V4:UPDATES_AVAILABLE", printer.AllQueues.Select(q => q.Name + ":" + q.Status).Single());
         }
 
         [Fact]
