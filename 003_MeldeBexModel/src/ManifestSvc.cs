@@ -138,6 +138,8 @@ namespace MeldeBex.Model
         public IManifestResult InitializeFromXml(XDocument xml)
         {
             printerManifestXML = xml;
+            // Telemetry drops or samples events by the manifest's <Telemetry> policy from now on.
+            _svc.Telemetry.Context = printerManifestXML?.Root;
             ManifestVersion = printerManifestXML.XPathSelectElement("//ManifestVersion")?.Value;
             MarketingTemplate = printerManifestXML.XPathSelectElement("//eConcierge")?.Attribute("uri")?.Value;
 
@@ -156,7 +158,6 @@ namespace MeldeBex.Model
                 Version msiVersion = new Version(CurrentSmartStartVersion);
                 if (version < msiVersion)
                 {
-                    _svc.Telemetry.Context = printerManifestXML?.Root;
                     return new ManifestResult { Result = ManifestSuccess.NewSoftwareAvailable };
                 }
                 else if (version > msiVersion)

@@ -1,10 +1,12 @@
 using System;
+using System.Collections.Generic;
 using System.Xml.Linq;
 using SmartStartInterfaces;
 using Xunit;
 
 namespace MeldeBex.Tests
 {
+    [Collection("Manifest temp file")]
     public class ModelManifestTests
     {
         [Fact]
@@ -45,6 +47,17 @@ namespace MeldeBex.Tests
             var xml = XDocument.Load(ModelServices.SampleManifest);
             xml.Root.Element("CurrentSmartStartVersion").Value = manifestVersion;
             Assert.Equal(expected, svc.Manifest.InitializeFromXml(xml).Result);
+        }
+
+        [Fact]
+        public void AnOrdinaryLoadHandsTheManifestsTelemetryPolicyToTelemetry()
+        {
+            // 004's Telemetry needs WMI, which Mono lacks: a stand-in records what it is handed.
+            var svc = ModelServices.Create(loadManifest: false).Svc;
+            XElement policy = null;
+            svc.Telemetry = StandIn.Of<ITelemetry>(new Dictionary<string, object> { ["set_Context"] = (Action<XElement>)(c => policy = c) });
+            Assert.Equal(ManifestSuccess.Success, svc.Manifest.InitializeFromFile(ModelServices.SampleManifest).Result);
+            Assert.Equal("y", policy.Element("Telemetry").Element("event").Attribute("enabled").Value);
         }
     }
 }
