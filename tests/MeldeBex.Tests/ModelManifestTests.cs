@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Net;
 using System.Xml.Linq;
 using SmartStartInterfaces;
 using Xunit;
@@ -58,6 +59,25 @@ namespace MeldeBex.Tests
             svc.Telemetry = StandIn.Of<ITelemetry>(new Dictionary<string, object> { ["set_Context"] = (Action<XElement>)(c => policy = c) });
             Assert.Equal(ManifestSuccess.Success, svc.Manifest.InitializeFromFile(ModelServices.SampleManifest).Result);
             Assert.Equal("y", policy.Element("Telemetry").Element("event").Attribute("enabled").Value);
+        }
+
+        [Fact]
+        public void AManifestNamingANewerProgramEndsTheRunWithItsPromptAndDownloadPage()
+        {
+            var svc = AppPrintersTests.Manager(ModelServices.Create(loadManifest: false));
+            svc.Network = StandIn.Of<INetworkSvc>(new Dictionary<string, object>
+            {
+                ["LoadFileFromUri"] = (Func<string, string, EventHandler<DownloadProgressChangedEventArgs>, bool>)((url, target, progress) =>
+                {
+                    var xml = XDocument.Load(ModelServices.SampleManifest);
+                    xml.Root.Element("CurrentSmartStartVersion").Value = "99.0.0.0";
+                    xml.Save(target);
+                    return true;
+                }),
+            });
+            Assert.False(svc.MainProcessing());
+            Assert.Equal(MeldeBex.TextResources.TextResources.IDS_NEW_VERSION_AVAILABLE, svc.NewVersionPrompt.HeaderText);
+            Assert.Equal("http://127.0.0.1:8080/app/Setup.msi", svc.NewVersionPrompt.HyperlinkText);
         }
     }
 }

@@ -84,7 +84,14 @@ namespace MeldeBex.View
             else
             {
                 // When main processing reports failure, the internet check is stopped before
-                // closing so it does not outlive the window.
+                // closing so it does not outlive the window. A newer program is announced first,
+                // and its download page opened when the manifest names one.
+                if (uic.NewVersionPrompt != null)
+                {
+                    new PromptDialog(uic.NewVersionPrompt) { Owner = Application.Current.MainWindow }.ShowDialog();
+                    if (!string.IsNullOrEmpty(uic.NewVersionPrompt.HyperlinkText))
+                        System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(uic.NewVersionPrompt.HyperlinkText));
+                }
                 uic.StopAccessInternetCheck();
                 _svcs.OnCloseRequest();
             }

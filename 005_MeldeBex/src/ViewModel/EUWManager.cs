@@ -49,6 +49,12 @@ namespace MeldeBex.ViewModel
         public Dispatcher Dispatcher { get; private set; }
 
         /// <summary>
+        /// Set by MainProcessing when the manifest names a newer program: the prompt that tells the
+        /// user before the program closes, with the newer program's download page as its link.
+        /// </summary>
+        public IPromptDialogData NewVersionPrompt { get; private set; }
+
+        /// <summary>
         /// The order matters: the services read the command line, the printer list hears the
         /// services' discovery events, and the first screen reads all of them.
         /// </summary>
@@ -83,6 +89,17 @@ namespace MeldeBex.ViewModel
             if (result.Result != ManifestSuccess.Success && result.Result != ManifestSuccess.SuccessMissingThemeFile
                 && result.Result != ManifestSuccess.OlderSoftwareAvailable)
             {
+                if (result.Result == ManifestSuccess.NewSoftwareAvailable)
+                {
+                    NewVersionPrompt = new PromptDialogData
+                    {
+                        IsTwoButton = false,
+                        HeaderText = TextResources.TextResources.IDS_NEW_VERSION_AVAILABLE,
+                        BodyText = string.Format(TextResources.TextResources.IDS_WE_RECOMMEND_INSTALLING_NEW, Manifest.Xml.Root.Element("CurrentSmartStartVersion")?.Value),
+                        Button2Text = TextResources.TextResources.IDS_CLOSE,
+                        HyperlinkText = Manifest.SmartStartDownloadUrl,
+                    };
+                }
                 return false;
             }
             StartDiscovery();
