@@ -18,7 +18,7 @@ namespace MeldeBex.View
         {
             InitializeComponent();
             text.Text = info.Location;
-            var xsl = svc.Network.GetResponse("", ManifestXsl);
+            var xsl = svc.Network.GetResponse("", svc.OperatingSystem.Environmental("_MANIFESTXSL") ?? ManifestXsl);
             var xml = info.Xml.Root.ToString();
             var target = new XDocument();
             using (var writer = target.CreateWriter())
@@ -31,6 +31,9 @@ namespace MeldeBex.View
             browser.NavigateToString(content);
         }
 
+        /// <summary>
+        /// The maker's stylesheet; the DRADATIA_MANIFESTXSL setting names another (a URL or file URL).
+        /// </summary>
         public string ManifestXsl = @"http://drivers.example/pub/drivers/V4INSTALLER/drivers/win81/en/DRADATIAManifest.xsl";
     }
 }
