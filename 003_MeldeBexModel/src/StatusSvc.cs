@@ -155,7 +155,7 @@ namespace MeldeBex.Model
         {
             printerItem.DriverToInstall = _svc.DriverSelection.ChooseDriver(printerItem);
             log.LogEvent("AddQueues for " + printerItem?.DisplayName + " needs driver:" + printerItem?.DriverToInstall?.Name);
-            printerItem.ScanDriverMissing = false;
+            printerItem.ScanDriverMissing = GetScanStatus(printerItem) == ScanStatus.INSTALL_REQUIRED;
             //Now that we know what the driver is (or would be, after installed) look at the driver version
             ComponentStatus desktopStatus = GetComponentStatus(_svc.Manifest.GetDesktopVersion());
             log.LogEvent($"Desktop:{desktopStatus}");
@@ -186,9 +186,10 @@ namespace MeldeBex.Model
             var recPlatform = printerItem.DriverToInstall.PlatformVersion;
             var driverStatus = _svc.Installation.IsDriverUpToDate(printerItem, queue);
 
-            //if driver is up to date and is the correct platform then we're done; otherwise fall
-            //through to one of these other cases
-            if (driverStatus == UpToDateStatus.UPTODATE && !isDriverNameUnsupprted)
+            //if driver is up to date and is the correct platform then we're done, unless the printer's
+            //scan driver must be installed; otherwise fall through to one of these other cases
+            bool isCurrent = driverStatus == UpToDateStatus.UPTODATE && !isDriverNameUnsupprted;
+            if (isCurrent && !printerItem.ScanDriverMissing)
                 return;
             // An outdated or missing driver package on another platform than the recommended one
             // becomes a choice; on the same platform it becomes an update.
@@ -201,7 +202,7 @@ namespace MeldeBex.Model
             }
             else
             {
-                addStatus = QueueItemStatus.PREVIOUSLY_INSTALLED;
+                addStatus = isCurrent ? QueueItemStatus.NO_SCAN_DRIVER : QueueItemStatus.PREVIOUSLY_INSTALLED;
                 // A current V3 queue still needs a V3 update when the desktop component is missing
                 // or older than the manifest asks for.
                 if (_svc.Installation.GetPlatformVersionFromDriverName(queue.DriverName) == PlatformVersion.V3 && componentStatus != ComponentStatus.INSTALLED)

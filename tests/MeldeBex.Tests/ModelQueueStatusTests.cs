@@ -1,5 +1,6 @@
 using System.Linq;
 using MeldeBex.Model;
+using Microsoft.Win32;
 using SmartStartInterfaces;
 using Xunit;
 
@@ -54,6 +55,36 @@ namespace MeldeBex.Tests
                 printer.AllQueues.Select(q => q.Name + ":" + q.Status).ToArray());
             s.Svc.Status.CountQueues(printer, out int update, out int replace, out int choice, out int installed, out bool recommended, out bool component);
             Assert.Equal((1, 1, 0), (update, choice, installed));
+        }
+
+        [Fact]
+        public void ACurrentQueueIsListedForTheScanDriverOnlyWhileThatIsMissing()
+        {
+            var s = ModelServices.Create(standInDiscovery: true);
+            var printer = s.X100();
+            // The queue's driver is installed at the manifest's version, in Mono's registry, which
+            // lists key names in lower case.
+            AddInstalledQueue(s, printer, "X100 V4", "IP_127.0.0.1", "obrefen x100 v4 pcl6", 4);
+            const string scan = @"SOFTWARE\Obrefen\ScanMgr";
+            Registry.LocalMachine.CreateSubKey(@"SYSTEM\CurrentControlSet\Control\Print\Environments\Windows x64\Drivers\Version-4\obrefen x100 v4 pcl6").SetValue("DriverVersion", "7.1.0.0");
+            try
+            {
+                s.Svc.Status.AssociateQueues(printer, printer.PrinterModelInfoFromManifest);
+                Assert.Equal("X100 V4:NO_SCAN_DRIVER", printer.AllQueues.Select(q => q.Name + ":" + q.Status).Single());
+
+                using (var key = Registry.LocalMachine.CreateSubKey(scan))
+                {
+                    key.SetValue("Version", "1.0.0.0");
+                    key.SetValue("installed", 1);
+                }
+                s.Svc.Status.ResetQueuesForPrinter(printer);
+                Assert.Empty(printer.AllQueues);
+            }
+            finally
+            {
+                Registry.LocalMachine.DeleteSubKeyTree(@"SYSTEM\CurrentControlSet\Control\Print\Environments\Windows x64");
+                Registry.LocalMachine.DeleteSubKeyTree(scan, false);
+            }
         }
     }
 }
