@@ -61,7 +61,8 @@ namespace MeldeBex.Model
 
         /// <summary>
         /// Starts the installation on a worker; instruct receives the token source that cancels it.
-        /// PrinterInstallationComplete is raised, with the item as sender, when it ends.
+        /// PrinterInstallationComplete is raised, with the item as sender, when it ends. It and the item's
+        /// InstallationState changes reach the screens on the UI thread, through IServices.EnsureDispatch.
         /// </summary>
         public void PerformInstallationOperation(IInstallationItem installationItem, Action<CancellationTokenSource> instruct)
         {
@@ -81,7 +82,7 @@ namespace MeldeBex.Model
             IsInstallingComponents = true;
             var data = item.CurrentInstallationData;
             bool ok = true;
-            item.InstallationState = InstallationState.Initializing;
+            SetState(item, InstallationState.Initializing);
             try
             {
                 if (data.PlatformToInstall == PlatformVersion.V3 && _svc.Status.GetComponentStatus(_svc.Manifest.GetDesktopVersion()) != ComponentStatus.INSTALLED)
@@ -94,21 +95,21 @@ namespace MeldeBex.Model
                     ok &= InstallQueue(item, driver);
                 if (data.ScanDriverInstallation == ScanInstallRequestStatus.INSTALL_REQUESTED)
                     InstallScan(item, token);
-                item.InstallationState = ok ? InstallationState.SUCCESSFULLY_COMPLETED : InstallationState.COMPLETED_WITH_ERRORS;
+                SetState(item, ok ? InstallationState.SUCCESSFULLY_COMPLETED : InstallationState.COMPLETED_WITH_ERRORS);
             }
             catch (OperationCanceledException)
             {
-                item.InstallationState = InstallationState.AddPrinterInstallationCancelled;
+                SetState(item, InstallationState.AddPrinterInstallationCancelled);
             }
             catch (Exception e)
             {
                 log?.LogEvent("Install " + item.PrinterItem.DisplayName + ": " + e.Message, true);
                 item.ErrorCode = e.Message;
-                item.InstallationState = InstallationState.COMPLETED_WITH_ERRORS;
+                SetState(item, InstallationState.COMPLETED_WITH_ERRORS);
             }
             lock (_installed) _installed.Add(item);
             IsInstallingComponents = false;
-            PrinterInstallationComplete?.Invoke(item, EventArgs.Empty);
+            _svc.EnsureDispatch(() => PrinterInstallationComplete?.Invoke(item, EventArgs.Empty));
         }
 
         /// <summary>
@@ -125,11 +126,11 @@ namespace MeldeBex.Model
 
         private bool InstallDesktop(IInstallationItem item, CancellationToken token)
         {
-            item.InstallationState = InstallationState.DOWNLOADING_DESKTOP_APP;
+            SetState(item, InstallationState.DOWNLOADING_DESKTOP_APP);
             string file = Download(_svc.Manifest.GetDesktopUrl(), token);
             if (file == null)
                 return Fail(item, "desktop application download failed", (i, d) => { i.DesktopAppStatus = InstallationStatus.FAILURE; i.DesktopAppStatusDescription = d; });
-            item.InstallationState = InstallationState.INSTALLING_DESKTOP_APP;
+            SetState(item, InstallationState.INSTALLING_DESKTOP_APP);
             int exit = _functions.InstallDesktopApplication(file, Path.GetDirectoryName(file));
             item.DesktopAppStatus = exit == 0 ? InstallationStatus.SUCCESS : InstallationStatus.FAILURE;
             item.DesktopVersion = _functions.GetInstalledDesktopVersion();
@@ -140,16 +141,16 @@ namespace MeldeBex.Model
         private bool InstallDriver(IInstallationItem item, IDriverItem driver, CancellationToken token)
         {
             bool v4 = driver.PlatformVersion == PlatformVersion.V4;
-            item.InstallationState = InstallationState.DOWNLOADING_DRIVER;
+            SetState(item, InstallationState.DOWNLOADING_DRIVER);
             string file = Download(driver.DriverSource, token);
             if (file == null)
                 return Fail(item, "driver download failed: " + driver.DriverSource, (i, d) => { i.DriverStatus = InstallationStatus.FAILURE; i.DriverStatusDescription = d; });
-            item.InstallationState = InstallationState.Downloaded;
+            SetState(item, InstallationState.Downloaded);
             string inf = FindInf(file, driver.InfFile);
             if (inf == null)
                 return Fail(item, "no driver .inf in " + file, (i, d) => { i.DriverStatus = InstallationStatus.FAILURE; i.DriverStatusDescription = d; });
             token.ThrowIfCancellationRequested();
-            item.InstallationState = InstallationState.INSTALLING_DRIVER;
+            SetState(item, InstallationState.INSTALLING_DRIVER);
             int store = _functions.AddDriverToStore(inf, false);
             uint added = _functions.AddPrinterDriver(driver.Name, v4 ? 4 : 3, inf);
             item.DriverStatus = added == 0 ? InstallationStatus.SUCCESS : InstallationStatus.FAILURE;
@@ -186,7 +187,7 @@ namespace MeldeBex.Model
         private bool InstallQueue(IInstallationItem item, IDriverItem driver)
         {
             var printer = item.PrinterItem;
-            item.InstallationState = InstallationState.INSTALLING_QUEUE;
+            SetState(item, InstallationState.INSTALLING_QUEUE);
             if (printer.QueueToInstall == null)
                 item.UpdateQueueName();
             string queueName = printer.QueueToInstall.Name;
@@ -209,6 +210,11 @@ namespace MeldeBex.Model
             _svc.Queue.AddNewlyInstalledPrintQueue(new QueueSvc.QueueInfo { QueueName = queueName, QueuePortName = portName, DriverName = driver.Name, PrinterItem = printer, PrinterName = printer.DisplayName }, address);
             item.AddInstallationOperation(new InstallationOperation(OperationType.INSTALL_QUEUE, InstallationStatus.SUCCESS, queueName));
             return true;
+        }
+
+        private void SetState(IInstallationItem item, InstallationState state)
+        {
+            _svc.EnsureDispatch(() => item.InstallationState = state);
         }
 
         private static bool Fail(IInstallationItem item, string description, Action<IInstallationItem, string> mark)
@@ -234,24 +240,24 @@ namespace MeldeBex.Model
                     log?.LogEvent("InstallScanDriver: " + e.Message, true);
                     installationItem.ScanStatus = InstallationStatus.FAILURE;
                 }
-                ScanInstallationComplete?.Invoke(installationItem, EventArgs.Empty);
+                _svc.EnsureDispatch(() => ScanInstallationComplete?.Invoke(installationItem, EventArgs.Empty));
             });
         }
 
         private void InstallScan(IInstallationItem item, CancellationToken token)
         {
             var printer = item.PrinterItem;
-            item.InstallationState = InstallationState.INSTALLING_SCANNER;
+            SetState(item, InstallationState.INSTALLING_SCANNER);
             if (GetScanDriverStatus(printer) != ScanDriverStatus.INSTALLED)
             {
-                item.InstallationState = InstallationState.DOWNLOADING_SCAN_DRIVER;
+                SetState(item, InstallationState.DOWNLOADING_SCAN_DRIVER);
                 string file = Download(_svc.Manifest.ScanDriverDownloadUrl(printer), token);
                 if (file == null)
                 {
                     Fail(item, "scan driver download failed", (i, d) => { i.ScanStatus = InstallationStatus.FAILURE; i.ScanStatusDescription = d; });
                     return;
                 }
-                item.InstallationState = InstallationState.DownloadingFilesComplete;
+                SetState(item, InstallationState.DownloadingFilesComplete);
                 int exit = _functions.InstallDesktopApplication(file, Path.GetDirectoryName(file));
                 item.ScanStatus = exit == 0 ? InstallationStatus.SUCCESS : InstallationStatus.FAILURE;
                 if (exit != 0)
@@ -273,7 +279,7 @@ namespace MeldeBex.Model
                 if (item.ScanConnectStatus == InstallationStatus.SUCCESS)
                     MarkScanDriverConnected(_svc.Manifest, printer);
             }
-            item.InstallationState = InstallationState.ScanComplete;
+            SetState(item, InstallationState.ScanComplete);
         }
 
         public bool IsScanDriverConnected(IManifestSvc manifest, IPrinterItem item)

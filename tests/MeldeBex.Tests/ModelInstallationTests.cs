@@ -6,6 +6,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
+using MeldeBex.Model;
 using Newtonsoft.Json.Linq;
 using SmartStartInterfaces;
 using Xunit;
@@ -43,6 +44,34 @@ namespace MeldeBex.Tests
             Assert.True(File.Exists(unpacked));
             Assert.Contains(InstallationState.Downloaded, states);
             Directory.Delete(source, true);
+        }
+
+        [Fact]
+        public void InstallationEventsReachTheScreensThroughEnsureDispatch()
+        {
+            var s = ModelServices.Create();
+            bool dispatching = false;
+            var seen = new List<bool>();
+            // The screens' IServices hands these to the UI thread; this one marks what it is handed.
+            var installation = new InstallationSvc(s.Provider, StandIn.Of<IServices>(new Dictionary<string, object>
+            {
+                ["EnsureDispatch"] = (Action<Action>)(a => { dispatching = true; a(); dispatching = false; }),
+                ["Manifest"] = s.Svc.Manifest, ["DriverSelection"] = s.Svc.DriverSelection,
+                ["OperatingSystem"] = s.Svc.OperatingSystem, ["Network"] = s.Svc.Network,
+            }));
+            var item = s.Svc.Installation.InitializeInstallationItem(s.X100());
+            item.CurrentInstallationData.ScanDriverInstallation = ScanInstallRequestStatus.NO_INSTALL_REQUESTED;
+            item.PropertyChanged += (o, e) => { if (e.PropertyName == "InstallationState") seen.Add(dispatching); };
+            var done = new AutoResetEvent(false);
+            installation.PrinterInstallationComplete += (o, e) => { seen.Add(dispatching); done.Set(); };
+            installation.ScanInstallationComplete += (o, e) => { seen.Add(dispatching); done.Set(); };
+
+            installation.PerformInstallationOperation(item, null);
+            Assert.True(done.WaitOne(30000));
+            installation.InstallScanDriver(item);
+            Assert.True(done.WaitOne(30000));
+
+            Assert.All(seen, Assert.True);
         }
 
         [Theory]
