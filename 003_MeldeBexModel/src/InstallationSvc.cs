@@ -89,8 +89,10 @@ namespace MeldeBex.Model
                     ok &= InstallDesktop(item, token);
                 var driver = _svc.DriverSelection.SelectChosenDriver(item);
                 ok &= driver != null && InstallDriver(item, driver, token);
-                // An update keeps the existing queues; it adds one only when asked to.
-                bool addQueue = data.InstallQueue && !(data.UpdateOperation && data.UpdateExistingQueues);
+                // An update keeps the existing queues; it adds one only when asked to. A printer with no
+                // address (an offline install of a model picked by hand) has no port or queue to make.
+                bool addQueue = data.InstallQueue && !(data.UpdateOperation && data.UpdateExistingQueues)
+                    && !string.IsNullOrEmpty(item.PrinterItem.ManualAddress + item.PrinterItem.IpAddress);
                 if (ok && addQueue)
                     ok &= InstallQueue(item, driver);
                 if (data.ScanDriverInstallation == ScanInstallRequestStatus.INSTALL_REQUESTED)

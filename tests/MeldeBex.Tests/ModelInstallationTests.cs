@@ -15,10 +15,12 @@ namespace MeldeBex.Tests
 {
     public class ModelInstallationTests
     {
-        [Fact]
-        public void InstallationDownloadsAndUnpacksTheDriverFromTheManifestsUrl()
+        /// <summary>
+        /// Puts the X100 V4 driver package in a new folder and points the manifest's BaseDirV4 at it;
+        /// returns the package file.
+        /// </summary>
+        private static string ServeDriverPackage(ModelServices s)
         {
-            var s = ModelServices.Create();
             string source = Path.Combine(Path.GetTempPath(), "ModelInstall-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(source);
             string zip = Path.Combine(source, "X100_V4_PCL6_" + (Environment.Is64BitOperatingSystem ? "x64" : "x86") + ".zip");
@@ -28,6 +30,14 @@ namespace MeldeBex.Tests
             Type.GetType("System.IO.Compression.ZipFile, System.IO.Compression.FileSystem, Version=4.0.0.0, Culture=neutral, PublicKeyToken=b77a5c561934e089")
                 .GetMethod("CreateFromDirectory", new[] { typeof(string), typeof(string) }).Invoke(null, new object[] { package, zip });
             s.Svc.Manifest.Xml.Root.Element("BaseDirV4").Value = new Uri(source).AbsoluteUri + "/";
+            return zip;
+        }
+
+        [Fact]
+        public void InstallationDownloadsAndUnpacksTheDriverFromTheManifestsUrl()
+        {
+            var s = ModelServices.Create();
+            string zip = ServeDriverPackage(s);
 
             var item = s.Svc.Installation.InitializeInstallationItem(s.X100());
             item.CurrentInstallationData.InstallQueue = false;
@@ -43,7 +53,7 @@ namespace MeldeBex.Tests
             string unpacked = Path.Combine(s.Svc.OperatingSystem.DownloadDirectory, Path.GetFileNameWithoutExtension(zip), "x100.inf");
             Assert.True(File.Exists(unpacked));
             Assert.Contains(InstallationState.Downloaded, states);
-            Directory.Delete(source, true);
+            Directory.Delete(Path.GetDirectoryName(zip), true);
         }
 
         [Fact]
@@ -72,6 +82,34 @@ namespace MeldeBex.Tests
             Assert.True(done.WaitOne(30000));
 
             Assert.All(seen, Assert.True);
+        }
+
+        [Fact]
+        public void OfflineInstallInstallsTheDriverAndSucceedsWithNoQueue()
+        {
+            var s = ModelServices.Create();
+            string zip = ServeDriverPackage(s);
+            // pnputil and WMI need Windows: every install function answers as it does on success.
+            var functions = StandIn.Of<IInstallFunctions>();
+            var provider = StandIn.Of<IServiceProvider>(new Dictionary<string, object>
+            {
+                ["GetService"] = (Func<Type, object>)(type => type == typeof(IInstallFunctions) ? functions : s.Provider.GetService(type)),
+            });
+            var installation = new InstallationSvc(provider, s.Svc);
+            var printer = s.X100("");
+            printer.Offline = true;
+            var item = installation.InitializeInstallationItem(printer);
+            item.CurrentInstallationData.InstallQueue = true;
+            item.CurrentInstallationData.ScanDriverInstallation = ScanInstallRequestStatus.NO_INSTALL_REQUESTED;
+            var done = new ManualResetEventSlim();
+            installation.PrinterInstallationComplete += (o, e) => done.Set();
+
+            installation.PerformInstallationOperation(item, null);
+
+            Assert.True(done.Wait(30000));
+            Assert.Equal(InstallationState.SUCCESSFULLY_COMPLETED, item.InstallationState);
+            Assert.Null(item.CreatedQueue);
+            Directory.Delete(Path.GetDirectoryName(zip), true);
         }
 
         [Theory]
