@@ -430,11 +430,13 @@ namespace MeldeBex.Model
 
         /// <summary>
         /// Shares the scan folder and posts the address-book entry for it to the printer; returns the
-        /// share name, or "" with parms["Status"] telling why not.
+        /// share name, or "" with parms["Status"] telling why not. The folder is parms["ScanDocumentPath"],
+        /// the one the scan-to screen shows, else the default one.
         /// </summary>
         public string SetupSmbScan(IPrinterItem printer, Dictionary<string, string> parms)
         {
-            string share = PrepareSmbScan(printer);
+            parms.TryGetValue("ScanDocumentPath", out string folder);
+            string share = folder != null ? PrepareSmbScan(folder) : PrepareSmbScan(printer);
             if (string.IsNullOrEmpty(share))
             {
                 parms["Status"] = "error";
@@ -447,7 +449,11 @@ namespace MeldeBex.Model
 
         public string PrepareSmbScan(IPrinterItem printer)
         {
-            string folder = DefaultSmbScan(printer)["ScanDocumentRoot"];
+            return PrepareSmbScan(DefaultSmbScan(printer)["ScanDocumentRoot"]);
+        }
+
+        private string PrepareSmbScan(string folder)
+        {
             Directory.CreateDirectory(folder);
             return RunNet($"share {ScanShareName}=\"{folder}\" /grant:\"{Environment.UserDomainName}\\{Environment.UserName}\",FULL") ? ScanShareName : null;
         }

@@ -7,6 +7,7 @@ using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using MeldeBex.Model;
+using Microsoft.Win32;
 using Newtonsoft.Json.Linq;
 using SmartStartInterfaces;
 using Xunit;
@@ -110,6 +111,19 @@ namespace MeldeBex.Tests
             Assert.Equal(InstallationState.SUCCESSFULLY_COMPLETED, item.InstallationState);
             Assert.Null(item.CreatedQueue);
             Directory.Delete(Path.GetDirectoryName(zip), true);
+        }
+
+        [Fact]
+        public void ScanToSetupCreatesTheFolderTheScreenShows()
+        {
+            var s = ModelServices.Create();
+            string root = Path.Combine(Path.GetTempPath(), "ScanTo-" + Guid.NewGuid().ToString("N"));
+            string picked = Path.Combine(root, "Obrefen Scans");
+
+            s.Svc.Installation.SetupSmbScan(s.X100(), new Dictionary<string, string> { ["ScanDocumentRoot"] = root, ["ScanDocumentPath"] = picked });
+
+            Assert.True(Directory.Exists(picked));
+            Directory.Delete(root, true);
         }
 
         [Theory]
