@@ -366,7 +366,9 @@ namespace MeldeBex.Model
         {
             get
             {
-                return _svc.OperatingSystem.GetRegistryMachine(@"SOFTWARE\Microsoft\Windows\CurrentVersion\WindowsUpdate\Auto Update\RebootRequired", null) != null
+                // Windows Update's flag is the RebootRequired key itself, which has no default value;
+                // key names match in any letter case.
+                return _svc.OperatingSystem.IterateRegistryKeysMachine(@"SOFTWARE\Microsoft\Windows\CurrentVersion\WindowsUpdate\Auto Update", null, (name, item, value) => name.Equals("RebootRequired", StringComparison.OrdinalIgnoreCase))
                     || _svc.OperatingSystem.GetRegistryMachine(@"SYSTEM\CurrentControlSet\Control\Session Manager", "PendingFileRenameOperations") != null;
             }
         }

@@ -126,6 +126,17 @@ namespace MeldeBex.Tests
             Directory.Delete(root, true);
         }
 
+        [Fact]
+        public void RebootIsNeededWhileWindowsUpdatesRebootRequiredKeyIsThere()
+        {
+            var s = ModelServices.Create();
+            const string key = @"SOFTWARE\Microsoft\Windows\CurrentVersion\WindowsUpdate\Auto Update\RebootRequired";
+            Registry.LocalMachine.CreateSubKey(key).Dispose();
+            Assert.True(s.Svc.Installation.NeedsReboot);
+            Registry.LocalMachine.DeleteSubKeyTree(key);
+            Assert.False(s.Svc.Installation.NeedsReboot);
+        }
+
         [Theory]
         [InlineData(200, "Successful Operation", "Scans", "init")]
         [InlineData(400, "Addressbook is full.", "", "bookfull")]
