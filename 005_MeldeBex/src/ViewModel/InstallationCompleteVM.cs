@@ -41,6 +41,7 @@ namespace MeldeBex.ViewModel
         private string _ScanStatusText;
         private Visibility _ScanStatusVisibility;
         private Visibility _PushScanStatusVisibility;
+        private string _PushScanStatusText;
 
         #endregion
 
@@ -563,6 +564,23 @@ namespace MeldeBex.ViewModel
             }
         }
 
+        public string PushScanStatusText
+        {
+            get
+            {
+                return _PushScanStatusText;
+            }
+
+            set
+            {
+                if (_PushScanStatusText != value)
+                {
+                    _PushScanStatusText = value;
+                    OnPropertyChanged("PushScanStatusText");
+                }
+            }
+        }
+
         // this is not a real checkbox, it gets passed to telementry only
         public bool IsChecked { get; set; }
 
@@ -672,6 +690,23 @@ namespace MeldeBex.ViewModel
             else
             {
                 ScanSoftwareVisibility = Visibility.Collapsed;
+            }
+
+            // The push-scan row shows the scan-to result SetupSmbScanVM recorded; it is collapsed
+            // when scan-to was skipped or not set up in this run.
+            switch (Installation.PushScanStatus)
+            {
+                case InstallationStatus.SUCCESS:
+                    PushScanStatusText = TextResources.IDS_COMPLETED;
+                    PushScanStatusVisibility = Visibility.Visible;
+                    break;
+                case InstallationStatus.FAILURE:
+                    PushScanStatusText = TextResources.IDS_NOT_SETUP;
+                    PushScanStatusVisibility = Visibility.Visible;
+                    break;
+                default:
+                    PushScanStatusVisibility = Visibility.Collapsed;
+                    break;
             }
         }
 

@@ -76,6 +76,7 @@ namespace MeldeBex.ViewModel
                     _svc.EnsureDispatch(() =>
                     {
                         setupResult = SetupResult.SUCCESS;
+                        _svc.StateManager.InstallationItem.PushScanStatus = InstallationStatus.SUCCESS;
                         _svc.StateManager.GoToState(DradatiaState.InstallationComplete);
                     });
                 }
@@ -101,6 +102,7 @@ namespace MeldeBex.ViewModel
                         {
                             setupResult = SetupResult.ERROR;
                         }
+                        _svc.StateManager.InstallationItem.PushScanStatus = InstallationStatus.FAILURE;
 
                         Dictionary<string, string> telemetry = new Dictionary<string, string>
                         {
@@ -453,6 +455,7 @@ namespace MeldeBex.ViewModel
                     _svc.EnsureDispatch(() =>
                     {
                         setupResult = SetupResult.SKIP;
+                        _svc.StateManager.InstallationItem.PushScanStatus = InstallationStatus.INSTALLATION_NOT_NECESSARY;
                         _svc.StateManager.GoToState(DradatiaState.InstallationComplete);
                     });
                 }).Start();
