@@ -163,6 +163,20 @@ namespace MeldeBex.Tests
         }
 
         [Fact]
+        public void ReturningToTheListTwiceListsEachQueueOnce()
+        {
+            var printer = _model.X100("127.0.0.6");
+            _svc.Installation.AddNewPrinterDriver("Obrefen X100 V4 PCL6", 4);
+            _svc.Queue.AddNewlyInstalledPrintQueue(new QueueSvc.QueueInfo { QueueName = "X100 V4", QueuePortName = "IP_127.0.0.6", DriverName = "Obrefen X100 V4 PCL6", PrinterItem = printer }, printer.IpAddress);
+            _printers.AddDiscoveredPrinter(printer);
+
+            _printers.RefreshDiscoveredPrinterDriverState();
+            _printers.RefreshDiscoveredPrinterDriverState();
+
+            Assert.Equal(new[] { "X100 V4" }, printer.AllQueues.Select(q => q.Name));
+        }
+
+        [Fact]
         public void AMissingTargetAsksToRetryOrLookFurther()
         {
             _printers.ManualSearchString = "127.0.0.9";

@@ -195,20 +195,16 @@ namespace MeldeBex.ViewModel
             return true;
         }
 
+        /// <summary>
+        /// Each printer's queues are rated afresh against the installed queues, which the search's
+        /// queue walk and each installation keep; the walk is not restarted here, as it empties
+        /// that list at once and fills it again only seconds later.
+        /// </summary>
         public void RefreshDiscoveredPrinterDriverState()
         {
-            _svc.Queue.UpdateInstalledPrintQueues();
-            var desktopStatus = _svc.Status.GetComponentStatus(_svc.Manifest.GetDesktopVersion());
-            foreach (var queueInfo in _svc.Queue.GetCurrentlyInstalledPrintQueues())
-            {
-                var printer = GetDiscoveredPrinterByIp(queueInfo.PrinterItem?.IpAddress);
-                if (printer != null)
-                {
-                    _svc.Status.CalculateQueueStatus(printer, queueInfo, desktopStatus);
-                }
-            }
             foreach (var printer in _printers.ToList())
             {
+                _svc.Status.ResetQueuesForPrinter(printer);
                 NotifyItems(printer, PrinterItemsChangedReason.UPDATE_UI);
             }
         }
