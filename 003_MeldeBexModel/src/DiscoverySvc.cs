@@ -185,8 +185,9 @@ namespace MeldeBex.Model
         }
 
         /// <summary>
-        /// Looks for one printer by address or host name; null when none answers or the manifest
-        /// lacks its model, and then errorMessage holds that model's name.
+        /// Looks for one printer by address or host name, with its installed queues as AddDevice
+        /// gives them; null when none answers or the manifest lacks its model, and then
+        /// errorMessage holds that model's name.
         /// </summary>
         public IPrinterItem GetManual(string searchString, out string errorMessage)
         {
@@ -202,7 +203,10 @@ namespace MeldeBex.Model
             if (printer == null)
                 errorMessage = NonEmpty(device.ModelName, device.ProductName);
             else
+            {
                 printer.ManualAddress = searchString;
+                _svc.Status?.AssociateQueues(printer, printer.PrinterModelInfoFromManifest);
+            }
             return printer;
         }
 

@@ -1,4 +1,6 @@
+using System.Linq;
 using System.Threading;
+using MeldeBex.Model;
 using SmartStartInterfaces;
 using Xunit;
 
@@ -27,6 +29,21 @@ namespace MeldeBex.Tests
             Assert.Equal("SN-4711", found.SerialNumber);
             Assert.Equal(DiscoveryTypes.DT_SNMPSweep, found.DiscoveryMethod);
             Assert.Equal(PlatformVersion.V4, found.RecommendedPlatformVersion);
+        }
+
+        [Fact]
+        public void APrinterFoundByAddressHasItsInstalledQueue()
+        {
+            var s = ModelServices.Create();
+            s.Svc.Installation.AddNewPrinterDriver("Obrefen X100 V4 PCL6", 4);
+            s.Svc.Queue.AddNewlyInstalledPrintQueue(new QueueSvc.QueueInfo { QueueName = "X100 V4", QueuePortName = "IP_127.0.0.4", DriverName = "Obrefen X100 V4 PCL6", PrinterItem = s.X100("127.0.0.4") }, "127.0.0.4");
+
+            using (new SnmpResponder("127.0.0.4", "1.3.6.1.4.1.253.8.62.1.1.5"))
+            {
+                var found = s.Svc.Discovery.GetManual("127.0.0.4", out string error);
+                Assert.Equal("X100 V4:UPDATES_AVAILABLE", found.AllQueues.Select(q => q.Name + ":" + q.Status).Single());
+            }
+            s.Svc.Discovery.Cancel();
         }
     }
 }
