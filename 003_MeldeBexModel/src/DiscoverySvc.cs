@@ -48,7 +48,8 @@ namespace MeldeBex.Model
         }
 
         /// <summary>
-        /// Searches the local machine, then the local network; autoReset is set when both are done.
+        /// Searches the local machine, then the local network, and sweeps again the subnets
+        /// already known, whose sweeps a reset stopped; autoReset is set when both are done.
         /// </summary>
         public bool Initialize(AutoResetEvent autoReset)
         {
@@ -62,6 +63,8 @@ namespace MeldeBex.Model
                 {
                     await discoverer.SearchLocalMachineAsync();
                     await discoverer.SearchLocalNetworkAsync();
+                    foreach (string subnet in _svc.Queue.GetSubnets())
+                        ExtendSearch(subnet);
                 }
                 catch (Exception e)
                 {

@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using System.Threading;
 using MeldeBex.Model;
@@ -37,13 +38,40 @@ namespace MeldeBex.Tests
             var s = ModelServices.Create();
             s.Svc.Installation.AddNewPrinterDriver("Obrefen X100 V4 PCL6", 4);
             s.Svc.Queue.AddNewlyInstalledPrintQueue(new QueueSvc.QueueInfo { QueueName = "X100 V4", QueuePortName = "IP_127.0.0.4", DriverName = "Obrefen X100 V4 PCL6", PrinterItem = s.X100("127.0.0.4") }, "127.0.0.4");
+            s.Svc.Discovery.Cancel();  // the sweep of the queue's subnet is not needed here
 
             using (new SnmpResponder("127.0.0.4", "1.3.6.1.4.1.253.8.62.1.1.5"))
             {
                 var found = s.Svc.Discovery.GetManual("127.0.0.4", out string error);
                 Assert.Equal("X100 V4:UPDATES_AVAILABLE", found.AllQueues.Select(q => q.Name + ":" + q.Status).Single());
             }
-            s.Svc.Discovery.Cancel();
+        }
+
+        [Fact]
+        public void SearchingAgainSweepsTheSubnetsAlreadyKnown()
+        {
+            var s = ModelServices.Create();
+            var found = new SemaphoreSlim(0);
+            s.Svc.Discovery.PrinterDiscovered += (o, e) => found.Release();
+            // The search's broadcast goes to a loopback address where nothing answers.
+            Environment.SetEnvironmentVariable("MIVIRA_BROADCAST", "127.0.0.2");
+            try
+            {
+                using (new SnmpResponder("127.0.0.3", "1.3.6.1.4.1.253.8.62.1.1.5"))
+                {
+                    // Installing a queue makes its subnet known and swept.
+                    s.Svc.Queue.AddNewlyInstalledPrintQueue(new QueueSvc.QueueInfo { QueueName = "X100", QueuePortName = "IP_127.0.0.3", DriverName = "Obrefen X100 V4 PCL6", PrinterItem = s.X100("127.0.0.3") }, "127.0.0.3");
+                    Assert.True(found.Wait(30000));
+                    s.Svc.Discovery.Reset();
+                    s.Svc.Discovery.Initialize(null);
+                    Assert.True(found.Wait(30000));
+                }
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("MIVIRA_BROADCAST", null);
+                s.Svc.Discovery.Cancel();
+            }
         }
     }
 }
