@@ -49,7 +49,8 @@ namespace MeldeBex.Model
 
         /// <summary>
         /// Searches the local machine, then the local network, and sweeps again the subnets
-        /// already known, whose sweeps a reset stopped; autoReset is set when both are done.
+        /// already known, whose sweeps a reset stopped; the search is complete, and autoReset set,
+        /// when 006 reports it so, as the network search's calls return before its broadcast ends.
         /// </summary>
         public bool Initialize(AutoResetEvent autoReset)
         {
@@ -70,7 +71,6 @@ namespace MeldeBex.Model
                 {
                     log?.LogEvent("Discovery: " + e.Message);
                 }
-                Complete();
             });
             return true;
         }

@@ -46,31 +46,45 @@ namespace MeldeBex.Tests
                 Assert.Equal("X100 V4:UPDATES_AVAILABLE", found.AllQueues.Select(q => q.Name + ":" + q.Status).Single());
             }
         }
+    }
 
+    // Tests in it run one at a time, after the others: here the search's broadcast holds a pool
+    // thread for its whole 30 s in the stand-in SNMP library, which would slow the other SNMP tests.
+    [CollectionDefinition("Alone", DisableParallelization = true)]
+    public class Alone { }
+
+    [Collection("Alone")]
+    public class ModelSearchTests
+    {
         [Fact]
-        public void SearchingAgainSweepsTheSubnetsAlreadyKnown()
+        public void SearchingAgainSweepsTheSubnetsAlreadyKnownAndStaysActiveUntil006EndsIt()
         {
             var s = ModelServices.Create();
-            var found = new SemaphoreSlim(0);
-            s.Svc.Discovery.PrinterDiscovered += (o, e) => found.Release();
+            // Installing a queue makes its subnet known and swept; the reset stops that sweep.
+            s.Svc.Queue.AddNewlyInstalledPrintQueue(new QueueSvc.QueueInfo { QueueName = "X100", QueuePortName = "IP_127.0.0.3", DriverName = "Obrefen X100 V4 PCL6", PrinterItem = s.X100("127.0.0.3") }, "127.0.0.3");
+            s.Svc.Discovery.Reset();
+            var found = new ManualResetEventSlim();
+            bool complete = false;
+            s.Svc.Discovery.PrinterDiscovered += (o, e) => found.Set();
+            s.Svc.Discovery.PrinterDiscoveryComplete += (o, e) => complete = true;
             // The search's broadcast goes to a loopback address where nothing answers.
             Environment.SetEnvironmentVariable("MIVIRA_BROADCAST", "127.0.0.2");
             try
             {
-                using (new SnmpResponder("127.0.0.3", "1.3.6.1.4.1.253.8.62.1.1.5"))
+                using (new SnmpResponder("127.0.0.3", "1.3.6.1.4.1.253.8.62.1.1.5", listDelayMs: 300))
                 {
-                    // Installing a queue makes its subnet known and swept.
-                    s.Svc.Queue.AddNewlyInstalledPrintQueue(new QueueSvc.QueueInfo { QueueName = "X100", QueuePortName = "IP_127.0.0.3", DriverName = "Obrefen X100 V4 PCL6", PrinterItem = s.X100("127.0.0.3") }, "127.0.0.3");
-                    Assert.True(found.Wait(30000));
-                    s.Svc.Discovery.Reset();
                     s.Svc.Discovery.Initialize(null);
                     Assert.True(found.Wait(30000));
+                    // The printer answered after the search's calls had returned.
+                    Assert.True(s.Svc.Discovery.IsActive && !complete);
                 }
+                // Stopping the search makes 006 report its end.
+                s.Svc.Discovery.Cancel();
+                Assert.True(complete);
             }
             finally
             {
                 Environment.SetEnvironmentVariable("MIVIRA_BROADCAST", null);
-                s.Svc.Discovery.Cancel();
             }
         }
     }
