@@ -10,7 +10,7 @@ namespace MeldeBex.Tests
     [Collection("Snmp port 161")]
     public class ModelQueueStatusTests
     {
-        private static void AddInstalledQueue(ModelServices s, PrinterItem printer, string queue, string port, string driver, uint version)
+        internal static void AddInstalledQueue(ModelServices s, PrinterItem printer, string queue, string port, string driver, uint version)
         {
             s.Svc.Installation.AddNewPrinterDriver(driver, version);
             s.Svc.Queue.AddNewlyInstalledPrintQueue(new QueueSvc.QueueInfo { QueueName = queue, QueuePortName = port, DriverName = driver, PrinterItem = printer }, printer.IpAddress);
@@ -56,7 +56,12 @@ namespace MeldeBex.Tests
             s.Svc.Status.CountQueues(printer, out int update, out int replace, out int choice, out int installed, out bool recommended, out bool component);
             Assert.Equal((1, 1, 0), (update, choice, installed));
         }
+    }
 
+    /// <summary>Mono's registry is not safe for use from several threads, so this runs alone.</summary>
+    [Collection("Alone")]
+    public class ModelScanStatusTests
+    {
         [Fact]
         public void ACurrentQueueIsListedForTheScanDriverOnlyWhileThatIsMissing()
         {
@@ -64,9 +69,10 @@ namespace MeldeBex.Tests
             var printer = s.X100();
             // The queue's driver is installed at the manifest's version, in Mono's registry, which
             // lists key names in lower case.
-            AddInstalledQueue(s, printer, "X100 V4", "IP_127.0.0.1", "obrefen x100 v4 pcl6", 4);
+            ModelQueueStatusTests.AddInstalledQueue(s, printer, "X100 V4", "IP_127.0.0.1", "obrefen x100 v4 pcl6", 4);
             const string scan = @"SOFTWARE\Obrefen\ScanMgr";
-            Registry.LocalMachine.CreateSubKey(@"SYSTEM\CurrentControlSet\Control\Print\Environments\Windows x64\Drivers\Version-4\obrefen x100 v4 pcl6").SetValue("DriverVersion", "7.1.0.0");
+            using (var key = Registry.LocalMachine.CreateSubKey(@"SYSTEM\CurrentControlSet\Control\Print\Environments\Windows x64\Drivers\Version-4\obrefen x100 v4 pcl6"))
+                key.SetValue("DriverVersion", "7.1.0.0");
             try
             {
                 s.Svc.Status.AssociateQueues(printer, printer.PrinterModelInfoFromManifest);
