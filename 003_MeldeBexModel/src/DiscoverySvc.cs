@@ -48,9 +48,10 @@ namespace MeldeBex.Model
         }
 
         /// <summary>
-        /// Searches the local machine, then the local network, and sweeps again the subnets
-        /// already known, whose sweeps a reset stopped; the search is complete, and autoReset set,
-        /// when 006 reports it so, as the network search's calls return before its broadcast ends.
+        /// Searches the local machine, then the local network, then sweeps again the subnets known
+        /// as it starts (none at the first start), whose sweeps a reset stopped. The search is
+        /// complete, and autoReset set, when 006 reports it so: the network search's calls return
+        /// before its broadcast ends.
         /// </summary>
         public bool Initialize(AutoResetEvent autoReset)
         {
@@ -58,13 +59,14 @@ namespace MeldeBex.Model
             _completed = 0;
             WasDiscoveryStarted = IsActive = true;
             var discoverer = Discoverer;
+            var known = _svc.Queue.GetSubnets();
             Task.Run(async () =>
             {
                 try
                 {
                     await discoverer.SearchLocalMachineAsync();
                     await discoverer.SearchLocalNetworkAsync();
-                    foreach (string subnet in _svc.Queue.GetSubnets())
+                    foreach (string subnet in known)
                         ExtendSearch(subnet);
                 }
                 catch (Exception e)
