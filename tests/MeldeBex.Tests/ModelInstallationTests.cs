@@ -126,17 +126,6 @@ namespace MeldeBex.Tests
             Directory.Delete(root, true);
         }
 
-        [Fact]
-        public void RebootIsNeededWhileWindowsUpdatesRebootRequiredKeyIsThere()
-        {
-            var s = ModelServices.Create();
-            const string key = @"SOFTWARE\Microsoft\Windows\CurrentVersion\WindowsUpdate\Auto Update\RebootRequired";
-            Registry.LocalMachine.CreateSubKey(key).Dispose();
-            Assert.True(s.Svc.Installation.NeedsReboot);
-            Registry.LocalMachine.DeleteSubKeyTree(key);
-            Assert.False(s.Svc.Installation.NeedsReboot);
-        }
-
         [Theory]
         [InlineData(200, "Successful Operation", "Scans", "init")]
         [InlineData(400, "Addressbook is full.", "", "bookfull")]
@@ -182,6 +171,22 @@ namespace MeldeBex.Tests
                 Assert.Equal(50, entry["FaxNumber"].ToString().Length);
                 Assert.Equal("Scans", entry["ScanSMBShare"].ToString());
             }
+        }
+    }
+
+    // Mono's registry is not safe while other tests read it, so the test that writes it runs alone.
+    [Collection("Alone")]
+    public class ModelRebootTests
+    {
+        [Fact]
+        public void RebootIsNeededWhileWindowsUpdatesRebootRequiredKeyIsThere()
+        {
+            var s = ModelServices.Create();
+            const string key = @"SOFTWARE\Microsoft\Windows\CurrentVersion\WindowsUpdate\Auto Update\RebootRequired";
+            Registry.LocalMachine.CreateSubKey(key).Dispose();
+            Assert.True(s.Svc.Installation.NeedsReboot);
+            Registry.LocalMachine.DeleteSubKeyTree(key);
+            Assert.False(s.Svc.Installation.NeedsReboot);
         }
     }
 }
