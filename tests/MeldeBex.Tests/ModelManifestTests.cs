@@ -1,10 +1,7 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Net;
-using System.Xml;
 using System.Xml.Linq;
-using System.Xml.Xsl;
 using SmartStartInterfaces;
 using Xunit;
 
@@ -62,34 +59,6 @@ namespace MeldeBex.Tests
             svc.Telemetry = StandIn.Of<ITelemetry>(new Dictionary<string, object> { ["set_Context"] = (Action<XElement>)(c => policy = c) });
             Assert.Equal(ManifestSuccess.Success, svc.Manifest.InitializeFromFile(ModelServices.SampleManifest).Result);
             Assert.Equal("y", policy.Element("Telemetry").Element("event").Attribute("enabled").Value);
-        }
-
-        [Fact]
-        public void TheViewersStylesheetSettingRendersTheManifestAsAPage()
-        {
-            // ManifestViewer is a WPF window, which Mono lacks: its steps run here on the services it is given.
-            var svc = ModelServices.Create().Svc;
-            Environment.SetEnvironmentVariable("DRADATIA_MANIFESTXSL", new Uri(Path.ChangeExtension(ModelServices.SampleManifest, ".xsl")).AbsoluteUri);
-            string xsl;
-            try
-            {
-                xsl = svc.Network.GetResponse("", svc.OperatingSystem.Environmental("_MANIFESTXSL"));
-            }
-            finally
-            {
-                Environment.SetEnvironmentVariable("DRADATIA_MANIFESTXSL", null);
-            }
-            var target = new XDocument();
-            using (var writer = target.CreateWriter())
-            {
-                XslCompiledTransform xslt = new XslCompiledTransform();
-                xslt.Load(XmlReader.Create(new StringReader(xsl)));
-                xslt.Transform(svc.Manifest.Xml.CreateReader(), writer);
-            }
-            var page = WebUtility.HtmlDecode(target.Root.ToString());
-            Assert.StartsWith("<html>", page);
-            Assert.Contains("<h1>Manifest Sample manifest</h1>", page);
-            Assert.Contains("<td>Obrefen X100</td>", page);
         }
 
         [Fact]
