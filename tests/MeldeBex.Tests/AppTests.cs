@@ -166,8 +166,7 @@ namespace MeldeBex.Tests
         public void ReturningToTheListTwiceListsEachQueueOnce()
         {
             var printer = _model.X100("127.0.0.6");
-            _svc.Installation.AddNewPrinterDriver("Obrefen X100 V4 PCL6", 4);
-            _svc.Queue.AddNewlyInstalledPrintQueue(new QueueSvc.QueueInfo { QueueName = "X100 V4", QueuePortName = "IP_127.0.0.6", DriverName = "Obrefen X100 V4 PCL6", PrinterItem = printer }, printer.IpAddress);
+            ModelQueueStatusTests.AddInstalledQueue(_model, printer, "X100 V4", "IP_127.0.0.6", "Obrefen X100 V4 PCL6", 4);
             _printers.AddDiscoveredPrinter(printer);
 
             _printers.RefreshDiscoveredPrinterDriverState();

@@ -36,8 +36,7 @@ namespace MeldeBex.Tests
         public void APrinterFoundByAddressHasItsInstalledQueue()
         {
             var s = ModelServices.Create();
-            s.Svc.Installation.AddNewPrinterDriver("Obrefen X100 V4 PCL6", 4);
-            s.Svc.Queue.AddNewlyInstalledPrintQueue(new QueueSvc.QueueInfo { QueueName = "X100 V4", QueuePortName = "IP_127.0.0.4", DriverName = "Obrefen X100 V4 PCL6", PrinterItem = s.X100("127.0.0.4") }, "127.0.0.4");
+            ModelQueueStatusTests.AddInstalledQueue(s, s.X100("127.0.0.4"), "X100 V4", "IP_127.0.0.4", "Obrefen X100 V4 PCL6", 4);
             s.Svc.Discovery.Cancel();  // the sweep of the queue's subnet is not needed here
 
             using (new SnmpResponder("127.0.0.4", "1.3.6.1.4.1.253.8.62.1.1.5"))
