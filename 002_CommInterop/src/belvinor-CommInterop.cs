@@ -285,40 +285,16 @@ namespace CommInterop {
 		[return: MarshalAs(UnmanagedType.U1)]
 		public unsafe bool op_Equality(PrintingDeviceClr kroRightHandSide)
 		{
-			bool completed = false;
 			bool equal;
-			try
+			string rightAddress = new string(NativeModule.CXStringPtr((CXString*)((byte*)kroRightHandSide.m_poPrintingDevice + 4)));
+			equal = false;
+			if (new string(NativeModule.CXStringPtr((CXString*)((byte*)this.m_poPrintingDevice + 4))) == rightAddress)
 			{
-				string rightAddress = new string(NativeModule.CXStringPtr((CXString*)((byte*)kroRightHandSide.m_poPrintingDevice + 4)));
-				equal = false;
-				if (new string(NativeModule.CXStringPtr((CXString*)((byte*)this.m_poPrintingDevice + 4))) == rightAddress)
+				string rightName = new string(NativeModule.CXStringPtr((CXString*)((byte*)kroRightHandSide.m_poPrintingDevice + 20)));
+				if (new string(NativeModule.CXStringPtr((CXString*)((byte*)this.m_poPrintingDevice + 20))) == rightName)
 				{
-					string rightName = new string(NativeModule.CXStringPtr((CXString*)((byte*)kroRightHandSide.m_poPrintingDevice + 20)));
-					if (new string(NativeModule.CXStringPtr((CXString*)((byte*)this.m_poPrintingDevice + 20))) == rightName)
-					{
-						equal = true;
-					}
+					equal = true;
 				}
-				completed = true;
-			}
-			finally
-			{
-				// If a read throws, the right-hand wrapper is disposed before the exception
-				// propagates.
-				if (!completed)
-				{
-					if (kroRightHandSide != null)
-					{
-						kroRightHandSide.Dispose();
-					}
-				}
-			}
-			// The right-hand wrapper is always disposed and its native device freed, so the
-			// argument must not be used after this call.
-			if (kroRightHandSide != null)
-			{
-				kroRightHandSide.Dispose(true);
-				GC.SuppressFinalize(kroRightHandSide);
 			}
 			return equal;
 		}

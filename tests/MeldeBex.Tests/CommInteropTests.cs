@@ -6,7 +6,7 @@ namespace MeldeBex.Tests
     public class CommInteropTests
     {
         [Fact]
-        public void DeviceFieldsReadBackAndEqualityFreesTheRightHandSide()
+        public void DeviceFieldsReadBackAndEqualityLeavesTheRightHandSideAlive()
         {
             using (var device = new PrintingDeviceClr())
             {
@@ -20,10 +20,12 @@ namespace MeldeBex.Tests
                 Assert.Equal("", device.GetIPAddress());
                 Assert.Equal("", device.GetUsbPnpId());
 
-                var other = new PrintingDeviceClr();
-                Assert.True(device.op_Equality(other));
-                Assert.False(other.IsNotNull());
-                Assert.True(device.IsNotNull());
+                using (var other = new PrintingDeviceClr())
+                {
+                    Assert.True(device.op_Equality(other));
+                    Assert.True(other.IsNotNull());
+                    Assert.True(device.IsNotNull());
+                }
             }
         }
 
