@@ -82,14 +82,14 @@ namespace Obrefen.Telemetry
 	<TelemetryInitializers>
 		<Add Type = 'Microsoft.ApplicationInsights.DependencyCollector.HttpDependenciesParsingTelemetryInitializer, Microsoft.AI.DependencyCollector' />
 
-        < Add Type='Microsoft.ApplicationInsights.WindowsServer.AzureRoleEnvironmentTelemetryInitializer, Microsoft.AI.WindowsServer' />
+        <Add Type='Microsoft.ApplicationInsights.WindowsServer.AzureRoleEnvironmentTelemetryInitializer, Microsoft.AI.WindowsServer' />
 		<Add Type = 'Microsoft.ApplicationInsights.WindowsServer.AzureWebAppRoleEnvironmentTelemetryInitializer, Microsoft.AI.WindowsServer' />
 
-        < Add Type='Microsoft.ApplicationInsights.WindowsServer.BuildInfoConfigComponentVersionTelemetryInitializer, Microsoft.AI.WindowsServer' />
+        <Add Type='Microsoft.ApplicationInsights.WindowsServer.BuildInfoConfigComponentVersionTelemetryInitializer, Microsoft.AI.WindowsServer' />
 	</TelemetryInitializers>
 	<TelemetryModules>
 		<Add Type = 'Microsoft.ApplicationInsights.DependencyCollector.DependencyTrackingTelemetryModule, Microsoft.AI.DependencyCollector' >
-            < ExcludeComponentCorrelationHttpHeadersOnDomains >
+            <ExcludeComponentCorrelationHttpHeadersOnDomains >
 				<Add>core.windows.net</Add>
 				<Add>core.chinacloudapi.cn</Add>
 				<Add>core.cloudapi.de</Add>
@@ -102,46 +102,46 @@ namespace Obrefen.Telemetry
 				<Add>Microsoft.Azure.ServiceBus</Add>
 			</IncludeDiagnosticSourceActivities>
 		</Add>
-        < Add Type= 'Microsoft.ApplicationInsights.WindowsServer.AppServicesHeartbeatTelemetryModule, Microsoft.AI.WindowsServer' />
+        <Add Type= 'Microsoft.ApplicationInsights.WindowsServer.AppServicesHeartbeatTelemetryModule, Microsoft.AI.WindowsServer' />
 
-        < Add Type= 'Microsoft.ApplicationInsights.WindowsServer.AzureInstanceMetadataTelemetryModule, Microsoft.AI.WindowsServer' >
+        <Add Type= 'Microsoft.ApplicationInsights.WindowsServer.AzureInstanceMetadataTelemetryModule, Microsoft.AI.WindowsServer' >
 
 		</Add>
 		<Add Type = 'Microsoft.ApplicationInsights.WindowsServer.DeveloperModeWithDebuggerAttachedTelemetryModule, Microsoft.AI.WindowsServer' />
 
-        < Add Type= 'Microsoft.ApplicationInsights.WindowsServer.UnhandledExceptionTelemetryModule, Microsoft.AI.WindowsServer' />
+        <Add Type= 'Microsoft.ApplicationInsights.WindowsServer.UnhandledExceptionTelemetryModule, Microsoft.AI.WindowsServer' />
 
-        < Add Type= 'Microsoft.ApplicationInsights.WindowsServer.UnobservedExceptionTelemetryModule, Microsoft.AI.WindowsServer' >
-        </ Add >
+        <Add Type= 'Microsoft.ApplicationInsights.WindowsServer.UnobservedExceptionTelemetryModule, Microsoft.AI.WindowsServer' >
+        </Add >
 
-    </ TelemetryModules >
+    </TelemetryModules >
 
-    < ApplicationIdProvider Type= 'Microsoft.ApplicationInsights.Extensibility.Implementation.ApplicationId.ApplicationInsightsApplicationIdProvider, Microsoft.ApplicationInsights' />
+    <ApplicationIdProvider Type= 'Microsoft.ApplicationInsights.Extensibility.Implementation.ApplicationId.ApplicationInsightsApplicationIdProvider, Microsoft.ApplicationInsights' />
 
-    < TelemetryProcessors >
+    <TelemetryProcessors >
 
-        < Add Type= 'Microsoft.ApplicationInsights.Extensibility.AutocollectedMetricsExtractor, Microsoft.ApplicationInsights' />
+        <Add Type= 'Microsoft.ApplicationInsights.Extensibility.AutocollectedMetricsExtractor, Microsoft.ApplicationInsights' />
 
-        < Add Type= 'Microsoft.ApplicationInsights.WindowsServer.TelemetryChannel.AdaptiveSamplingTelemetryProcessor, Microsoft.AI.ServerTelemetryChannel' >
+        <Add Type= 'Microsoft.ApplicationInsights.WindowsServer.TelemetryChannel.AdaptiveSamplingTelemetryProcessor, Microsoft.AI.ServerTelemetryChannel' >
 
-            < MaxTelemetryItemsPerSecond > 5 </ MaxTelemetryItemsPerSecond >
+            <MaxTelemetryItemsPerSecond > 5 </MaxTelemetryItemsPerSecond >
 
-            < ExcludedTypes > Event </ ExcludedTypes >
+            <ExcludedTypes > Event </ExcludedTypes >
 
-        </ Add >
+        </Add >
 
-        < Add Type= 'Microsoft.ApplicationInsights.WindowsServer.TelemetryChannel.AdaptiveSamplingTelemetryProcessor, Microsoft.AI.ServerTelemetryChannel' >
+        <Add Type= 'Microsoft.ApplicationInsights.WindowsServer.TelemetryChannel.AdaptiveSamplingTelemetryProcessor, Microsoft.AI.ServerTelemetryChannel' >
 
-            < MaxTelemetryItemsPerSecond > 5 </ MaxTelemetryItemsPerSecond >
+            <MaxTelemetryItemsPerSecond > 5 </MaxTelemetryItemsPerSecond >
 
-            < IncludedTypes > Event </ IncludedTypes >
+            <IncludedTypes > Event </IncludedTypes >
 
-        </ Add >
+        </Add >
 
-    </ TelemetryProcessors >
+    </TelemetryProcessors >
 
-    < TelemetryChannel Type= 'Microsoft.ApplicationInsights.WindowsServer.TelemetryChannel.ServerTelemetryChannel, Microsoft.AI.ServerTelemetryChannel' />
-</ ApplicationInsights >
+    <TelemetryChannel Type= 'Microsoft.ApplicationInsights.WindowsServer.TelemetryChannel.ServerTelemetryChannel, Microsoft.AI.ServerTelemetryChannel' />
+</ApplicationInsights >
 ";
         public Telemetry()
         {
@@ -152,8 +152,8 @@ namespace Obrefen.Telemetry
             config.InstrumentationKey = InstrumentationKey;
             tc = new TelemetryClient(config);
 
-            ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT UUID, IdentifyingNumber FROM Win32_ComputerSystemProduct");
-            ManagementObjectCollection collection = searcher.Get();
+            using ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT UUID, IdentifyingNumber FROM Win32_ComputerSystemProduct");
+            using ManagementObjectCollection collection = searcher.Get();
             ManagementObject currentValue = null;
             foreach (var obj in collection)
             {
@@ -601,7 +601,7 @@ namespace Obrefen.Telemetry
 
         public static bool IsArm64Device()
         {
-            PowerShell powerShell = PowerShell.Create();
+            using PowerShell powerShell = PowerShell.Create();
             powerShell.AddCommand("Get-CimInstance");
             powerShell.AddParameter("-ClassName", "Win32_OperatingSystem");
             Collection<PSObject> results = powerShell.Invoke();

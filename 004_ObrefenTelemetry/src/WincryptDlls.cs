@@ -59,7 +59,7 @@ namespace Obrefen.Telemetry
             // a bad keyset is a new keyset requested.
             if (!WincryptDlls.CryptAcquireContext(out hProv, null, null, (uint)WincryptDlls.PROV_RSA_FULL, (uint)(WincryptDlls.CRYPT_VERIFYCONTEXT | WincryptDlls.CRYPT_MACHINE_KEYSET)))
             {
-                if (NativeDlls.GetLastError() == NTE_BAD_KEYSET)
+                if ((uint)Marshal.GetLastWin32Error() == NTE_BAD_KEYSET)
                 {
                     if (!WincryptDlls.CryptAcquireContext(out hProv, null, null, (uint)WincryptDlls.PROV_RSA_FULL, (uint)WincryptDlls.CRYPT_NEWKEYSET))
                         return false;
@@ -69,13 +69,18 @@ namespace Obrefen.Telemetry
 
 
             if (!WincryptDlls.CryptCreateHash(hProv, WincryptDlls.CALG_MD5, IntPtr.Zero, 0, out hHash))
+            {
+                WincryptDlls.CryptReleaseContext(hProv, 0);
                 return false;
+            }
 
-            if (!WincryptDlls.CryptHashData(hHash, input, input.Length, 0))
+            if (!WincryptDlls.CryptHashData(hHash, input, input.Length, 0) ||
+                !WincryptDlls.CryptGetHashParam(hHash, WincryptDlls.HP_HASHVAL, hash, ref len, 0))
+            {
+                WincryptDlls.CryptDestroyHash(hHash);
+                WincryptDlls.CryptReleaseContext(hProv, 0);
                 return false;
-
-            if (!WincryptDlls.CryptGetHashParam(hHash, WincryptDlls.HP_HASHVAL, hash, ref len, 0))
-                return false;
+            }
 
             StringBuilder s = new StringBuilder();
 
@@ -98,8 +103,6 @@ namespace Obrefen.Telemetry
             }
 
 
-            // The handles are released only on this success path; the early returns above skip the
-            // cleanup.
             if (!WincryptDlls.CryptDestroyHash(hHash))
                 return false;
 
