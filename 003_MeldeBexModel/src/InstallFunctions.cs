@@ -865,10 +865,9 @@ PrintMessageAndExit ""Success!""
                 if (bugs.Contains("port"))
                     entry["ScanServerPort"] = "445";
 
-                ServicePointManager.ServerCertificateValidationCallback += ValidateAll;
-
                 // Create the web request
                 HttpWebRequest request = WebRequest.Create(protocol + "://" + printer.IpAddress + "/v2/user") as HttpWebRequest;
+                request.ServerCertificateValidationCallback = ValidateAll;
 
                 // Set type to POST
                 request.ContentType = "application/json";
@@ -906,10 +905,6 @@ PrintMessageAndExit ""Success!""
                 else
                     parms["Status"] = "error";
                 shareName = "";
-            }
-            finally
-            {
-                ServicePointManager.ServerCertificateValidationCallback -= ValidateAll;
             }
 
             return shareName;

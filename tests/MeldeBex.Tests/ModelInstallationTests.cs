@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Security;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
@@ -143,9 +144,12 @@ namespace MeldeBex.Tests
                 printer.Prefixes.Add($"http://127.0.0.1:{port}/");
                 printer.Start();
                 string posted = null;
+                bool anyCertificateTaken = true;
                 var serve = printer.GetContextAsync().ContinueWith(t =>
                 {
                     var ctx = t.Result;
+                    // While the entry is posted, the program's other https requests still check certificates.
+                    anyCertificateTaken = ServicePointManager.ServerCertificateValidationCallback?.Invoke(this, null, null, SslPolicyErrors.RemoteCertificateChainErrors) == true;
                     posted = new StreamReader(ctx.Request.InputStream).ReadToEnd() + " " + ctx.Request.HttpMethod + " " + ctx.Request.Url.AbsolutePath;
                     ctx.Response.StatusCode = code;
                     byte[] body = Encoding.UTF8.GetBytes(answer);
@@ -170,6 +174,7 @@ namespace MeldeBex.Tests
                 Assert.Equal(100, entry["E-mailAddress"].ToString().Length);
                 Assert.Equal(50, entry["FaxNumber"].ToString().Length);
                 Assert.Equal("Scans", entry["ScanSMBShare"].ToString());
+                Assert.False(anyCertificateTaken);
             }
         }
     }
