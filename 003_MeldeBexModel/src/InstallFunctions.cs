@@ -59,7 +59,7 @@ namespace MeldeBex.Model
         static extern bool Wow64DisableWow64FsRedirection(ref IntPtr ptr);
 
         [DllImport("kernel32.dll", SetLastError = true)]
-        static extern bool Wow64RevertWow64FsRedirection(ref IntPtr ptr);
+        static extern bool Wow64RevertWow64FsRedirection(IntPtr ptr);
 
         [DllImport("winspool.drv", CharSet = CharSet.Unicode, SetLastError = true)]
         internal static extern int OpenPrinter([MarshalAs(UnmanagedType.LPWStr)] string pPrinterName, out IntPtr phPrinter, IntPtr pDefaults);
@@ -201,7 +201,6 @@ $cert.Thumbprint
                             msg.AppendLine("Certificate File does not exist:" + app.CertificatePath);
                         }
 
-                        msg = new StringBuilder();
                         using (PowerShell ps = PowerShell.Create())
                         {
                             ps.AddScript($@"
@@ -429,7 +428,7 @@ function InstallPackageWithDependencies
         }}
         else
         {{
-            Add-AppxPackage -Path $DeveloperPackagePath. -ForceApplicationShutdown
+            Add-AppxPackage -Path $DeveloperPackagePath -ForceApplicationShutdown
         }}
         $AddPackageSucceeded = $?
     }}
@@ -453,11 +452,12 @@ InstallPackageWithDependencies
 PrintMessageAndExit ""Success!""
 ";
 
+                    Collection<PSObject> results;
                     using (PowerShell ps = PowerShell.Create())
                     {
                         ps.AddScript(powershellText);
 
-                        Collection<PSObject> results = ps.Invoke();
+                        results = ps.Invoke();
                         msg.AppendLine("Script:");
 
                         foreach (PSObject i in results)
@@ -465,7 +465,8 @@ PrintMessageAndExit ""Success!""
                             msg.AppendLine(i.ToString());
                         }
                     }
-                    msg.AppendLine("Successful installation");
+                    // The script's catch passes on the error record of a failed Add-AppxPackage.
+                    msg.AppendLine(results.Any(i => i?.BaseObject is ErrorRecord) ? "Add package failed - noinstall" : "Successful installation");
                 }
                 catch (Exception e)
                 {
@@ -501,7 +502,7 @@ PrintMessageAndExit ""Success!""
             }
             if (appPS != null)
             {
-                string v = ((PSObject)appPS.Properties["Version"].Value).ToString();
+                string v = appPS.Properties["Version"].Value.ToString();
                 msg.AppendLine(string.Format("Has old app = {0} version = {1}", appPS, v));
                 Version appv = new Version(v);
                 if (appv == app.AppVersion)
@@ -535,6 +536,10 @@ PrintMessageAndExit ""Success!""
 
         public int AddDriverToStore(string infFileName, bool disableRedirection)
         {
+            IntPtr OldValue = IntPtr.Zero;
+            if (disableRedirection)
+                _ = Wow64DisableWow64FsRedirection(ref OldValue);
+
             // Add the driver package to the driver store using pnputil
             Process process = new Process();
             process.StartInfo.UseShellExecute = false;
@@ -546,8 +551,7 @@ PrintMessageAndExit ""Success!""
 
             if (disableRedirection)
             {
-                IntPtr OldValue = new IntPtr();
-                _ = Wow64RevertWow64FsRedirection(ref OldValue);
+                _ = Wow64RevertWow64FsRedirection(OldValue);
             }
 
             if (process.HasExited)
@@ -700,7 +704,9 @@ PrintMessageAndExit ""Success!""
             Regex rxName = new Regex("Obrefen (Desktop )?Print Experience (\\d|\\.)*");
 
             // Attempt to find the latest version
-            string[] subKeys = Registry.CurrentUser.OpenSubKey(path)?.GetSubKeyNames();
+            string[] subKeys;
+            using (RegistryKey key = Registry.CurrentUser.OpenSubKey(path))
+                subKeys = key?.GetSubKeyNames();
             if (subKeys == null)
                 return null;
 
@@ -775,11 +781,13 @@ PrintMessageAndExit ""Success!""
         }
         public void AddIPPPrintQueue(string ipOrHostName)
         {
-            var add_printer = PowerShell.Create();
-            add_printer.AddCommand("Add-Printer");
-            add_printer.AddParameter("IppURL", ipOrHostName);
-            add_printer.Invoke();
-            add_printer.Commands.Clear();
+            using (var add_printer = PowerShell.Create())
+            {
+                add_printer.AddCommand("Add-Printer");
+                add_printer.AddParameter("IppURL", ipOrHostName);
+                add_printer.Invoke();
+                add_printer.Commands.Clear();
+            }
 
         }
 
