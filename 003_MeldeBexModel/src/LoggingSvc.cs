@@ -47,7 +47,7 @@ namespace MeldeBex.Model
 
         static Object threadsafe = new Object();
 
-        static bool initialized = false;
+        static string initialized = null;
 
         /// <summary>
         /// Never throws: every failure is only written to the console.
@@ -88,12 +88,12 @@ namespace MeldeBex.Model
 
                     var folder = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) +
                         "\\Obrefen\\" + PRODUCT_NAME + "\\log";
-                    // initialized is set only when this call creates the folder, so if the folder
+                    // initialized is set to the folder only when this call creates it, so if the folder
                     // already exists the check repeats on every call.
-                    if (!initialized && !Directory.Exists(folder))
+                    if (initialized != folder && !Directory.Exists(folder))
                     {
                         Directory.CreateDirectory(folder);
-                        initialized = true;
+                        initialized = folder;
                     }
 
                     var now = DateTime.Now;
