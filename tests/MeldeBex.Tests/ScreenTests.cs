@@ -1,7 +1,11 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Runtime.Serialization;
 using System.Threading;
+using System.Xml.Linq;
 using MeldeBex.ViewModel;
 using SmartStartInterfaces;
 using Xunit;
@@ -10,8 +14,9 @@ namespace MeldeBex.Tests
 {
     /// <summary>
     /// Rules the screens rest on, through the screens' view models that load without WPF and the
-    /// program's own EUWManager and printer list. The status, driver-selection and store-app view
-    /// models hold WPF values (Visibility), so they do not load under Mono and have no test here.
+    /// program's own EUWManager and printer list. The status and store-app view models hold WPF
+    /// values (Visibility), so they do not load under Mono and have no test here; the
+    /// driver-selection view models load, but their constructor builds such values.
     /// </summary>
     public class ScreenTests
     {
@@ -40,6 +45,27 @@ namespace MeldeBex.Tests
             // Driver selection writes its choices into the installation item of the printer just added.
             Assert.Same(offline, installation.PrinterItem);
             Assert.Equal(DradatiaState.DriverSelection, Assert.Single(requested));
+        }
+
+        [Fact]
+        public void APrinterRecommendingType3IsOfferedType3WithoutPassthroughWhenPassthroughIsNotRecommended()
+        {
+            var model = ModelServices.Create();
+            model.Svc.Manifest.InitializeFromXml(XDocument.Parse(File.ReadAllText(ModelServices.SampleManifest)
+                .Replace("<RecommendedPlatform>V4</RecommendedPlatform>", "<RecommendedPlatform>V3</RecommendedPlatform>")));
+            var svc = AppPrintersTests.Manager(model);
+            var printer = model.X100();
+            // The selector's base builds WizardViewData, whose WPF values Mono cannot load: the rule
+            // runs on an instance without its constructor, holding what the constructor sets.
+            var vm = (TypeSelectorVM)FormatterServices.GetUninitializedObject(typeof(TypeSelectorVM));
+            var flags = BindingFlags.NonPublic | BindingFlags.Instance;
+            typeof(DriverAttributeSelectorBaseVM).GetField("_svc", flags).SetValue(vm, svc);
+            typeof(DriverAttributeSelectorBaseVM).GetField("_activeInstallation", flags).SetValue(vm, svc.Installation.InitializeInstallationItem(printer));
+
+            typeof(TypeSelectorVM).GetMethod("SetCurrentScreen", flags).Invoke(vm, null);
+
+            Assert.Equal(PlatformVersion.V3, printer.RecommendedPlatformVersion);
+            Assert.Equal(DriverAttributeSelectorBaseVM.AttributeScreen.OS_V3, typeof(DriverAttributeSelectorBaseVM).GetField("_currentScreen", flags).GetValue(vm));
         }
 
         [Fact]

@@ -42,8 +42,8 @@ namespace MeldeBex.ViewModel
 
         /// <summary>
         /// The order of checks decides precedence. A GPD-only device wins first, then a missing V4
-        /// driver or Windows 7/8 forces type 3. OnlyV4 suppresses both passthrough branches but not
-        /// the forced type 3 cases.
+        /// driver or Windows 7/8 forces type 3. OnlyV4 suppresses the passthrough and recommended
+        /// type 3 branches but not the forced type 3 cases.
         /// </summary>
         protected override void SetCurrentScreen()
         {
@@ -68,7 +68,7 @@ namespace MeldeBex.ViewModel
             }
             else if(_activeInstallation.PrinterItem.RecommendedPlatformVersion == PlatformVersion.V3 && !_svc.CmdArgs.OnlyV4)
             {
-                _currentScreen = AttributeScreen.OS_V3_PASSTHROUGH;
+                _currentScreen = AttributeScreen.OS_V3;
             }
             else
             {
