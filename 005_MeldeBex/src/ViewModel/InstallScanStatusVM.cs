@@ -127,6 +127,8 @@ namespace MeldeBex.ViewModel
 
             if (_printerToInstall.InstallationState == InstallationState.ScanComplete)
             {
+                // The completion screen reports the item the scan driver was installed on.
+                _svc.StateManager.InstallationItem = _printerToInstall;
                 _svc.StateManager.GoToState(DradatiaState.InstallationComplete, true, false);
             }
             else
@@ -147,7 +149,7 @@ namespace MeldeBex.ViewModel
             _printerToInstall = _svc.StateManager.InstallationItem;
             ViewUtility.Svcs.StateManager.InstallationItem = _svc.Installation.InitializeInstallationItem(_svc.StateManager.InstallationItem.PrinterItem);
             // The service is shared by every install screen, so the completion handler removes
-            // itself when it fires; the item's handler is added on each call.
+            // itself and the item's handler when it fires.
             _svc.Installation.ScanInstallationComplete += ScanInstallationComplete;
             _printerToInstall.PropertyChanged += OnInstallationItemPropertyChanged;
             _svc.Installation.InstallScanDriver(installationItem);
@@ -184,6 +186,7 @@ namespace MeldeBex.ViewModel
         private void ScanInstallationComplete(object sender, EventArgs e)
         {
             _svc.Installation.ScanInstallationComplete -= ScanInstallationComplete;
+            _printerToInstall.PropertyChanged -= OnInstallationItemPropertyChanged;
             _isTaskComplete = true;
             GoToNextState();
         }

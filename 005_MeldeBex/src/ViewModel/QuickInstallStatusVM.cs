@@ -165,7 +165,7 @@ namespace MeldeBex.ViewModel
             ViewUtility.Svcs.StateManager.InstallationItem.CurrentInstallationData.InstallQueue = true;
 
             // The service is shared by every install screen, so the completion handler removes
-            // itself when it fires; the item's handler is added on each call.
+            // itself and the item's handler when it fires.
             installService.PrinterInstallationComplete += PrinterInstallationComplete;
             ViewUtility.Svcs.StateManager.InstallationItem.PropertyChanged += OnInstallationPropertyChanged;
             // The callback hands over the operation's cancellation source. It is passed to
@@ -252,6 +252,7 @@ namespace MeldeBex.ViewModel
         private void PrinterInstallationComplete(object sender, EventArgs e)
         {
             _svc.Installation.PrinterInstallationComplete -= PrinterInstallationComplete;
+            _svc.StateManager.InstallationItem.PropertyChanged -= OnInstallationPropertyChanged;
             // The flag is set before leaving in case a timer tick is still pending.
             _isTaskComplete = true;
             GoToNextState();

@@ -126,7 +126,7 @@ namespace MeldeBex.ViewModel
             // Forces a non-custom run for this update.
             ViewUtility.Svcs.StateManager.InstallationItem.CurrentInstallationData.CustomInstall = false;
             // The service is shared by every install screen, so the completion handler removes
-            // itself when it fires; the item's handler is added on each call.
+            // itself and the item's handler when it fires.
             installation.PrinterInstallationComplete += PrinterQueuesUpdateComplete;
             ViewUtility.Svcs.StateManager.InstallationItem.PropertyChanged += OnUpdatePropertyChanged;
             installation.PerformUpdateOperation(ViewUtility.Svcs.StateManager.InstallationItem);
@@ -202,6 +202,7 @@ namespace MeldeBex.ViewModel
         private void PrinterQueuesUpdateComplete(object sender, EventArgs e)
         {
             _svc.Installation.PrinterInstallationComplete -= PrinterQueuesUpdateComplete;
+            _svc.StateManager.InstallationItem.PropertyChanged -= OnUpdatePropertyChanged;
             _isTaskComplete = true;
             GoToNextState();
         }
