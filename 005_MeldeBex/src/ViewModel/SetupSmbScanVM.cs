@@ -392,9 +392,7 @@ namespace MeldeBex.ViewModel
             credentialMessage = "";
             if (ok == true)
             {
-                // scanDirectory is still null here, so the share sent is always null at this
-                // point.
-                parms["ScanSMBShare"] = scanDirectory;
+                parms["ScanSMBShare"] = ScanSMBShare;
                 parms["ScanLoginName"] = ScanLoginName;
                 parms["ScanLoginPassword"] = ScanLoginPassword;
             }
@@ -465,8 +463,8 @@ namespace MeldeBex.ViewModel
         public void Browse()
         {
             FolderBrowserDialog d = new FolderBrowserDialog();
-            // ApplicationData limits browsing to that folder's tree.
-            d.RootFolder = Environment.SpecialFolder.ApplicationData;
+            // Desktop, the top of the folder tree, lets any folder be picked.
+            d.RootFolder = Environment.SpecialFolder.Desktop;
             d.SelectedPath = ScanDocumentRoot;
             d.Description = "Select Share folder";
             if (d.ShowDialog() == System.Windows.Forms.DialogResult.OK)
