@@ -162,6 +162,7 @@ namespace MeldeBex.ViewModel
             // QueueName is null when the printer has no queue to install.
             QueueName = _selectedItem.QueueToInstall?.Name;
             LargeImageName = SelectedItem?.LargeImageName;
+            OnPropertyChanged(nameof(ShieldIconVisibility));
         }
 
         /// <summary>

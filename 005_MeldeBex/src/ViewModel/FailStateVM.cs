@@ -313,6 +313,11 @@ namespace MeldeBex.ViewModel
                     break;
             }
 
+            // Only the WSDA case below changes these, so a Refresh starts again from their first
+            // values.
+            ActionButtonVisibility = Visibility.Collapsed;
+            MoreInfoButtonVisibility = Visibility.Collapsed;
+            RebootMessageVisibility = Visibility.Visible;
             ErrorState error = CalculateErrorState();
 
             // ErrorString is set from the single state picked above. The status lines set earlier

@@ -640,6 +640,7 @@ namespace MeldeBex.ViewModel
             {
                 RegisterVisibility = Visibility.Visible;
             }
+            OnPropertyChanged("RegisterVisibility");
 
             // Dereferences _selectedItem without a null check, so GetSelectedPrinter must return a
             // printer by the time this screen loads.

@@ -92,6 +92,8 @@ namespace MeldeBex.ViewModel
         /// <param name="e"></param>
         private void OnManualSearchComplete(object sender, RunWorkerCompletedEventArgs e)
         {
+            // A search that threw has not succeeded, whatever an earlier search left here.
+            _isSuccessful = _isSuccessful && e.Error == null;
             _isTaskComplete = true;
 
             var dict = new Dictionary<string, double>()

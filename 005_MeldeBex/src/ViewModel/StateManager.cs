@@ -111,8 +111,9 @@ namespace MeldeBex.ViewModel
                 return;
             }
 
-            Task.Run(() => GetTargetedDevice());
+            // The blank status screen sets IsTargeted, which the lookup reads when it ends.
             GoToState(DradatiaState.BlankStatus);
+            Task.Run(() => GetTargetedDevice());
         }
 
         /// <summary>
