@@ -1,5 +1,4 @@
 using System.IO;
-using System.Net;
 using System.Windows;
 using System.Xml;
 using System.Xml.Linq;
@@ -27,7 +26,7 @@ namespace MeldeBex.View
                 xslt.Load(XmlReader.Create(new StringReader(xsl)));
                 xslt.Transform(info.Xml.CreateReader(), writer);
             }
-            var content = WebUtility.HtmlDecode(target.Root.ToString());
+            var content = target.Root.ToString();
             browser.NavigateToString(content);
         }
 
