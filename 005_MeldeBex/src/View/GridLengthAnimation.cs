@@ -46,7 +46,7 @@ namespace MeldeBex.View
         {
             FromProperty = DependencyProperty.Register("From", typeof(GridLength), typeof(GridLengthAnimation));
             ToProperty = DependencyProperty.Register("To", typeof(GridLength), typeof(GridLengthAnimation));
-            UnitTypeProperty = DependencyProperty.Register("UnitType", typeof(GridUnitType), typeof(GridLengthAnimation));
+            UnitTypeProperty = DependencyProperty.Register("UnitType", typeof(GridUnitType), typeof(GridLengthAnimation), new PropertyMetadata(GridUnitType.Pixel));
         }
 
         /// <summary>   Gets or sets from. </summary>
