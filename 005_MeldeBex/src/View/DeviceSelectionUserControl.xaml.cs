@@ -47,8 +47,8 @@ namespace MeldeBex.View
         {
             vm = _viewModel = (DeviceSelectionVM)viewModel;
             DataContext = _viewModel;
-            // The flag keeps repeated SetViewModel calls from adding more handlers to the
-            // process-wide SystemEvents event.
+            // The static flag keeps repeated SetViewModel calls, on this or any other instance,
+            // from adding more handlers to the process-wide SystemEvents event.
             if (_UserPreferenceChangedNeeded)
             {
                 _UserPreferenceChangedNeeded = false;
@@ -60,7 +60,7 @@ namespace MeldeBex.View
             // The static handler recolours whichever items control was assigned last.
             itemsControl = DiscoveredPrintersItemsControl;
         }
-        private bool _UserPreferenceChangedNeeded = true;
+        private static bool _UserPreferenceChangedNeeded = true;
 
         public DeviceSelectionUserControl(IServices viewModelServices)
         {
@@ -103,10 +103,10 @@ namespace MeldeBex.View
                         int vis = itemsControl.Items.Count;
                         for (int i = 0; i < vis; ++i)
                         {
-                            // Only realised containers exist; the child-count checks skip items
-                            // whose visuals are not built yet.
+                            // Only realised containers exist; the null and child-count checks skip
+                            // items whose containers or visuals are not built yet.
                             var container = itemsControl.ItemContainerGenerator.ContainerFromIndex(i);
-                            if (VisualTreeHelper.GetChildrenCount(container) > 0)
+                            if (container != null && VisualTreeHelper.GetChildrenCount(container) > 0)
                             {
                                 var vchild = VisualTreeHelper.GetChild(container, 0);
                                 if (VisualTreeHelper.GetChildrenCount(vchild) > 0)

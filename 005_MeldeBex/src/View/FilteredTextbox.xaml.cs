@@ -82,13 +82,14 @@ namespace MeldeBex.View
         private void FilteredTextBox_PreviewTextInput(object sender, TextCompositionEventArgs e)
         {
             // e.Text is matched as a whole substring, so a multi-character composition passes only
-            // if it appears unbroken in ValidChars.
+            // if it appears unbroken in ValidChars. Each of its characters is looked up in
+            // InvalidChars, as a pasted one is.
             if (!string.IsNullOrEmpty(this.ValidChars) && this.ValidChars.IndexOf(e.Text) == -1)
             {
                 e.Handled = true;
                 this.InvalidCharacter = true;
             }
-            else if (!string.IsNullOrEmpty(this.InvalidChars) && this.InvalidChars.IndexOf(e.Text) > -1)
+            else if (!string.IsNullOrEmpty(this.InvalidChars) && e.Text.IndexOfAny(this.InvalidChars.ToCharArray()) > -1)
             {
                 e.Handled = true;
                 this.InvalidCharacter = true;

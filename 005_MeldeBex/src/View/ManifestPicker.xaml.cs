@@ -118,7 +118,7 @@ namespace MeldeBex.View
                 return;
             }
 
-            var line = item.Split('=');
+            var line = item.Split(new[] { '=' }, 2);
             if(line.Length == 1)
             {
                 if(!infoDictionary.ContainsKey(item))
