@@ -49,7 +49,7 @@ namespace MeldeBex.Model
         public event EventHandler QueueDiscoveryComplete;
         public event EventHandler<IPrinterDiscoveredEventArgs> QueueDiscovered;
 
-        static readonly Regex ip4vPattern = new Regex(@"^([0-9]*.[0-9]*.[0-9]*.)[0-9]*$");
+        static readonly Regex ip4vPattern = new Regex(@"^([0-9]*\.[0-9]*\.[0-9]*\.)[0-9]*$");
 
         private string[] supportedPdls = new string[] { "PS", "PCL6", "PCLm" };
 
@@ -209,14 +209,24 @@ namespace MeldeBex.Model
         private void EnumeratePrinterTcpipPorts(string mgmtScope)
         {
             log.LogEvent("EnumeratePrinterTcpipPorts");
-            ManagementObjectSearcher searcher = new ManagementObjectSearcher(mgmtScope, "SELECT * FROM Win32_TCPIPPrinterPort");
-
-            foreach (ManagementObject queue in searcher.Get())
+            try
             {
-                string portname = queue["Name"].ToString();
-                string address = queue["HostAddress"].ToString();
-                addressByPortName[portname] = address;
-                log.LogEvent("EnumeratePrinterTcpipPorts:" + portname + " add=" + address);
+                using ManagementObjectSearcher searcher = new ManagementObjectSearcher(mgmtScope, "SELECT * FROM Win32_TCPIPPrinterPort");
+                using ManagementObjectCollection ports = searcher.Get();
+
+                foreach (ManagementObject queue in ports)
+                {
+                    string portname = queue["Name"].ToString();
+                    // A port without a host address is left out, so its queues are dropped as unmatchable.
+                    if (queue["HostAddress"] == null) { continue; }
+                    string address = queue["HostAddress"].ToString();
+                    addressByPortName[portname] = address;
+                    log.LogEvent("EnumeratePrinterTcpipPorts:" + portname + " add=" + address);
+                }
+            }
+            catch (Exception exc)
+            {
+                log.LogEvent("EnumeratePrinterTcpipPorts:" + exc.Message);
             }
         }
 
@@ -305,12 +315,21 @@ namespace MeldeBex.Model
             try
             {
                 // Enumerate queues
-                ManagementObjectSearcher searcher = new ManagementObjectSearcher(mgmtScope, "SELECT * FROM Win32_Printer");
-                foreach (ManagementObject queue in searcher.Get())
+                using ManagementObjectSearcher searcher = new ManagementObjectSearcher(mgmtScope, "SELECT * FROM Win32_Printer");
+                using ManagementObjectCollection printers = searcher.Get();
+                foreach (ManagementObject queue in printers)
                 {
-                    if (ValidateQueue(queueByQueueName, queue) == false)
-                    { continue; }
-                    ProcessQueue(queueByQueueName, queue);
+                    // A queue that fails is logged and skipped, so the queues after it are still read.
+                    try
+                    {
+                        if (ValidateQueue(queueByQueueName, queue) == false)
+                        { continue; }
+                        ProcessQueue(queueByQueueName, queue);
+                    }
+                    catch (Exception exc)
+                    {
+                        log.LogEvent("EnumerateQueues:" + exc.Message);
+                    }
                 }
                 log.LogEvent("Waiting for ips to be matched");
                 // Loops until every map task is done and no queue is waiting for an address. While
@@ -362,14 +381,14 @@ namespace MeldeBex.Model
         }
 
         /// <summary>
-        /// Returns true when the queue should be processed. Queues are recorded in the name list
-        /// only after the FILE:, PORTPROMPT:, path and WSD checks, so names of skipped queues of
-        /// those kinds never block CreateUniqueQueueName.
+        /// Returns true when the queue should be processed. Every queue's name is recorded in the
+        /// name list first, so CreateUniqueQueueName never picks a name a skipped queue holds.
         /// </summary>
         private bool ValidateQueue(ConcurrentDictionary<string, ManagementObject> queueByQueueName, ManagementObject queue)
         {
             string sQueueName = queue["Name"].ToString();
             string portname = queue["PortName"].ToString();
+            _namesOfAllPrintQueuesInOs.Add(sQueueName);
 
             if (portname.StartsWith("FILE:") || portname.StartsWith("PORTPROMPT:") || portname.Contains("/") || portname.Contains("\\"))
             {
@@ -385,7 +404,6 @@ namespace MeldeBex.Model
                 return _svc.InstalledSoftware.GetInstalledObrefenIPPPrintQueueProperties().Where(d => d.Key.Equals(sQueueName)).Count() > 0;
             }
 
-            _namesOfAllPrintQueuesInOs.Add(sQueueName);
             queueByQueueName[sQueueName] = queue;
 
             string sDriverName = queue["DriverName"].ToString();
@@ -487,10 +505,10 @@ namespace MeldeBex.Model
                 if (patWsd.IsMatch(sQueuePortname))
                 {
                     KeyValuePair<string, Tuple<string, string>> ipXQueue = _svc.InstalledSoftware.GetInstalledObrefenIPPPrintQueueProperties().Where(d => d.Key.Equals(sQueueName)).FirstOrDefault();
-                    // FirstOrDefault on a missing key gives a default pair whose Value is null, so
-                    // this line throws for a queue not in the list; ValidateQueue only lets such
-                    // WSD queues through when present.
-                    if (ipXQueue.Value.Item1 != string.Empty)
+                    // FirstOrDefault on a missing key gives a default pair whose Value is null, as for
+                    // a WSD queue with a driver other than the IPP class driver; its address then
+                    // comes from the bidi query.
+                    if (ipXQueue.Value != null && ipXQueue.Value.Item1 != string.Empty)
                     {
                         address = ipXQueue.Value.Item1;
                     }
@@ -602,8 +620,9 @@ namespace MeldeBex.Model
 
             try
             {
-                ManagementObjectSearcher searcher = new ManagementObjectSearcher(WmiScope, query);
-                foreach (ManagementBaseObject queue in searcher.Get())
+                using ManagementObjectSearcher searcher = new ManagementObjectSearcher(WmiScope, query);
+                using ManagementObjectCollection entities = searcher.Get();
+                foreach (ManagementBaseObject queue in entities)
                 {
                     // Returns the first match only; when nothing matches or the query fails, the
                     // result is an empty array, not null.
@@ -638,7 +657,7 @@ USBPRINT\XEROXPH3020_8000E01F13904E9400\7&3376a31d&0&15
             {
                 registry = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32);
             }
-            RegistryKey pnpData = registry.OpenSubKey("SOFTWARE\\Microsoft\\Windows NT\\CurrentVersion\\Print\\Printers\\" + queueName + "\\PnpData");
+            using RegistryKey pnpData = registry.OpenSubKey("SOFTWARE\\Microsoft\\Windows NT\\CurrentVersion\\Print\\Printers\\" + queueName + "\\PnpData");
             if (pnpData == null)
             {
                 log.LogEvent("No PnpData for " + queueName);

@@ -27,6 +27,18 @@ namespace MeldeBex.Tests
         }
 
         [Fact]
+        public void QueueDiscoveryEndsWhenThePortQueryFails()
+        {
+            // Mono has no WMI, so the query of the TCP/IP ports fails here.
+            var s = ModelServices.Create(standInDiscovery: true);
+            var queues = (QueueSvc)s.Svc.Queue;
+            queues.Initialize();
+
+            Assert.True(queues.QueueDiscoveryCompletedEvent.WaitOne(10000));
+            Assert.False(queues.QueueDiscoveryInProgress);
+        }
+
+        [Fact]
         public void AQueuePrinterIsRatedAgainstTheDriverChosenForItsModel()
         {
             var s = ModelServices.Create(standInDiscovery: true);
