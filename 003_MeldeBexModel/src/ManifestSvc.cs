@@ -361,6 +361,8 @@ namespace MeldeBex.Model
         {
             string image;
             XElement devicedefinition = GetPrinterDefinitionForModel(sysObjectId, modelName);
+            if (devicedefinition == null)
+                return null;
             if (devicedefinition.Element("GraphicLarge") != null)
                 image = devicedefinition.Element("GraphicLarge").Value;
             else
@@ -377,6 +379,8 @@ namespace MeldeBex.Model
         {
             string image;
             XElement devicedefinition = GetPrinterDefinitionForModel(sysObjectId, modelName);
+            if (devicedefinition == null)
+                return null;
             if (devicedefinition.Element("GraphicSmall") != null)
                 image = devicedefinition.Element("GraphicSmall").Value;
             else
@@ -583,7 +587,7 @@ namespace MeldeBex.Model
                 default:
                     return null;
             }
-            RegistryKey infoKey = view.OpenSubKey(keyName);
+            using RegistryKey infoKey = view.OpenSubKey(keyName);
             if (infoKey == null)
             {
                 info.IsInstalled = false;
@@ -1033,8 +1037,8 @@ namespace MeldeBex.Model
                 HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
                 request.Method = "HEAD";
                 HttpWebResponse response = request.GetResponse() as HttpWebResponse;
-                response.Close();
                 statusCode = response.StatusCode;
+                response.Close();
             }
             catch (Exception e)
             {
