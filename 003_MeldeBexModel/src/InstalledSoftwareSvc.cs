@@ -378,21 +378,18 @@ namespace MeldeBex.Model
 			{
 				foreach (Tuple<string, string> V3DriverNameWithPdl in V3DriverNamesWithPdl)
 				{
-					// Each PDL flag is set by the last manifest entry of that PDL, not combined
-					// over entries.
+					// A PDL counts as found when the driver of any manifest entry of that PDL is installed.
 					if (V3DriverNameWithPdl.Item1.Equals("ps"))
 					{
-						V3PsFound = _InstalledObrefenPrinterDrivers.Where(d => (d.Item1.Contains(V3DriverNameWithPdl.Item2) || d.Item1.Contains("Obrefen GPD")) && ((d.Item2.ToLower() == "ps") && d.Item3.Equals("3"))).Count() > 0;
+						V3PsFound |= _InstalledObrefenPrinterDrivers.Where(d => (d.Item1.Contains(V3DriverNameWithPdl.Item2) || d.Item1.Contains("Obrefen GPD")) && ((d.Item2.ToLower() == "ps") && d.Item3.Equals("3"))).Count() > 0;
 					}
 					else if (V3DriverNameWithPdl.Item1.Equals("pcl6"))
 					{
-						V3Pcl6Found = _InstalledObrefenPrinterDrivers.Where(d => (d.Item1.Contains(V3DriverNameWithPdl.Item2) || d.Item1.Contains("Obrefen GPD")) && ((d.Item2.ToLower() == "pcl6") && d.Item3.Equals("3"))).Count() > 0;
+						V3Pcl6Found |= _InstalledObrefenPrinterDrivers.Where(d => (d.Item1.Contains(V3DriverNameWithPdl.Item2) || d.Item1.Contains("Obrefen GPD")) && ((d.Item2.ToLower() == "pcl6") && d.Item3.Equals("3"))).Count() > 0;
 					}
 					else if (V3DriverNameWithPdl.Item1.Equals("pclm"))
 					{
-						// This PCLm check does not compare the PDL type, so any V3 driver that
-						// matches the name counts.
-						V3PclmFound = _InstalledObrefenPrinterDrivers.Where(d => (d.Item1.Contains(V3DriverNameWithPdl.Item2) || d.Item1.Contains("Obrefen GPD")) && d.Item3.Equals("3")).Count() > 0;
+						V3PclmFound |= _InstalledObrefenPrinterDrivers.Where(d => (d.Item1.Contains(V3DriverNameWithPdl.Item2) || d.Item1.Contains("Obrefen GPD")) && ((d.Item2.ToLower() == "pclm") && d.Item3.Equals("3"))).Count() > 0;
 					}
 				}
 			}
