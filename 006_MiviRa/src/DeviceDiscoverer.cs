@@ -136,8 +136,8 @@ namespace MiviRa
             var tempTasks = new List<Task<string>>();
 
             bool filterUsable = true;
-            //Check 255.255.255.255 special address
-            if (sSubnet.Equals("255.255.255.255"))
+            //Check 255.255.255.255 (or /32) special address
+            if (sSubnet.Equals("255.255.255.255") || sSubnet.Equals("32"))
             {
                 filterUsable = false;
             }

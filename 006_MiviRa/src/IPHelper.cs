@@ -130,9 +130,9 @@ namespace MiviRa
             else
             {
                 // A prefix of 24 shifts 0xFFFFFFFF right by 24 to 0x000000FF, inverted to
-                // 0xFFFFFF00; C# masks a shift of 32 to 0, so prefix 32 gives 0 rather than a full
-                // mask.
-                subnetMask = ~(UInt32.MaxValue >> Convert.ToInt32(mask));
+                // 0xFFFFFF00; the shift is done on 64 bits, as C# masks a 32-bit shift of 32 to 0,
+                // so prefix 32 gives the full mask.
+                subnetMask = ~(uint)((ulong)UInt32.MaxValue >> Convert.ToInt32(mask));
             }
 
             // Convert the IP address and subnet mask to UInt values

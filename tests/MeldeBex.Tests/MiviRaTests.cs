@@ -96,13 +96,15 @@ namespace MeldeBex.Tests
             }
         }
 
-        [Fact]
-        public async Task SweepOverALoopbackRangeReportsTheDeviceThenCompletes()
+        [Theory]
+        [InlineData("30")]
+        [InlineData("32")]
+        public async Task SweepOverALoopbackRangeReportsTheDeviceThenCompletes(string prefix)
         {
             using (new SnmpResponder("127.0.0.1", Enterprise))
             {
                 var recorder = new Recorder();
-                await new DeviceDiscoverer(recorder.On, 3000).SearchExtendedNetworkAsync("30", "127.0.0.1");
+                await new DeviceDiscoverer(recorder.On, 3000).SearchExtendedNetworkAsync(prefix, "127.0.0.1");
                 Assert.Equal(new[] { "127.0.0.1" }, recorder.FoundBeforeComplete(DiscoveryStatus.EXTENDED_NETWORK_DEVICE_FOUND));
             }
         }
