@@ -64,10 +64,16 @@ namespace MiviRa.Utils
                     if (shell != null)
                     {
                         shell.AddScript(sQuery);
-                        results = shell.Invoke();
-                        // Commands are cleared so the next AddScript does not append to this
-                        // script; if Invoke throws they are not cleared.
-                        shell.Commands.Clear();
+                        try
+                        {
+                            results = shell.Invoke();
+                        }
+                        finally
+                        {
+                            // Commands are cleared, even when Invoke throws, so the next AddScript
+                            // does not append to this script.
+                            shell.Commands.Clear();
+                        }
                     }
                 }
             }
