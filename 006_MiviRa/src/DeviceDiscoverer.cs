@@ -95,9 +95,7 @@ namespace MiviRa
                 StartDiscoveryTimer();
                 if (!USBOnly)
                 {
-                    // The overall timeout in milliseconds is cast to ushort, so a value above
-                    // 65535 wraps; the default 30000 fits.
-                    SNMPDiscovery snmpDiscovery = new SNMPDiscovery(DeviceFoundInDiscoverProcess, (ushort)_timeout, "public");
+                    SNMPDiscovery snmpDiscovery = new SNMPDiscovery(DeviceFoundInDiscoverProcess, _timeout, "public");
                     if (snmpDiscovery != null)
                     {
                         snmpDiscovery.Discover(cancelToken);

@@ -19,7 +19,7 @@ namespace MiviRa.Discover
         public DiscoveryTypes GetDiscoveryType => DiscoveryTypes.DT_SNMP;
 
         int SNMP_GET_PING_TIMEOUT = 100; // millisec
-        private ushort m_Timeout;
+        private int m_Timeout;
         private string m_CommunityString;
         private Discoverer discoverer;
         private CancellationToken m_ct;
@@ -33,7 +33,7 @@ namespace MiviRa.Discover
         /// The timeout is in milliseconds and is reused for the broadcast and for the multi-value
         /// query.
         /// </summary>
-        public SNMPDiscovery(DeviceDiscovererCallbackDelegate pDeviceFoundEvent, ushort pTimeout = 6000,
+        public SNMPDiscovery(DeviceDiscovererCallbackDelegate pDeviceFoundEvent, int pTimeout = 6000,
             string pCommunityStr = "public")
         {
             if (pDeviceFoundEvent != null)
@@ -126,7 +126,7 @@ namespace MiviRa.Discover
             // when useDefaultTimeout is set.
             string sysObjectId = Get("1.3.6.1.2.1.1.2.0", ref printerIPEndPoint, useDefaultTimeout ? SNMP_GET_TIMEOUT : SNMP_GET_PING_TIMEOUT);
 
-            if (sysObjectId == string.Empty || !sysObjectId.Contains("1.3.6.1.4.1.253"))
+            if (sysObjectId == string.Empty || !sysObjectId.StartsWith("1.3.6.1.4.1.253."))
             {
                 return null;
             }
