@@ -176,14 +176,15 @@ namespace MiviRa
                 _ = Task.Run(() =>
                 {
                     
-                    // The semaphore is created but never waited on, so every address query starts
-                    // at once; it is disposed as soon as the tasks are started.
+                    // Each query waits for a slot of the semaphore before it starts, so at most
+                    // DISCOVERY_TASK_COUNT run at once; it is disposed when every query has ended.
                     using (SemaphoreSlim concurrencySemaphore = new SemaphoreSlim(DISCOVERY_TASK_COUNT))
                     {
-                        // ToList forces every async lambda to start; without it no query would
+                        // ToArray forces every async lambda to start; without it no query would
                         // run.
-                        IPAddressList.Select(async (ipAddress) =>
+                        Task.WaitAll(IPAddressList.Select(async (ipAddress) =>
                         {
+                            concurrencySemaphore.Wait();
                             try
                             {
                                 
@@ -201,7 +202,11 @@ namespace MiviRa
                             {
                                 MiviRaLogger.DebugLog(DateTimeOffset.Now.ToUnixTimeMilliseconds().ToString() + " Exception captured : " + e2.Message);
                             }
-                        }).ToList();
+                            finally
+                            {
+                                concurrencySemaphore.Release();
+                            }
+                        }).ToArray());
                     }
                 }, cancelToken);
                 
