@@ -63,15 +63,16 @@ namespace MiviRa.Discover
                                 // Backslashes and single quotes are escaped so the port name stays
                                 // inside the quoted WQL LIKE literal.
                                 string wqlPortName = portName.Replace("\\", "\\\\").Replace("'", "\\'");
-                                ManagementObjectSearcher mos = new ManagementObjectSearcher(
+                                using ManagementObjectSearcher mos = new ManagementObjectSearcher(
                                     "SELECT * FROM Win32_TCPIPPrinterPort where Name LIKE '" + wqlPortName + "'");
-                                ManagementObjectCollection queryCollection = mos.Get();
+                                using ManagementObjectCollection queryCollection = mos.Get();
                                 // If several ports match, the last one's host address wins; with
                                 // no match hostAddress stays null and the queue is skipped.
                                 foreach (ManagementObject m in queryCollection)
                                 {
                                     //HostAddress
                                     hostAddress = m.Properties["HostAddress"].Value.ToString();
+                                    m.Dispose();
                                 }
                             }
 
