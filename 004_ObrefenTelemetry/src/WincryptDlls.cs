@@ -114,12 +114,4 @@ namespace Obrefen.Telemetry
 
 
     }
-
-    internal static class NativeDlls
-    {
-
-        [DllImport("kernel32.dll")]
-        public static extern uint GetLastError();
-
-    }
 }
