@@ -173,7 +173,7 @@ namespace MiviRa
                 StartDiscoveryTimer();
                 // The scan is started in the background and not awaited, so this method returns
                 // before any address is queried; results arrive only through the callback.
-                _ = Task.Run(() =>
+                _ = Task.Run(async () =>
                 {
                     
                     // Each query waits for a slot of the semaphore before it starts, so at most
@@ -182,9 +182,9 @@ namespace MiviRa
                     {
                         // ToArray forces every async lambda to start; without it no query would
                         // run.
-                        Task.WaitAll(IPAddressList.Select(async (ipAddress) =>
+                        await Task.WhenAll(IPAddressList.Select(async (ipAddress) =>
                         {
-                            concurrencySemaphore.Wait();
+                            await concurrencySemaphore.WaitAsync();
                             try
                             {
                                 

@@ -50,9 +50,13 @@ namespace Lextm.SharpSnmpLib.Messaging
             while (true)
             {
                 double wait = (deadline - DateTime.UtcNow).TotalMilliseconds;
-                if (wait <= 0 || !socket.Poll((int)Math.Min(Math.Ceiling(wait), 1000000) * 1000, SelectMode.SelectRead))
+                if (wait <= 0)
                 {
                     return null;
+                }
+                if (!socket.Poll((int)Math.Min(Math.Ceiling(wait), 1000000) * 1000, SelectMode.SelectRead))
+                {
+                    continue; // Mono's Poll can return early when the runtime interrupts the thread
                 }
                 EndPoint from = new IPEndPoint(socket.AddressFamily == AddressFamily.InterNetworkV6 ? IPAddress.IPv6Any : IPAddress.Any, 0);
                 int length;
