@@ -218,8 +218,8 @@ namespace MeldeBex.Model
                 {
                     string portname = queue["Name"].ToString();
                     // A port without a host address is left out, so its queues are dropped as unmatchable.
-                    if (queue["HostAddress"] == null) { continue; }
-                    string address = queue["HostAddress"].ToString();
+                    string address = queue["HostAddress"]?.ToString();
+                    if (address == null) { continue; }
                     addressByPortName[portname] = address;
                     log.LogEvent("EnumeratePrinterTcpipPorts:" + portname + " add=" + address);
                 }

@@ -180,8 +180,7 @@ namespace MiviRa
                     // DISCOVERY_TASK_COUNT run at once; it is disposed when every query has ended.
                     using (SemaphoreSlim concurrencySemaphore = new SemaphoreSlim(DISCOVERY_TASK_COUNT))
                     {
-                        // ToArray forces every async lambda to start; without it no query would
-                        // run.
+                        // ToArray starts every async lambda; each then waits for its slot.
                         await Task.WhenAll(IPAddressList.Select(async (ipAddress) =>
                         {
                             await concurrencySemaphore.WaitAsync();
