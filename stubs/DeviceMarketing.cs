@@ -1,6 +1,6 @@
 // Plain stand-in for the maker's marketing service (device title, text, image and membership),
 // which is not part of the program and is not rebuilt: it gives only the manifest's eConcierge
-// link for the device and fetches nothing. Compiled into 003_MeldeBexModel.
+// link for the device and fetches nothing. Compiled into MeldeBexModel.
 namespace MeldeBex.Model
 {
     /// <summary>

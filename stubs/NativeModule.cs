@@ -1,4 +1,4 @@
-// Stand-in for the native module that 002_CommInterop wraps (it ships as a native binary that
+// Stand-in for the native module that CommInterop wraps (it ships as a native binary that
 // can't be had). Compiled into CommInterop, it holds only the functions and native types that
 // belvinor-CommInterop.cs calls. A CXString is a 4-byte handle into a table of unmanaged UTF-16
 // strings, so the wrapper's fixed 32-bit offsets hold on a 64-bit runtime too. The discovery

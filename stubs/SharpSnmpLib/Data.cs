@@ -1,5 +1,5 @@
 // Stands in for the Lextm.SharpSnmpLib package, which is not served: the SNMP data types that
-// 006_MiviRa uses (version, community string, OID, variable binding, exception).
+// MiviRa uses (version, community string, OID, variable binding, exception).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
