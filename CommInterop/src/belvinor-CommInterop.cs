@@ -16,19 +16,19 @@ using System.Threading;
 [StructLayout(LayoutKind.Sequential, Size=4), NativeCppClass]
 internal struct CXString {
 	[SpecialName]
-	public static unsafe void MarshalCopy(CXString* A_0, CXString* A_1)
+	public static unsafe void MarshalCopy(CXString* destination, CXString* source)
 	{
 		// A null destination is skipped; the source is never checked here.
-		if (A_0 != null)
+		if (destination != null)
 		{
-			NativeModule.CXStringAssign(A_0, A_1);
+			NativeModule.CXStringAssign(destination, source);
 		}
 	}
 
 	[SpecialName]
-	public unsafe static void MarshalDestroy(CXString* A_0)
+	public unsafe static void MarshalDestroy(CXString* target)
 	{
-		NativeModule.CXStringDestroy(A_0);
+		NativeModule.CXStringDestroy(target);
 	}
 }
 
@@ -100,7 +100,7 @@ namespace CommInterop {
 				// destructor on an object that was never built.
 				if (!constructed)
 				{
-					NativeModule.OperatorDelete((void*)memory, 84u);
+					NativeModule.OperatorDelete(memory, 84u);
 				}
 			}
 			this.m_poPrintingDevice = device;
@@ -112,11 +112,11 @@ namespace CommInterop {
 		/// </summary>
 		private unsafe void DestroyNative()
 		{
-			PrintingDevice* t = this.m_poPrintingDevice;
-			if (t != null)
+			PrintingDevice* device = this.m_poPrintingDevice;
+			if (device != null)
 			{
-				NativeModule.PrintingDeviceDestroy(t);
-				NativeModule.OperatorDelete((void*)t, 84u);
+				NativeModule.PrintingDeviceDestroy(device);
+				NativeModule.OperatorDelete(device, 84u);
 			}
 			this.m_poPrintingDevice = null;
 		}
@@ -159,9 +159,9 @@ namespace CommInterop {
 		}
 
 		/// <summary>
-		/// Despite its name, this reads the field at offset 16 and changes nothing.
+		/// Reads the router field at offset 16.
 		/// </summary>
-		public unsafe string SetRouter()
+		public unsafe string GetRouter()
 		{
 			return new string(NativeModule.CXStringPtr((CXString*)((byte*)this.m_poPrintingDevice + 16)));
 		}
@@ -305,9 +305,9 @@ namespace CommInterop {
 			return (this.m_poPrintingDevice != null);
 		}
 
-		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool A_0)
+		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
 		{
-			if (A_0)
+			if (disposing)
 			{
 				this.DestroyNative();
 			}
@@ -337,7 +337,7 @@ namespace CommInterop {
 		{
 			// All five strings must be equal. A null field in this object throws
 			// NullReferenceException.
-			return ((this.m_sModelName.Equals(kroRightHandSide.m_sModelName) && this.m_sUsbPnpId.Equals(kroRightHandSide.m_sUsbPnpId) && this.m_sUsbVendorId.Equals(kroRightHandSide.m_sUsbVendorId) && this.m_sUsbProductId.Equals(kroRightHandSide.m_sUsbProductId) && this.m_SysObjId.Equals(kroRightHandSide.m_SysObjId) ? 1 : 0) != 0);
+			return (this.m_sModelName.Equals(kroRightHandSide.m_sModelName) && this.m_sUsbPnpId.Equals(kroRightHandSide.m_sUsbPnpId) && this.m_sUsbVendorId.Equals(kroRightHandSide.m_sUsbVendorId) && this.m_sUsbProductId.Equals(kroRightHandSide.m_sUsbProductId) && this.m_SysObjId.Equals(kroRightHandSide.m_SysObjId));
 		}
 
 		/// <summary>
@@ -434,22 +434,18 @@ namespace CommInterop {
 		/// </summary>
 		public unsafe void DiscoveryCallback(DeviceDiscoveryClr.DiscoveryCallbackTypeClr eType, PrintingDevice* pDeviceFound, void* pVoid)
 		{
-			IntPtr intPtr;
-			PrintingDeviceClr printingDeviceClr = new PrintingDeviceClr(pDeviceFound);
-			DeviceDiscoveryClr.DiscoveryCallbackDelegateClr callback = this.m_oDeviceDiscoveryCallbackDelegateClr;
-			intPtr = new IntPtr(pVoid);
 			// Throws NullReferenceException if no managed callback has been set.
-			callback(eType, printingDeviceClr, intPtr);
+			this.m_oDeviceDiscoveryCallbackDelegateClr(eType, new PrintingDeviceClr(pDeviceFound), new IntPtr(pVoid));
 		}
 
 		private unsafe void DestroyNative()
 		{
-			DeviceDiscovery* t = this.m_poDeviceDiscovery;
-			if (t != null)
+			DeviceDiscovery* discovery = this.m_poDeviceDiscovery;
+			if (discovery != null)
 			{
-				NativeModule.DeviceDiscoveryDestroy(t);
+				NativeModule.DeviceDiscoveryDestroy(discovery);
 				// 104 bytes is the native DeviceDiscovery size and must match its allocation.
-				NativeModule.OperatorDelete((void*)t, 104u);
+				NativeModule.OperatorDelete(discovery, 104u);
 			}
 			this.m_poDeviceDiscovery = null;
 		}
@@ -464,10 +460,10 @@ namespace CommInterop {
 		/// </summary>
 		public unsafe void ExtendSearchAutomaticallyClr()
 		{
-			DeviceDiscovery* t = this.m_poDeviceDiscovery;
-			if (t != null)
+			DeviceDiscovery* discovery = this.m_poDeviceDiscovery;
+			if (discovery != null)
 			{
-				NativeModule.DeviceDiscoveryExtendSearchAutomatically(t);
+				NativeModule.DeviceDiscoveryExtendSearchAutomatically(discovery);
 			}
 		}
 
@@ -482,9 +478,9 @@ namespace CommInterop {
 			return NativeModule.DeviceDiscoveryCanUserAccessInternet();
 		}
 
-		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool A_0)
+		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
 		{
-			if (A_0)
+			if (disposing)
 			{
 				this.DestroyNative();
 			}
@@ -501,18 +497,18 @@ namespace CommInterop {
 [StructLayout(LayoutKind.Sequential, Size=12), NativeCppClass]
 internal struct ModelsToDiscover {
 	[SpecialName]
-	public unsafe static void MarshalCopy(ModelsToDiscover* A_0, ModelsToDiscover* A_1)
+	public unsafe static void MarshalCopy(ModelsToDiscover* destination, ModelsToDiscover* source)
 	{
-		if (A_0 != null)
+		if (destination != null)
 		{
-			NativeModule.ModelsToDiscoverAssign(A_0, A_1);
+			NativeModule.ModelsToDiscoverAssign(destination, source);
 		}
 	}
 
 	[SpecialName]
-	public unsafe static void MarshalDestroy(ModelsToDiscover* A_0)
+	public unsafe static void MarshalDestroy(ModelsToDiscover* target)
 	{
-		NativeModule.ModelsToDiscoverDestroy(A_0);
+		NativeModule.ModelsToDiscoverDestroy(target);
 	}
 }
 
@@ -520,18 +516,18 @@ namespace std {
 	[StructLayout(LayoutKind.Sequential, Size=12), NativeCppClass]
 	internal struct NativeVector {
 		[SpecialName]
-		public unsafe static void MarshalCopy(NativeVector* A_0, NativeVector* A_1)
+		public unsafe static void MarshalCopy(NativeVector* destination, NativeVector* source)
 		{
-			if (A_0 != null)
+			if (destination != null)
 			{
-				NativeModule.NativeVectorAssign(A_0, A_1);
+				NativeModule.NativeVectorAssign(destination, source);
 			}
 		}
 
 		[SpecialName]
-		public unsafe static void MarshalDestroy(NativeVector* A_0)
+		public unsafe static void MarshalDestroy(NativeVector* target)
 		{
-			NativeModule.NativeVectorDestroy(A_0);
+			NativeModule.NativeVectorDestroy(target);
 		}
 	}
 }
@@ -545,19 +541,19 @@ namespace CommInterop {
 
 		private unsafe void DestroyNative()
 		{
-			XHttp* t = this.m_poXHttp;
-			if (t != null)
+			XHttp* http = this.m_poXHttp;
+			if (http != null)
 			{
-				NativeModule.XHttpDestroy(t);
+				NativeModule.XHttpDestroy(http);
 				// 28 bytes is the native XHttp size and must match its allocation.
-				NativeModule.OperatorDelete((void*)t, 28u);
+				NativeModule.OperatorDelete(http, 28u);
 			}
 			this.m_poXHttp = null;
 		}
 
-		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool A_0)
+		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
 		{
-			if (A_0)
+			if (disposing)
 			{
 				this.DestroyNative();
 			}
@@ -611,10 +607,7 @@ namespace CrtImplementationDetails {
 		{
 			// Restores the nested exception that GetObjectData stores under the same key. The two
 			// names must stay identical.
-			string name = "NestedException";
-			Type typeFromHandle = typeof(Exception);
-			object value = info.GetValue(name, typeFromHandle);
-			this.NestedException = (Exception)value;
+			this.NestedException = (Exception)info.GetValue("NestedException", typeof(Exception));
 		}
 
 		public ModuleLoadExceptionHandlerException(string message, Exception innerException, Exception nestedException) : base(message, innerException)
@@ -628,14 +621,14 @@ namespace CrtImplementationDetails {
 		/// </summary>
 		public override string ToString()
 		{
-			string text;
+			string primaryText;
 			if (this.InnerException != null)
 			{
-				text = this.InnerException.ToString();
+				primaryText = this.InnerException.ToString();
 			}
 			else
 			{
-				text = string.Empty;
+				primaryText = string.Empty;
 			}
 			string nestedText;
 			if (this.NestedException != null)
@@ -646,29 +639,28 @@ namespace CrtImplementationDetails {
 			{
 				nestedText = string.Empty;
 			}
-			object[] array = new object[4];
-			Type type = base.GetType();
-			array[0] = type;
-			string text2;
+			object[] formatArguments = new object[4];
+			formatArguments[0] = base.GetType();
+			string messageText;
 			if (this.Message != null)
 			{
-				text2 = this.Message;
+				messageText = this.Message;
 			}
 			else
 			{
-				text2 = string.Empty;
+				messageText = string.Empty;
 			}
-			array[1] = text2;
+			formatArguments[1] = messageText;
 			string primaryArgument;
-			if (text != null)
+			if (primaryText != null)
 			{
-				primaryArgument = text;
+				primaryArgument = primaryText;
 			}
 			else
 			{
 				primaryArgument = string.Empty;
 			}
-			array[2] = primaryArgument;
+			formatArguments[2] = primaryArgument;
 			string nestedArgument;
 			if (nestedText != null)
 			{
@@ -678,17 +670,15 @@ namespace CrtImplementationDetails {
 			{
 				nestedArgument = string.Empty;
 			}
-			array[3] = nestedArgument;
-			return string.Format(formatString, array);
+			formatArguments[3] = nestedArgument;
+			return string.Format(formatString, formatArguments);
 		}
 
 		[SecurityCritical]
 		public override void GetObjectData(SerializationInfo info, StreamingContext context)
 		{
 			base.GetObjectData(info, context);
-			Type typeFromHandle = typeof(Exception);
-			Exception nestedException = this.NestedException;
-			info.AddValue("NestedException", nestedException, typeFromHandle);
+			info.AddValue("NestedException", this.NestedException, typeof(Exception));
 		}
 	}
 
@@ -704,14 +694,14 @@ namespace CrtImplementationDetails {
 		[SecuritySafeCritical]
 		internal void AddHandler(EventHandler handler)
 		{
-			bool flag = false;
+			bool lockTaken = false;
 			// Sets up a constrained region so the lock is released even if an asynchronous
-			// exception arrives between Enter and the flag being set.
+			// exception arrives between Enter and lockTaken being set.
 			RuntimeHelpers.PrepareConstrainedRegions();
 			try
 			{
 				RuntimeHelpers.PrepareConstrainedRegions();
-				Monitor.Enter(ModuleUninitializer.@lock, ref flag);
+				Monitor.Enter(ModuleUninitializer.@lock, ref lockTaken);
 				// Prepares the handler ahead of time so it can run inside the constrained region
 				// during unload without JIT failure.
 				RuntimeHelpers.PrepareDelegate(handler);
@@ -719,7 +709,7 @@ namespace CrtImplementationDetails {
 			}
 			finally
 			{
-				if (flag)
+				if (lockTaken)
 				{
 					Monitor.Exit(ModuleUninitializer.@lock);
 				}
@@ -746,12 +736,12 @@ namespace CrtImplementationDetails {
 		[SecurityCritical, PrePrepareMethod]
 		private void SingletonDomainUnload(object source, EventArgs arguments)
 		{
-			bool flag = false;
+			bool lockTaken = false;
 			RuntimeHelpers.PrepareConstrainedRegions();
 			try
 			{
 				RuntimeHelpers.PrepareConstrainedRegions();
-				Monitor.Enter(ModuleUninitializer.@lock, ref flag);
+				Monitor.Enter(ModuleUninitializer.@lock, ref lockTaken);
 				IEnumerator enumerator = this.GetEnumerator();
 				try
 				{
@@ -773,7 +763,7 @@ namespace CrtImplementationDetails {
 			}
 			finally
 			{
-				if (flag)
+				if (lockTaken)
 				{
 					Monitor.Exit(ModuleUninitializer.@lock);
 				}
