@@ -245,9 +245,9 @@ namespace Obrefen.Telemetry
                 // same ID regardless of case.
                 var deviceHashBase = string.Format("{0} : {1} : {2}", uuid, serialNumber, fqdnEnvDomain).ToLowerInvariant();
                 debugString.AppendLine("device_Id fields:" + deviceHashBase);
-                var hashedDevId = SHA256Hash(deviceHashBase);
-                debugString.AppendLine("hashed device_Id:" + hashedDevId);
-                InstallationID = hashedDevId;
+                var hashedId = SHA256Hash(deviceHashBase);
+                debugString.AppendLine("hashed device_Id:" + hashedId);
+                InstallationID = hashedId;
                 // The last 8 hex characters of the hashed ID become a 32-bit bucket number for
                 // ratio sampling. The GUID string form only has hex digits at its end, so the
                 // parse works; a too-short ID would throw here and land in the catch below.
@@ -256,9 +256,9 @@ namespace Obrefen.Telemetry
                 var userHashBase = (System.Environment.UserName + " : " + fqdnEnvDomain).ToLowerInvariant();
                 debugString.AppendLine("user_Id fields:" + userHashBase);
                 DebugUserName = Environment.UserName;
-                hashedDevId = SHA256Hash(userHashBase);
-                debugString.AppendLine("hashed user_Id:" + hashedDevId);
-                OperatorId = hashedDevId;
+                hashedId = SHA256Hash(userHashBase);
+                debugString.AppendLine("hashed user_Id:" + hashedId);
+                OperatorId = hashedId;
             }
             catch (Exception)
             {
@@ -312,8 +312,7 @@ namespace Obrefen.Telemetry
                     // The first 16 bytes of the SHA-256 digest are written as 32 hex digits and
                     // parsed as a GUID, so the result is always in GUID string form. Any failure
                     // returns an empty string.
-                    Guid oguid = Guid.Parse(BitConverter.ToString(first16).Replace("-", ""));
-                    return oguid.ToString();
+                    return Guid.Parse(BitConverter.ToString(first16).Replace("-", "")).ToString();
                 }
             }
             catch (Exception)

@@ -57,11 +57,11 @@ namespace Obrefen.Telemetry
 
             // A verify-only context needs no stored key container. Only when the provider reports
             // a bad keyset is a new keyset requested.
-            if (!WincryptDlls.CryptAcquireContext(out hProv, null, null, (uint)WincryptDlls.PROV_RSA_FULL, (uint)(WincryptDlls.CRYPT_VERIFYCONTEXT | WincryptDlls.CRYPT_MACHINE_KEYSET)))
+            if (!WincryptDlls.CryptAcquireContext(out hProv, null, null, WincryptDlls.PROV_RSA_FULL, WincryptDlls.CRYPT_VERIFYCONTEXT | WincryptDlls.CRYPT_MACHINE_KEYSET))
             {
                 if ((uint)Marshal.GetLastWin32Error() == NTE_BAD_KEYSET)
                 {
-                    if (!WincryptDlls.CryptAcquireContext(out hProv, null, null, (uint)WincryptDlls.PROV_RSA_FULL, (uint)WincryptDlls.CRYPT_NEWKEYSET))
+                    if (!WincryptDlls.CryptAcquireContext(out hProv, null, null, WincryptDlls.PROV_RSA_FULL, WincryptDlls.CRYPT_NEWKEYSET))
                         return false;
                 }
                 else return false;
