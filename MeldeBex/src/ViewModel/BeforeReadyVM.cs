@@ -24,11 +24,11 @@ namespace MeldeBex.ViewModel
         protected string _deviceName = "";
         protected string _queueName = "";
 
-        public BeforeReadyVM(IServices viewModelServices, UpdateType state)
+        public BeforeReadyVM(IServices viewModelServices, UpdateType operation)
         {
             _svc = viewModelServices;
             // Operation must be set before Initialize, which branches on it.
-            Operation = state;
+            Operation = operation;
             Initialize();
         }
 
@@ -148,7 +148,7 @@ namespace MeldeBex.ViewModel
             else
             {
                 // An unknown operation leaves the heading and button texts null.
-                System.Diagnostics.Trace.WriteLine(string.Format($"Bad Operation={Operation}"));
+                System.Diagnostics.Trace.WriteLine($"Bad Operation={Operation}");
             }
             
             // On other devices MoreActionVisibility keeps its default, Visible.

@@ -91,11 +91,11 @@ namespace MeldeBex.ViewModel
         }
 
         /// <summary>
-        /// Reads through _selectedItem, so this throws if it is used before Initialize has run.
+        /// Reads through _installationItem, so this throws if it is used before Initialize has run.
         /// </summary>
         public IPrinterItem SelectedItem
         {
-            get { return _selectedItem.PrinterItem; }
+            get { return _installationItem.PrinterItem; }
         }
 
         public string TitleString
@@ -233,28 +233,28 @@ namespace MeldeBex.ViewModel
         {
             // Every later step reads from this item and its PrinterItem, so StateManager must have
             // an installation item with a printer item before this screen is built or refreshed.
-            _selectedItem = _svc.StateManager.InstallationItem;
+            _installationItem = _svc.StateManager.InstallationItem;
             // finally update dialogue appearance
-            DeviceName = _selectedItem.PrinterItem.DisplayName;
-            DeviceTypeString = _selectedItem.PrinterItem.ModelName;
-            IpAddress = _selectedItem.PrinterItem.IpAddress;
+            DeviceName = _installationItem.PrinterItem.DisplayName;
+            DeviceTypeString = _installationItem.PrinterItem.ModelName;
+            IpAddress = _installationItem.PrinterItem.IpAddress;
             // The title starts as update or install depending on the current operation. The SCAN
             // and WSDA cases further down may replace it.
             TitleString = (_svc.StateManager.InstallationItem.CurrentInstallationData.UpdateOperation) ? TextResources.TextResources.IDS_UPDATE_INCOMPLETE : TextResources.TextResources.IDS_INSTALL_INCOMPLETE;
 
-            // Each status switch sets its text only for COMPLETED and IN_ERROR. Any other status
+            // Each status switch sets its text only for SUCCESS and FAILURE. Any other status
             // leaves the text from the previous call, which matters when Refresh calls this method
             // again.
-            switch (_selectedItem.DesktopAppStatus)
+            switch (_installationItem.DesktopAppStatus)
             {
                 case InstallationStatus.SUCCESS:
-                    DesktopStatusText = string.Format("Obrefen Desktop Print Experience {0}", _selectedItem.DesktopVersion);
+                    DesktopStatusText = string.Format("Obrefen Desktop Print Experience {0}", _installationItem.DesktopVersion);
                     break;
                 case InstallationStatus.FAILURE:
                     DesktopStatusText = TextResources.TextResources.IDS_FAILED;
                     break;
             }
-            switch (_selectedItem.WSDAStatus)
+            switch (_installationItem.WSDAStatus)
             {
                 case InstallationStatus.SUCCESS:
                     SideloadStatusText = string.Format("Obrefen Print and Scan Experience {0}", _svc.StateManager.InstallationItem.StoreAppVersion);
@@ -265,12 +265,12 @@ namespace MeldeBex.ViewModel
             }
 
             // Sets a default scanner line before the ScanStatus switch. That switch overwrites it
-            // only when the status is COMPLETED or IN_ERROR.
+            // only when the status is SUCCESS or FAILURE.
             ScanStatusText = string.Format("Obrefen Scanner Management Utility {0}", _svc.StateManager.InstallationItem.InstalledScannerVersion);
 
-            Installation = _selectedItem;
+            Installation = _installationItem;
 
-            switch (_selectedItem.DriverStatus)
+            switch (_installationItem.DriverStatus)
             {
                 case InstallationStatus.SUCCESS:
                     // The driver line joins the platform and the PDL with one space. For example,
@@ -282,28 +282,28 @@ namespace MeldeBex.ViewModel
                     break;
             }
 
-            switch (_selectedItem.QueueStatus)
+            switch (_installationItem.QueueStatus)
             {
                 case InstallationStatus.SUCCESS:
-                    // Needs QueueToInstall to be set whenever the queue is reported COMPLETED.
-                    QueueStatusText = _selectedItem.PrinterItem.QueueToInstall.Name;
+                    // Needs QueueToInstall to be set whenever the queue is reported SUCCESS.
+                    QueueStatusText = _installationItem.PrinterItem.QueueToInstall.Name;
                     break;
                 case InstallationStatus.FAILURE:
                     QueueStatusText = TextResources.TextResources.IDS_NOT_CREATED;
                     break;
             }
 
-            switch (_selectedItem.ScanStatus)
+            switch (_installationItem.ScanStatus)
             {
                 case InstallationStatus.SUCCESS:
-                    ScanStatusText = string.Format("Obrefen Scanner Management Utility {0}", _selectedItem.InstalledScannerVersion);
+                    ScanStatusText = string.Format("Obrefen Scanner Management Utility {0}", _installationItem.InstalledScannerVersion);
                     break;
                 case InstallationStatus.FAILURE:
                     ScanStatusText = TextResources.TextResources.IDS_NOT_INSTALLED;
                     break;
             }
 
-            switch (_selectedItem.PushScanStatus)
+            switch (_installationItem.PushScanStatus)
             {
                 case InstallationStatus.SUCCESS:
                     PushScanStatusText = TextResources.TextResources.IDS_COMPLETED;
@@ -326,7 +326,7 @@ namespace MeldeBex.ViewModel
             switch (error)
             {
                 case ErrorState.OS_ERROR:
-                    ErrorString = string.Format(TextResources.TextResources.IDS_ERROR_CODE_FORMAT, _selectedItem.ErrorCode);
+                    ErrorString = string.Format(TextResources.TextResources.IDS_ERROR_CODE_FORMAT, _installationItem.ErrorCode);
                     break;
                 case ErrorState.DOWNLOAD_ERROR:
                     ErrorString = TextResources.TextResources.IDS_FAILED_TO_INSTALL_PRINT_DRIVER;
@@ -363,36 +363,36 @@ namespace MeldeBex.ViewModel
         }
 
         /// <summary>
-        /// Checks run in a fixed priority order and the first component found IN_ERROR wins, so
+        /// Checks run in a fixed priority order and the first component whose status is FAILURE wins, so
         /// only one reason is shown even when several parts failed. With both the driver and the
         /// scanner in error, the result is PRINT_DRIVER_ERROR and the scanner reason is not shown.
         /// Reordering these checks changes which message the user sees.
         /// </summary>
         private ErrorState CalculateErrorState()
         {
-            if (_selectedItem.DriverStatus == InstallationStatus.FAILURE)
+            if (_installationItem.DriverStatus == InstallationStatus.FAILURE)
             {
                 return ErrorState.PRINT_DRIVER_ERROR;
             }
             // A failed desktop app is reported with the same state as a failed driver, so both
             // show the driver install failure text.
-            if (_selectedItem.DesktopAppStatus == InstallationStatus.FAILURE)
+            if (_installationItem.DesktopAppStatus == InstallationStatus.FAILURE)
             {
                 return ErrorState.PRINT_DRIVER_ERROR;
             }
-            if (_selectedItem.ScanStatus == InstallationStatus.FAILURE)
+            if (_installationItem.ScanStatus == InstallationStatus.FAILURE)
             {
                 return ErrorState.SCAN_ERROR;
             }
-            if (_selectedItem.QueueStatus == InstallationStatus.FAILURE)
+            if (_installationItem.QueueStatus == InstallationStatus.FAILURE)
             {
                 return ErrorState.PRINT_QUEUE_ERROR;
             }
-            if (_selectedItem.WSDAStatus == InstallationStatus.FAILURE)
+            if (_installationItem.WSDAStatus == InstallationStatus.FAILURE)
             {
                return ErrorState.WSDA_ERROR;
             }
-            // Reached when no component is IN_ERROR. The caller then leaves ErrorString as it was,
+            // Reached when no component has the status FAILURE. The caller then leaves ErrorString as it was,
             // which is empty on first display.
             return ErrorState.UNKNOWN_ERROR;
         }
@@ -417,7 +417,7 @@ namespace MeldeBex.ViewModel
         private Visibility _QueueStatusVisibility;
         private string _ScanStatusText;
         private Visibility _ScanStatusVisibility;
-        private IInstallationItem _selectedItem;
+        private IInstallationItem _installationItem;
         private Visibility _PushScanStatusVisibility;
         private string _PushScanStatusText;
         private IInstallationItem _Installation;

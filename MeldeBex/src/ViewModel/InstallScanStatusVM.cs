@@ -20,7 +20,7 @@ namespace MeldeBex.ViewModel
 
         #region private Data
 
-        private IInstallationItem _printerToInstall;
+        private IInstallationItem _watchedInstallationItem;
 
         #endregion
 
@@ -125,10 +125,10 @@ namespace MeldeBex.ViewModel
             Mouse.OverrideCursor = null;
             StopTimer();
 
-            if (_printerToInstall.InstallationState == InstallationState.ScanComplete)
+            if (_watchedInstallationItem.InstallationState == InstallationState.ScanComplete)
             {
                 // The completion screen reports the item the scan driver was installed on.
-                _svc.StateManager.InstallationItem = _printerToInstall;
+                _svc.StateManager.InstallationItem = _watchedInstallationItem;
                 _svc.StateManager.GoToState(DradatiaState.InstallationComplete, true, false);
             }
             else
@@ -140,18 +140,18 @@ namespace MeldeBex.ViewModel
         }
 
         /// <summary>
-        /// InstallScanDriver.  Calls PrinterManager to downlaod and install the scan driver.
+        /// InstallScanDriver.  Calls the installation service to download and install the scan driver.
         /// </summary>
         private void InstallScanDriver(IInstallationItem installationItem)
         {
             // Keeps the current item to watch its progress, then swaps a fresh item into the
             // shared state. Events come from the kept item, not the new one.
-            _printerToInstall = _svc.StateManager.InstallationItem;
+            _watchedInstallationItem = _svc.StateManager.InstallationItem;
             ViewUtility.Svcs.StateManager.InstallationItem = _svc.Installation.InitializeInstallationItem(_svc.StateManager.InstallationItem.PrinterItem);
             // The service is shared by every install screen, so the completion handler removes
             // itself and the item's handler when it fires.
             _svc.Installation.ScanInstallationComplete += ScanInstallationComplete;
-            _printerToInstall.PropertyChanged += OnInstallationItemPropertyChanged;
+            _watchedInstallationItem.PropertyChanged += OnInstallationItemPropertyChanged;
             _svc.Installation.InstallScanDriver(installationItem);
         }
 
@@ -159,7 +159,7 @@ namespace MeldeBex.ViewModel
         {
             if (e.PropertyName == nameof(InstallationState))
             {
-                switch (_printerToInstall.InstallationState)
+                switch (_watchedInstallationItem.InstallationState)
                 {
                     case InstallationState.DownloadingFilesComplete:
                         GoToNextStatusState();
@@ -180,13 +180,13 @@ namespace MeldeBex.ViewModel
         }
 
         /// <summary>
-        /// ScanInstallationComplete is the callback from PrinterManager to indicate that
+        /// ScanInstallationComplete is the callback from the installation service to indicate that
         /// the scan driver installation has completed.
         /// </summary>
         private void ScanInstallationComplete(object sender, EventArgs e)
         {
             _svc.Installation.ScanInstallationComplete -= ScanInstallationComplete;
-            _printerToInstall.PropertyChanged -= OnInstallationItemPropertyChanged;
+            _watchedInstallationItem.PropertyChanged -= OnInstallationItemPropertyChanged;
             _isTaskComplete = true;
             GoToNextState();
         }

@@ -275,9 +275,7 @@ namespace MeldeBex.ViewModel
         /// </summary>
         public void OnInstallAnotherPrinter()
         {
-            // Unused local. The cast below skips the wait when the main window is not a
-            // MainWindow.
-            Window mw = Application.Current.MainWindow;
+            // The cast below skips the wait when the main window is not a MainWindow.
             (Application.Current.MainWindow as MainWindow)?.WaitForAlreadyRunningInstallers();
             _svc.StateManager.GoToState(DradatiaState.DeviceSelectionScanning, true, true);
         }
@@ -649,18 +647,15 @@ namespace MeldeBex.ViewModel
             IpAddress = _selectedItem.IpAddress;
 
             var marketingItem = _svc.StateManager.InstallationItem.DeviceMarketing;
-            var isEConc = marketingItem.IsMemberOfeConcierge;
             // Marketing shows only for members of the programme whose device is not yet
             // registered.
-            MarketingVisibility = isEConc && !marketingItem.IsRegistered ? Visibility.Visible : Visibility.Collapsed;
+            MarketingVisibility = marketingItem.IsMemberOfeConcierge && !marketingItem.IsRegistered ? Visibility.Visible : Visibility.Collapsed;
             MarketingTitle = marketingItem.MarketingTitle;
             MarketingText = marketingItem.MarketingText;
             MarketingImage = marketingItem.MarketingImage;
             DeviceMarketing = marketingItem;
 
             Installation = _svc.StateManager.InstallationItem;
-
-            var ops = Installation.InstallationOperations.ToArray();
 
             SideloadStatusText = "Obrefen Print and Scan Experience " + _svc.StateManager.InstallationItem.StoreAppVersion;
             DesktopStatusText = "Obrefen Desktop Print Experience " + _svc.StateManager.InstallationItem.DesktopVersion;

@@ -62,7 +62,7 @@ namespace MeldeBex.ViewModel
         }
 
         /// <summary>
-        /// SearchForDevices launches a work thread to begin the browse operation.
+        /// DoManualSearch launches a work thread to begin the browse operation.
         /// </summary>
         private void DoManualSearch()
         {
@@ -74,7 +74,7 @@ namespace MeldeBex.ViewModel
         }
 
         /// <summary>
-        /// DoSearchWork calls the DevicesManager method to do the actual search.
+        /// DoManualSearchWork calls the PrintersManager method to do the actual search.
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
@@ -86,7 +86,7 @@ namespace MeldeBex.ViewModel
         }
 
         /// <summary>
-        /// The RunWorkerCompleted event handler. Called when the DoSearchWork method returns.
+        /// The RunWorkerCompleted event handler. Called when the DoManualSearchWork method returns.
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
@@ -152,12 +152,12 @@ namespace MeldeBex.ViewModel
                     else
                     {
                         var deviceType = _svc.Printers.ManualSearchDeviceType;
-                        var isdup = !string.IsNullOrEmpty(deviceType);
+                        var isUnsupported = !string.IsNullOrEmpty(deviceType);
                         // A non-empty device type means the address answered with a model that is
                         // unsupported, not an absent printer.
-                        var msgbox = DisplayBadPrinterPopup(isdup, deviceType);
+                        var msgbox = DisplayBadPrinterPopup(isUnsupported, deviceType);
 
-                        // Check if the bg is of ARM64 architecture
+                        // Check if the machine is of ARM64 architecture
                         if (App.isArm64.Value)
                         {
                             // If OK button is pressed on the Error Pop up, it will take them to the manual search screen
@@ -167,7 +167,7 @@ namespace MeldeBex.ViewModel
                             }
                             else
                             {
-                                // exit the app if we can't find the printer because it'll never be found on an ARM 64 bg
+                                // exit the app if we can't find the printer because it'll never be found on an ARM 64 machine
                                 System.Environment.Exit(0);
                             }
                         }
@@ -203,7 +203,7 @@ namespace MeldeBex.ViewModel
                 bool wasInstalled = false;
                 // Copied into a list before iterating, so the loop works on a snapshot of the
                 // queues.
-                var deviceQueues = new List<IQueueItem>((IEnumerable<IQueueItem>)printer.AllQueues);
+                var deviceQueues = new List<IQueueItem>(printer.AllQueues);
                 foreach (var q in deviceQueues)
                 {
                     // Any installed queue, or a V4 driver while the desktop component is not

@@ -17,8 +17,7 @@ namespace MeldeBex.ViewModel
         protected override void SetCurrentScreen()
         {
             // Without PostScript, the matching platform data is never read.
-            bool doesSupportPs = _activeInstallation.DoesDeviceSupportPostscript();
-            if (!doesSupportPs)
+            if (!_activeInstallation.DoesDeviceSupportPostscript())
             {
                 _currentScreen = AttributeScreen.PDL_PCL6_NO_PS;
             }

@@ -32,8 +32,7 @@ namespace MeldeBex.ViewModel
                 // dont have data yet, but should
                 if (SelectedItem == null)
                 {
-                    IPromptDialogData promptData;
-                    SelectedItem = _svc.Printers.GetTargetedDeviceForConnectToMe(out promptData);
+                    SelectedItem = _svc.Printers.GetTargetedDeviceForConnectToMe(out _);
                 }
 
                 // Neither the selected printer nor the targeted device was found, so the wizard

@@ -496,29 +496,28 @@ namespace MeldeBex.ViewModel
         {
             log.LogEvent("MoreInfo", false);
 
-            string currentRoot = ScanDocumentRoot;
             // Edits the optional address book fields and root in a separate dialog; values are
             // copied back only when it returns true.
-            MoreAddressBook r = new MoreAddressBook
+            MoreAddressBook dialog = new MoreAddressBook
             {
                 Owner = System.Windows.Application.Current.MainWindow,
                 Email = EmailAddress,
                 FaxNumber = FaxNumber,
                 Company = Company,
-                Root = currentRoot
+                Root = ScanDocumentRoot
             };
 
             Dictionary<string, string> telemetry = new Dictionary<string, string>();
             telemetry["ScreenNameId"] = "15";
             _svc.Telemetry.TrackEvent("Pageview", telemetry);
 
-            bool? ok = r.ShowDialog();
+            bool? ok = dialog.ShowDialog();
             if (ok == true)
             {
-                EmailAddress = r.Email;
-                FaxNumber = r.FaxNumber;
-                Company = r.Company;
-                ScanDocumentRoot = r.Root;
+                EmailAddress = dialog.Email;
+                FaxNumber = dialog.FaxNumber;
+                Company = dialog.Company;
+                ScanDocumentRoot = dialog.Root;
             }
         }
     }

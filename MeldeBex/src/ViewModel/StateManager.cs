@@ -260,7 +260,7 @@ namespace MeldeBex.ViewModel
                         {
                             IsTwoButton = false,
                             HeaderText = TextResources.TextResources.IDS_PRINTER_ALREADY_INSTALLED,
-                            BodyText = string.Format(TextResources.TextResources.IDS_THIS_PRINTER_ALREADY_INSTALLED),
+                            BodyText = TextResources.TextResources.IDS_THIS_PRINTER_ALREADY_INSTALLED,
                             Button2Text = TextResources.TextResources.IDS_CONTINUE,
                             IsDoNotShowAgain = false,
                         });

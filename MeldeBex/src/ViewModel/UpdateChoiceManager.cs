@@ -4,7 +4,6 @@ using System.Linq;
 
 using System.Windows;
 using System.Windows.Controls;
-using static MeldeBex.ViewModel.UpdateChoiceManager;
 using MeldeBex.View;
 using MeldeBex.TextResources;
 
@@ -54,12 +53,12 @@ namespace MeldeBex.ViewModel
                 ViewUtility.Svcs.StateManager.InstallationItem = ViewUtility.Svcs.Installation.InitializeInstallationItem(printer); 
             }
 
-            ViewUtility.Svcs.Status.CountQueues(printer, out int v4queues, out int legacyQueues, out int xpsQueues, out int oem2Queues, out bool minimalDriversAvailable, out bool sstdDriversAvailable);
+            ViewUtility.Svcs.Status.CountQueues(printer, out int updateCount, out int replaceCount, out int choiceCount, out int installedCount, out bool recommendedInstalled, out bool componentUpdateNeeded);
 
-            // Update-only prompt when V4 or OEM queues exist with no XPS queues, when XPS queues
-            // exist and minimal drivers are available, or when there are neither XPS nor V4 queues
-            // and standard drivers are available.
-            if (((v4queues > 0 || oem2Queues > 0) && (xpsQueues == 0)) || ((xpsQueues > 0) && minimalDriversAvailable) || ((xpsQueues == 0) && (v4queues == 0) && sstdDriversAvailable))
+            // Update-only prompt when queues have updates or are installed and none offers a
+            // choice, when some offer a choice and the recommended driver is installed, or when
+            // none offers a choice or has updates and a component update is needed.
+            if (((updateCount > 0 || installedCount > 0) && (choiceCount == 0)) || ((choiceCount > 0) && recommendedInstalled) || ((choiceCount == 0) && (updateCount == 0) && componentUpdateNeeded))
             {
                 ViewUtility.Svcs.Telemetry.TrackEvent("Pageview", new Dictionary<string, string> { { "ScreenNameId", "8" } });
                 PromptDialog checkDialog = new PromptDialog(new PromptDialogData
@@ -69,9 +68,9 @@ namespace MeldeBex.ViewModel
                     BodyText = TextResources.TextResources.IDS_UPDATE_TO_THE_LATEST,
                     Button1Text = TextResources.TextResources.IDS_UPDATE,
                     Button2Text = TextResources.TextResources.IDS_CANCEL,
-                    ISDialogShieldIconVisibility = App.IsAppRunningAsAdmin ? false : true,
-                    IsDialogButton1ImageMargin = App.IsAppRunningAsAdmin ? false : true,
-                    IsDialogButton1TextMargin = App.IsAppRunningAsAdmin ? false : true,
+                    ISDialogShieldIconVisibility = !App.IsAppRunningAsAdmin,
+                    IsDialogButton1ImageMargin = !App.IsAppRunningAsAdmin,
+                    IsDialogButton1TextMargin = !App.IsAppRunningAsAdmin,
                 });
                 // A null or false dialog result counts as cancel and changes nothing.
                 var dialogResult = checkDialog.ShowDialog();
@@ -92,11 +91,11 @@ namespace MeldeBex.ViewModel
                     printer.OnUpdate(ViewUtility.Svcs.StateManager.InstallationItem.CurrentInstallationData, true, false);
                 }
             }
-            else if (legacyQueues > 0 && (v4queues == 0))
+            else if (replaceCount > 0 && (updateCount == 0))
             {
-                // Legacy queues and no V4 queues exist.
+                // Queues to replace and none with updates.
                 ViewUtility.Svcs.Telemetry.TrackEvent("Pageview", new Dictionary<string, string> { { "ScreenNameId", "6" } });
-                // Legacy queues only: install the recommended driver, with an option to keep the
+                // Queues to replace only: install the recommended driver, with an option to keep the
                 // old queues.
                 PromptDialogData data = new PromptDialogData
                 {
@@ -120,23 +119,23 @@ namespace MeldeBex.ViewModel
 
                 // Only when elevated on ARM64 with a V4 driver is the offer switched to the IPP
                 // class driver; in that case the keep-old-queues option is hidden.
-                bool v4IpopClassForArmSettingEnforced = false;
+                bool v4IppClassForArmSettingEnforced = false;
                 if (App.IsAppRunningAsAdmin && driverToInstall != null && driverToInstall.PlatformVersion == PlatformVersion.V4 && ViewUtility.Svcs.Env.IsArm64Device())
                 {
                     driverVersion = "V4 IPP class driver";
-                    v4IpopClassForArmSettingEnforced = true;
+                    v4IppClassForArmSettingEnforced = true;
                 }
 
                 // Index 0 is install-recommended and index 1 is update-existing; both
                 // ChoiceHandler and the OnUpdate call below depend on this order.
                 globalChoices = new List<IChoice>()
                 {
-                    new UpdateChoiceManager.Choice()
+                    new Choice()
                     {
                         Name = String.Format(TextResources.TextResources.IDS_INSTALL_SW_RECOMMENDED, driverVersion),
                         Chosen = true
                     },
-                    new UpdateChoiceManager.Choice()
+                    new Choice()
                     {
                         Name = TextResources.TextResources.IDS_UPDATE_EXISTING,
                         Chosen = false
@@ -149,7 +148,7 @@ namespace MeldeBex.ViewModel
                     BodyText = String.Format(TextResources.TextResources.IDS_WE_RECOMMEND_INSTALLING_NEW, driverVersion),
                     Button1Text = TextResources.TextResources.IDS_INSTALL,
                     Button2Text = TextResources.TextResources.IDS_CANCEL,
-                    OptionText = v4IpopClassForArmSettingEnforced ? null : TextResources.TextResources.IDS_KEEP_OLD_QUEUES,
+                    OptionText = v4IppClassForArmSettingEnforced ? null : TextResources.TextResources.IDS_KEEP_OLD_QUEUES,
                     Choices = globalChoices,
                     ChoiceChanged = ChoiceHandler
                 };
@@ -157,13 +156,13 @@ namespace MeldeBex.ViewModel
                 var multiChoiceDialogResult = multiChoiceCheckDialog.ShowDialog();
                 if (multiChoiceDialogResult.HasValue && multiChoiceDialogResult.Value)
                 {
-                    if (v4IpopClassForArmSettingEnforced)
+                    if (v4IppClassForArmSettingEnforced)
                     {
                         // With the IPP class offer, the dialog's choices are ignored: OnUpdate is
                         // always called with false and true.
                         printer.OnUpdate(ViewUtility.Svcs.StateManager.InstallationItem.CurrentInstallationData, false, true);
                     }
-                    else if (v4IpopClassForArmSettingEnforced == false)
+                    else if (v4IppClassForArmSettingEnforced == false)
                     {
                         printer.OnUpdate(ViewUtility.Svcs.StateManager.InstallationItem.CurrentInstallationData, globalChoices[1].Chosen, multiChoicedata.OptionValue);
                     }

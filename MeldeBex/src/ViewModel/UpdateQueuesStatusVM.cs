@@ -6,7 +6,6 @@ using MeldeBex.View;
 using System.Windows.Input;
 using System.Windows.Threading;
 using MeldeBex.TextResources;
-using static MeldeBex.ViewModel.StatusBaseVM;
 using System.Windows.Controls;
 using System.ComponentModel;
 
@@ -18,7 +17,7 @@ namespace MeldeBex.ViewModel
     /// </summary>
     internal class UpdateQueuesStatusVM : StatusBaseVM
     {
-        public UpdateQueuesStatusVM(IServiceProvider sp, IServices viewModelServicess) : base(sp, viewModelServicess)
+        public UpdateQueuesStatusVM(IServiceProvider sp, IServices viewModelServices) : base(sp, viewModelServices)
         {
         }
         /// <summary>
