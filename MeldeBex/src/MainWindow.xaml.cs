@@ -117,7 +117,7 @@ namespace MeldeBex
         private bool DisplayObj(System.Management.ManagementObject queryObj, string tag = "")
         {
             System.Text.StringBuilder messageBoxInput = new System.Text.StringBuilder();
-            bool toContine = true;
+            bool toContinue = true;
 
             string name = NameObj(queryObj);
             messageBoxInput.AppendLine(name);
@@ -133,10 +133,10 @@ namespace MeldeBex
             // Anything other than Yes stops; the caption is "Continue" plus the tag.
             if (MessageBox.Show(messageBoxInput.ToString(), "Continue" + tag, MessageBoxButton.YesNo) != MessageBoxResult.Yes)
             {
-                toContine = false;
+                toContinue = false;
             }
             messageBoxInput.Clear();
-            return toContine;
+            return toContinue;
         }
 
         private void DebugCode()
@@ -180,7 +180,7 @@ namespace MeldeBex
                     MessageBox.Show(TextResources.TextResources.IDS_ERROR_64_APP_ON_32_OS, appName, MessageBoxButton.OK);
                 }
                 // The process ends with exit code 1 after the message is dismissed.
-                Environment.Exit((int)1);
+                Environment.Exit(1);
                 return;
             }
             try
@@ -189,7 +189,7 @@ namespace MeldeBex
                 {
                     // Initialize has already asked the application to shut down; this exit ends
                     // the process with code 1 right away.
-                    Environment.Exit((int)1);
+                    Environment.Exit(1);
                     return;
                 }
                 // The row's laid-out height is captured only after Initialize succeeds. Until then

@@ -37,7 +37,7 @@ namespace MeldeBex.View
             InitializeComponent();
 
             LayoutRoot.DataContext = this;
-            Loaded += ActivityIndicator_Loaded;
+            Loaded += ActivityControl_Loaded;
 
             Dots = 5;
             DotSize = 5;
@@ -48,11 +48,11 @@ namespace MeldeBex.View
 
         }
 
-        private void ActivityIndicator_Loaded(object sender, RoutedEventArgs args)
+        private void ActivityControl_Loaded(object sender, RoutedEventArgs args)
         {
             // The dots and their endless animations are built on the first Loaded only; a later
             // Loaded, when the control is put back into the tree, keeps them.
-            Loaded -= ActivityIndicator_Loaded;
+            Loaded -= ActivityControl_Loaded;
 
             // The control takes the current Width as its size, and all positions below are derived
             // from it. Changing Width or DotSize after Loaded has no effect, because the dots are

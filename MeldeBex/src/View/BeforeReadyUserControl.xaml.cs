@@ -128,20 +128,21 @@ namespace MeldeBex.View
             }
             else if (_viewModel.Operation == UpdateType.UPDATE)
             {
-                // we need to test queues for any failures for the Driver Update...
-                int pending;
-                int offline;
-                int failed;
-                int paused;
-                bool isBidi;
-                bool isUSB;
+                // The queues are counted to see whether any offers the choice of a new queue or
+                // an update (NEW_OR_UPDATE_AVAILABLE).
+                int updateCount;
+                int replaceCount;
+                int choiceCount;
+                int installedCount;
+                bool recommendedInstalled;
+                bool componentUpdateNeeded;
 
-                ViewUtility.Svcs.Status.CountQueues(pthing, out pending, out offline,
-                                        out failed, out paused, out isBidi, out isUSB);
+                ViewUtility.Svcs.Status.CountQueues(pthing, out updateCount, out replaceCount,
+                                        out choiceCount, out installedCount, out recommendedInstalled, out componentUpdateNeeded);
 
-                // Only the failed count is used. Any failed queue opens the info window instead of
-                // starting the update.
-                if (failed > 0)
+                // Only choiceCount is used. Any queue that offers that choice opens the info window
+                // instead of starting the update.
+                if (choiceCount > 0)
                 {
                     UpdateChoiceManager.SummonInfoWindow(pthing);
                 }
@@ -153,7 +154,7 @@ namespace MeldeBex.View
             else
             {
                 // Other operation values are only traced, and nothing is installed.
-                Trace.WriteLine(string.Format($"bad op={_viewModel.Operation}"));
+                Trace.WriteLine($"bad op={_viewModel.Operation}");
             }
         }
 
@@ -178,13 +179,13 @@ namespace MeldeBex.View
         /// Asks before installing new software and returns the dialog result. When the box is
         /// ticked, dialogId is stored as hidden, whichever button was pressed.
         /// </summary>
-        private bool PromptForNewSoftware(IServices _svc, string dialogId)
+        private bool PromptForNewSoftware(IServices svc, string dialogId)
         {
             PromptDialogData diagDialogData = new PromptDialogData();
             diagDialogData.IsTwoButton = true;
             diagDialogData.HeaderText = IDS_NEW_SOFTWARE_INSTALL;
             // Any OS other than Windows 10 gets the Windows 7 text.
-            diagDialogData.BodyText = (_svc.Env.GetCurrentOSType() == OSTypes.Windows10) ? IDS_NEW_APP_WARNING_WIN_10 : IDS_NEW_APP_WARNING_WIN_7;
+            diagDialogData.BodyText = (svc.Env.GetCurrentOSType() == OSTypes.Windows10) ? IDS_NEW_APP_WARNING_WIN_10 : IDS_NEW_APP_WARNING_WIN_7;
             diagDialogData.Button1Text = IDS_CONTINUE;
             diagDialogData.Button2Text = IDS_BACK;
             diagDialogData.IsDoNotShowAgain = true;
@@ -194,16 +195,16 @@ namespace MeldeBex.View
             diag.Owner = Application.Current.MainWindow;
 
             // Don't want scheduled scans and other operations to interfere with dialog display or state
-            _svc.OnLaunchDialog();
+            svc.OnLaunchDialog();
             bool? res = diag.ShowDialog();
             // ShowDialog blocks until the dialog closes, so this always follows OnLaunchDialog
             // once the dialog is gone.
-            _svc.OnDismissDialog();
+            svc.OnDismissDialog();
 
             // if do not show again is true, recall choice.
             if (diagDialogData.DoNotShowAgain)
             {
-                _svc.UserPreference.SetDialogAsHidden(dialogId);
+                svc.UserPreference.SetDialogAsHidden(dialogId);
             }
 
             return (bool)res;

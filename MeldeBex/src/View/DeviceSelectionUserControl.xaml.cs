@@ -100,8 +100,8 @@ namespace MeldeBex.View
                     {
                         var printerConverter = new PrinterConverter();
 
-                        int vis = itemsControl.Items.Count;
-                        for (int i = 0; i < vis; ++i)
+                        int itemCount = itemsControl.Items.Count;
+                        for (int i = 0; i < itemCount; ++i)
                         {
                             // Only realised containers exist; the null and child-count checks skip
                             // items whose containers or visuals are not built yet.
@@ -177,7 +177,7 @@ namespace MeldeBex.View
             // details button shows just there.
             if (itemPoint.X < rightX)
             {
-                this.selectedPrinter = (sender as Grid).DataContext as IPrinterItem;
+                this.selectedPrinter = grid.DataContext as IPrinterItem;
                 if (this.selectedPrinter != this.previousSelectedPrinter)
                 {
                     if (null != previousSelectedPrinter)

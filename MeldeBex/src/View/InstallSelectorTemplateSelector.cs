@@ -23,9 +23,8 @@ public class InstallSelectorTemplateSelector : DataTemplateSelector
         // the log line, which dereferences the cast result directly.
         if (item != null)
         {
-            var message = string.Format("SelectTemplate for {0} with {1} queues", (item as IPrinterItem).DisplayName,
-                (item as IPrinterItem)?.AllQueues?.Count);
-            ViewUtility.Logger.LogEvent(message);
+            ViewUtility.Logger.LogEvent(string.Format("SelectTemplate for {0} with {1} queues", (item as IPrinterItem).DisplayName,
+                (item as IPrinterItem)?.AllQueues?.Count));
             var printerItem = item as IPrinterItem;
             // Reset on every pass so a reused item only shows the info button while it still needs
             // an update.
@@ -39,11 +38,9 @@ public class InstallSelectorTemplateSelector : DataTemplateSelector
 
             ret = InstalledQueueListItemTemplate;
 
-            var queues = printerItem.AllQueues.ToArray();
-
             // Update is sticky: once one queue needs it, later queues cannot revert to Installed.
             // Other statuses never change the result.
-            foreach (var queue in queues)
+            foreach (var queue in printerItem.AllQueues.ToArray())
             {
                 ViewUtility.Logger.LogEvent(string.Format("SelectTemplate queue={0}", queue.Status));
 

@@ -15,8 +15,8 @@ namespace MeldeBex.View
             InitializeComponent();
             // The XAML binds to this control's own Glyph, GlyphBrush and LabeledText.
             DataContext = this;
-            // Status starts at NoChange and the callback only fires on a change, so the collapsed
-            // state must be set here.
+            // Status starts at INSTALLATION_NOT_NECESSARY and the callback only fires on a change,
+            // so the collapsed state must be set here.
             Visibility = Visibility.Collapsed;
         }
 
@@ -70,7 +70,8 @@ namespace MeldeBex.View
         }
 
         /// <summary>
-        /// Only Failed and Success show the control; NoChange and any other status collapse it.
+        /// Only FAILURE and SUCCESS show the control; INSTALLATION_NOT_NECESSARY and any other status
+        /// collapse it.
         /// </summary>
         private static Visibility ControlVisibility(InstallationStatus status)
         {
@@ -98,7 +99,7 @@ namespace MeldeBex.View
             set { SetValue(LabeledTextProperty, value); }
         }
         /// <summary>
-        /// Every status other than Success gets the second glyph, though non-final statuses are
+        /// Every status other than SUCCESS gets the second glyph, though non-final statuses are
         /// collapsed anyway.
         /// </summary>
         public string Glyph

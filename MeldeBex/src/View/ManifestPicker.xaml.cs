@@ -25,7 +25,7 @@ namespace MeldeBex.View
         public IEnumerable<ManifestInfo> Manifests { get; set; }
 
         public Dictionary<string, ManifestInfo> infoDictionary = new Dictionary<string, ManifestInfo>();
-        private string directory = @"http://drivers.example/pub/drivers/V4INSTALLER/drivers/win81/en/dradatia.manifestlist";
+        private string manifestListUrl = @"http://drivers.example/pub/drivers/V4INSTALLER/drivers/win81/en/dradatia.manifestlist";
 
         public ManifestPicker(IServices svc)
         {
@@ -92,7 +92,7 @@ namespace MeldeBex.View
                 returnList.Add(localInfo);
             }
 
-            returnList.AddRange(ListManifests(directory, ManifestSource.Url));
+            returnList.AddRange(ListManifests(manifestListUrl, ManifestSource.Url));
 
             string additional = Environment.GetEnvironmentVariable("DRADATIA_MANIFESTPATH");
             if(!string.IsNullOrEmpty(additional))

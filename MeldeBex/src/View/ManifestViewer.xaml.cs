@@ -26,8 +26,7 @@ namespace MeldeBex.View
                 xslt.Load(XmlReader.Create(new StringReader(xsl)));
                 xslt.Transform(info.Xml.CreateReader(), writer);
             }
-            var content = target.Root.ToString();
-            browser.NavigateToString(content);
+            browser.NavigateToString(target.Root.ToString());
         }
 
         /// <summary>

@@ -130,9 +130,8 @@ namespace MeldeBex.View
             if(e.Source is TextBox txt && HasNotEmailAsciiItems(txt.Text))
             {
                 txt.Text = StripNotEmailAsciiItems(txt.Text);
-                int selectionStart = txt.Text.Length;
                 // Puts the caret back at the end after Text is replaced.
-                txt.CaretIndex = selectionStart;
+                txt.CaretIndex = txt.Text.Length;
             }
         }
 

@@ -25,13 +25,13 @@ namespace MeldeBex.View
         /// Shows the new-software warning, using the Windows 10 text on Windows 10 and the Windows
         /// 7 text otherwise. Returns the dialog result.
         /// </summary>
-        private bool DoQuickInstall(IServices _svc, string dialogId)
+        private bool PromptForNewSoftware(IServices svc, string dialogId)
         {
             PromptDialogData upData = new PromptDialogData()
             {
                 IsTwoButton  = true,
                 HeaderText   = MeldeBex.TextResources.TextResources.IDS_NEW_SOFTWARE_INSTALL,
-                BodyText     = (_svc.Env.GetCurrentOSType() == OSTypes.Windows10) ? MeldeBex.TextResources.TextResources.IDS_NEW_APP_WARNING_WIN_10 : MeldeBex.TextResources.TextResources.IDS_NEW_APP_WARNING_WIN_7,
+                BodyText     = (svc.Env.GetCurrentOSType() == OSTypes.Windows10) ? MeldeBex.TextResources.TextResources.IDS_NEW_APP_WARNING_WIN_10 : MeldeBex.TextResources.TextResources.IDS_NEW_APP_WARNING_WIN_7,
                 Button1Text  = MeldeBex.TextResources.TextResources.IDS_CONTINUE,
                 Button2Text  = MeldeBex.TextResources.TextResources.IDS_BACK,
                 IsDoNotShowAgain = true,
@@ -41,13 +41,13 @@ namespace MeldeBex.View
             dlg.Owner = Application.Current.MainWindow;
             // OnLaunchDialog and OnDismissDialog bracket the modal ShowDialog call, which blocks
             // until the dialog closes.
-            _svc.OnLaunchDialog();
+            svc.OnLaunchDialog();
             bool ret = (bool)dlg.ShowDialog();
-            _svc.OnDismissDialog();
+            svc.OnDismissDialog();
             // The hide preference is saved whichever button closed the dialog.
             if (upData.DoNotShowAgain)
             {  // update the preferences if the dialog contains the _showThisDialog_checkbox and the user has checked it.
-                _svc.UserPreference.SetDialogAsHidden(dialogId);
+                svc.UserPreference.SetDialogAsHidden(dialogId);
             }
             return ret;
         }
@@ -55,9 +55,9 @@ namespace MeldeBex.View
         private void OnQuickInstallClick(object sender, RoutedEventArgs e)
         {
             IQueueItem q = (sender as Button).DataContext as IQueueItem;
-            // Passes DoQuickInstall as a callback, so the device decides whether the warning is
-            // shown.
-            q.Device.OnQueueActionInvoked(q, DoQuickInstall);
+            // Passes PromptForNewSoftware as a callback, so the device decides whether the warning
+            // is shown.
+            q.Device.OnQueueActionInvoked(q, PromptForNewSoftware);
         }
 
        

@@ -47,10 +47,10 @@ namespace MeldeBex.View
 
         private void OnQuickInstallClick(object sender, System.Windows.RoutedEventArgs e)
         {
-            // The quick path passes Foo as the callback, so the device side decides whether the
-            // new-app warning is shown and receives the user's answer.
+            // The quick path passes PromptForNewSoftware as the callback, so the device side
+            // decides whether the new-app warning is shown and receives the user's answer.
             IQueueItem qi = _viewModel.SelectedItem.QueueToInstall;
-            _viewModel.SelectedItem.QueueToInstall.Device.OnQueueActionInvoked(qi, Foo);
+            _viewModel.SelectedItem.QueueToInstall.Device.OnQueueActionInvoked(qi, PromptForNewSoftware);
         }
 
         private void OnCustomInstallClick(object sender, System.Windows.RoutedEventArgs e)
@@ -63,13 +63,13 @@ namespace MeldeBex.View
         /// Shows the new-app warning as a modal two-button prompt and returns true only when the
         /// first button (Continue) closes it.
         /// </summary>
-        private bool Foo(IServices _svc, string dialogId)
+        private bool PromptForNewSoftware(IServices svc, string dialogId)
         {
             PromptDialog promptDialog;
             var windowData = new PromptDialogData() {
                 IsTwoButton = true,
                 HeaderText = MeldeBex.TextResources.TextResources.IDS_NEW_SOFTWARE_INSTALL,
-                BodyText = _svc.Env.GetCurrentOSType() == OSTypes.Windows10 ? MeldeBex.TextResources.TextResources.IDS_NEW_APP_WARNING_WIN_10 : MeldeBex.TextResources.TextResources.IDS_NEW_APP_WARNING_WIN_7,
+                BodyText = svc.Env.GetCurrentOSType() == OSTypes.Windows10 ? MeldeBex.TextResources.TextResources.IDS_NEW_APP_WARNING_WIN_10 : MeldeBex.TextResources.TextResources.IDS_NEW_APP_WARNING_WIN_7,
                 Button1Text = MeldeBex.TextResources.TextResources.IDS_CONTINUE,
                 Button2Text = MeldeBex.TextResources.TextResources.IDS_BACK,
                 IsDoNotShowAgain = true,
@@ -83,15 +83,15 @@ namespace MeldeBex.View
             promptDialog.Owner = System.Windows.Application.Current.MainWindow;
             // The launch and dismiss calls bracket ShowDialog, so the services always hear about
             // the close before the answer is used.
-            _svc.OnLaunchDialog();
+            svc.OnLaunchDialog();
             var result = promptDialog.ShowDialog();
-            _svc.OnDismissDialog();
+            svc.OnDismissDialog();
 
             // The prompt writes the checkbox state back into windowData, so this reads the user's
             // choice after the dialog closes.
             if (windowData.DoNotShowAgain)
             {
-                _svc.UserPreference.SetDialogAsHidden(dialogId);
+                svc.UserPreference.SetDialogAsHidden(dialogId);
             }
             // ShowDialog returns a nullable bool; Value throws if the dialog closed with no result
             // set.

@@ -16,7 +16,7 @@ namespace MeldeBex.View
         public SetupSmbScan()
         {
             InitializeComponent();
-            Loaded += InstallationCompleteUserControl_Loaded;
+            Loaded += SetupSmbScan_Loaded;
         }
 
         /// <summary>
@@ -31,7 +31,7 @@ namespace MeldeBex.View
             this.DataContext = this._viewModel;
         }
 
-        private void InstallationCompleteUserControl_Loaded(object sender, RoutedEventArgs e)
+        private void SetupSmbScan_Loaded(object sender, RoutedEventArgs e)
         {
             Keyboard.Focus(FirstName);
         }
@@ -106,9 +106,8 @@ namespace MeldeBex.View
             if(e.Source is TextBox txt && HasNotPrintableAsciiItems(txt.Text))
             {
                 txt.Text = StripNotPrintableAsciiItems(txt.Text);
-                int selectionStart = txt.Text.Length;
                 // Puts the caret back at the end after Text is replaced.
-                txt.CaretIndex = selectionStart;
+                txt.CaretIndex = txt.Text.Length;
             }
             
         }

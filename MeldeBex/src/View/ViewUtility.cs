@@ -18,18 +18,14 @@ public class ViewUtility
     /// </summary>
     public static Brush GetAccentColorBrush()
     {
-        Brush ret = null;
-
-        var osType = App.OSType;
-
-        switch (osType)
+        switch (App.OSType)
         {
             case OSTypes.Windows10:
             case OSTypes.Windows11:
 
                 return new SolidColorBrush(SystemParameters.WindowGlassColor);
             default:
-                return ret;
+                return null;
         }
     }
 

@@ -21,7 +21,7 @@ namespace MeldeBex.View
         public WaitingForStoreApp()
         {
             InitializeComponent();
-            this.Loaded += new RoutedEventHandler(InstallationCompleteUserControl_Loaded);
+            this.Loaded += new RoutedEventHandler(WaitingForStoreApp_Loaded);
         }
 
         public void SetViewModel(IViewModel vm)
@@ -31,7 +31,7 @@ namespace MeldeBex.View
         }
 
 
-        private void InstallationCompleteUserControl_Loaded(object sender, RoutedEventArgs e)
+        private void WaitingForStoreApp_Loaded(object sender, RoutedEventArgs e)
         {
             // Focus on the header on load so keyboard and screen-reader users start at the title
             // of the screen.

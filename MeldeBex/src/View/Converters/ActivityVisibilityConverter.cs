@@ -8,7 +8,7 @@ namespace MeldeBex.View.Converters
     {
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            System.Windows.Visibility visiblity = System.Windows.Visibility.Collapsed;
+            System.Windows.Visibility visibility = System.Windows.Visibility.Collapsed;
             var param = parameter?.ToString().ToLowerInvariant();
             // The parameters "discoverycomplete" and "not" invert the result: a false value shows
             // the element. A null value collapses it in both modes. A value that is not a bool
@@ -17,18 +17,18 @@ namespace MeldeBex.View.Converters
             {
                 if (value != null && (bool)value == false)
                 {
-                    visiblity = System.Windows.Visibility.Visible;
+                    visibility = System.Windows.Visibility.Visible;
                 }
             }
             else
             {
                 if (value != null && (bool)value == true)
                 {
-                    visiblity = System.Windows.Visibility.Visible;
+                    visibility = System.Windows.Visibility.Visible;
                 }
             }
 
-            return visiblity;
+            return visibility;
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)

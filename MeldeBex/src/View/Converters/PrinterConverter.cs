@@ -80,12 +80,13 @@ namespace MeldeBex.View.Converters
 
                 if (parm == "ItemBackground")
                 {
-                    ViewUtility.Svcs!.Status.CountQueues(printerItem, out int fax, out int lpr, out int passThru, out int raw, out bool isLegacyDriver, out bool isC2890Queue);
+                    ViewUtility.Svcs!.Status.CountQueues(printerItem, out int updateCount, out int replaceCount, out int choiceCount, out int installedCount, out bool recommendedInstalled, out bool componentUpdateNeeded);
 
-                    // A list with no queues, or any fax, LPR or pass-through queue, gets the main
-                    // background. Every other case is grey, and a null AllQueues counts as
-                    // non-empty here. The other counts from CountQueues are not used.
-                    if ((printerItem.AllQueues?.Count == 0) ||(fax > 0) || (lpr > 0 ) || passThru > 0)
+                    // A list with no queues, or any queue with an update, one to replace or one
+                    // offering a choice of new or update, gets the main background. Every other
+                    // case is grey, and a null AllQueues counts as non-empty here. The other counts from
+                    // CountQueues are not used.
+                    if ((printerItem.AllQueues?.Count == 0) ||(updateCount > 0) || (replaceCount > 0 ) || choiceCount > 0)
                         return System.Windows.Application.Current.Resources["MainBackgroundColor"];
                     else
                         return System.Windows.Application.Current.Resources["GrayBackgroundColor"];
