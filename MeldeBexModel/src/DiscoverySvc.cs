@@ -50,7 +50,7 @@ namespace MeldeBex.Model
         /// <summary>
         /// Searches the local machine, then the local network, then sweeps again the subnets known
         /// as it starts (none at the first start), whose sweeps a reset stopped. The search is
-        /// complete, and autoReset set, when 006 reports it so: the network search's calls return
+        /// complete, and autoReset set, when MiviRa reports it so: the network search's calls return
         /// before its broadcast ends.
         /// </summary>
         public bool Initialize(AutoResetEvent autoReset)
@@ -135,7 +135,7 @@ namespace MeldeBex.Model
                 VID = oDeviceFound.GetUsbVendorId(),
                 PID = oDeviceFound.GetUsbProductId()
             };
-            AddDevice(device, (DiscoveryTypes)(int)oDeviceFound.GetMethodOfDiscovery());
+            AddDevice(device, (DiscoveryTypes)oDeviceFound.GetMethodOfDiscovery());
         }
 
         /// <summary>

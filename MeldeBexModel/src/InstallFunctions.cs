@@ -237,24 +237,24 @@ certutil.exe -addStore TrustedPeople  {PowerShellLiteral(app.CertificatePath)}
                         architecture = "x64";
 
 
-                    string appPathXXX = app.PackagePath + "\\" + architecture;
-                    DirectoryInfo directory = new DirectoryInfo(appPathXXX);
-                    FileInfo[] filesXXX = directory.GetFiles("*.msixbundle");
-                    if (filesXXX.Length != 1)
+                    string architectureFolder = app.PackagePath + "\\" + architecture;
+                    DirectoryInfo directory = new DirectoryInfo(architectureFolder);
+                    FileInfo[] bundles = directory.GetFiles("*.msixbundle");
+                    if (bundles.Length != 1)
                     {
-                        filesXXX = directory.GetFiles("*.appxbundle");
-                        if (filesXXX.Length != 1)
+                        bundles = directory.GetFiles("*.appxbundle");
+                        if (bundles.Length != 1)
                         {
-                            msg.AppendLine(appPathXXX + " not unique msixbundle or appxbundle");
+                            msg.AppendLine(architectureFolder + " not unique msixbundle or appxbundle");
                             return msg.ToString();
                         }
                     }
-                    String appPackagePath = filesXXX[0].FullName;
-                    String appDependencies = appPathXXX + "\\Dependencies";
+                    String appPackagePath = bundles[0].FullName;
+                    String appDependencies = architectureFolder + "\\Dependencies";
 
                     if (!Directory.Exists(appDependencies))
                     {
-                        msg.AppendLine(appPathXXX + " no Dependencies subdirectory");
+                        msg.AppendLine(architectureFolder + " no Dependencies subdirectory");
                         return msg.ToString();
                     }
 
@@ -820,11 +820,11 @@ PrintMessageAndExit ""Success!""
             if (OpenPrinter(queueName, out var hPrinter, ptrStruct) != 0)
             {
                 var embeddedId = "wsdprint\\" + pnpId;
-                IntPtr hardwareIdBuf = Marshal.StringToHGlobalUni(@embeddedId);
+                IntPtr hardwareIdBuf = Marshal.StringToHGlobalUni(embeddedId);
                 var manufacturer = "Obrefen";
-                IntPtr manufacturerIdBuf = Marshal.StringToHGlobalUni(@manufacturer);
+                IntPtr manufacturerIdBuf = Marshal.StringToHGlobalUni(manufacturer);
                 var manufacturerLink = "http://www.vendor.example";
-                System.IntPtr manufacturerLinkBuf = Marshal.StringToHGlobalUni(@manufacturerLink);
+                System.IntPtr manufacturerLinkBuf = Marshal.StringToHGlobalUni(manufacturerLink);
 
                 SetPrinterDataExW(hPrinter, "PnPData", "HardWareId", 1, hardwareIdBuf, (embeddedId.Length + 1) * 2);
                 SetPrinterDataExW(hPrinter, "PnPData", "Manufacturer", 1, manufacturerIdBuf, (manufacturer.Length + 1) * 2);
@@ -863,7 +863,7 @@ PrintMessageAndExit ""Success!""
                 entry["ScanLoginPassword"] = Convert.ToBase64String(Encoding.UTF8.GetBytes(parms["ScanLoginPassword"]));
                 entry["ScanTransferProtocol"] = 3;          // 0 = HTTP, 1= HTTPS, 3 = SMB v2
                 entry["ScanServerPort"] = 445;
-                entry["ScanServerAddress"] = Dns.GetHostName(); ;
+                entry["ScanServerAddress"] = Dns.GetHostName();
 
                 // tweaks to force protocol due to Bugs in firmware
                 if (bugs.Contains("http"))

@@ -90,7 +90,7 @@ namespace MeldeBex.Model
 			var passthroughTriggers = manifest.GetPassthroughRecommendedPatternList()
 				.Select(t => new Regex(t, RegexOptions.IgnoreCase));
 
-			var anyPassthroughTriggerFile = _os.IterateRegistryKeysMachine(keyLocation, "DisplayName", (path, key, val) =>
+			return _os.IterateRegistryKeysMachine(keyLocation, "DisplayName", (path, key, val) =>
 			{
 				var display = Convert.ToString(val);
 
@@ -102,7 +102,6 @@ namespace MeldeBex.Model
 
 				return false;
 			});
-			return anyPassthroughTriggerFile;
 		}
 
 		/// <summary>
@@ -123,8 +122,8 @@ namespace MeldeBex.Model
 				}
 				// Each part must fit a ushort (0 to 65535); a larger or non-numeric part throws
 				// and the catch below returns 0.
-				ushort[] Findv = StrVersion.Split('.').Select(p => ushort.Parse(p)).ToArray();
-				return VersionFromUshortsToUInt64(Findv);
+				ushort[] versionParts = StrVersion.Split('.').Select(p => ushort.Parse(p)).ToArray();
+				return VersionFromUshortsToUInt64(versionParts);
 			}
 			catch (Exception ex)
 			{
@@ -182,26 +181,26 @@ namespace MeldeBex.Model
 			// Arm64 devices get an empty driver list; their queues are read through the IPP path
 			// instead.
 			if (_svc.Env.IsArm64Device()) return info;
-			List<string> AlteranteDriverNames = _svc.Manifest.GetAlternateDriverNames(); //get all alternate driver names from the manifest properties.
+			List<string> alternateDriverNames = _svc.Manifest.GetAlternateDriverNames(); //get all alternate driver names from the manifest properties.
 			foreach (PSObject PrinterDriver in InstalledPrinterDrivers)
 			{
 				string DriverName = (PrinterDriver.Members["Name"].Value).ToString();
-				string IsDriverPath = (PrinterDriver.Members["DriverPath"].Value).ToString();
-				ulong pOrderValue = GetInstalledVersionAsUlong(DriverName);
-				log.LogEvent(string.Format("GetInstalledPrinterDrivers: {0} has version {1}", DriverName, pOrderValue), false);
+				string driverPath = (PrinterDriver.Members["DriverPath"].Value).ToString();
+				ulong versionNumber = GetInstalledVersionAsUlong(DriverName);
+				log.LogEvent(string.Format("GetInstalledPrinterDrivers: {0} has version {1}", DriverName, versionNumber), false);
 				// Item3 holds the WMI Version value, which the lookups below compare with "3" and
 				// "4" to tell V3 from V4 drivers.
 				string Version = (PrinterDriver.Members["Version"].Value).ToString();
                 // Keeps only drivers whose name holds "Obrefen" or any manifest alternate name;
                 // all other drivers are logged but dropped.
-                if (DriverName.Contains("Obrefen") || AlteranteDriverNames.Any(DriverName.Contains))
+                if (DriverName.Contains("Obrefen") || alternateDriverNames.Any(DriverName.Contains))
 				{
 					string Type = "PCLm";
 					// PCL6 is tested before PS, so a name holding both is typed PCL6; a name
 					// holding neither is typed PCLm.
 					if (DriverName.Contains("PCL6")) Type = "PCL6";
 					else if (DriverName.Contains("PS")) Type = "PS";
-					info.Add(new Tuple<string, string, string, ulong>(DriverName, Type, Version, pOrderValue));
+					info.Add(new Tuple<string, string, string, ulong>(DriverName, Type, Version, versionNumber));
 				}
 			}
 			return info;
@@ -219,8 +218,7 @@ namespace MeldeBex.Model
 				PowerShellConsole.Commands.Clear();
 				// Only devices whose properties name Obrefen as maker are read; otherwise both
 				// returned strings stay empty.
-				var count = psDevicePropList.Where(d => d.ToString().Contains("MFG:Obrefen") || d.ToString().Contains("MANUFACTURER:Obrefen")).Count();
-				if (count > 0)
+				if (psDevicePropList.Where(d => d.ToString().Contains("MFG:Obrefen") || d.ToString().Contains("MANUFACTURER:Obrefen")).Count() > 0)
 				{
 					bool isDevNameFound = false;
 					foreach (PSObject itm in psDevicePropList)

@@ -416,9 +416,8 @@ namespace MeldeBex.Model
         /// </summary>
         public string GetRecommendedPdlFromModelDefinition(XElement modelDef)
         {
-            string defaultPdl = modelDef.Element("RecommendedPdlForModel")?.Value ?? modelDef.Element("RecommendedPdl")?.Value ??
+            return modelDef.Element("RecommendedPdlForModel")?.Value ?? modelDef.Element("RecommendedPdl")?.Value ??
                 GetProductDefinitionFromModelDefinition(modelDef)?.Element("RecommendedPdl")?.Value ?? "PCL6";
-            return defaultPdl;
         }
 
         /// <summary>
@@ -428,9 +427,8 @@ namespace MeldeBex.Model
         /// </summary>
         public string GetRecommendedPlatformVersionFromModelDefinition(XElement modelDef)
         {
-            string defaultPdl = modelDef.Element("RecommendedPlatform")?.Value ??
+            return modelDef.Element("RecommendedPlatform")?.Value ??
                 GetProductDefinitionFromModelDefinition(modelDef)?.Element("RecommendedPlatform")?.Value ?? "V4";
-            return defaultPdl;
         }
 
         public string GetProductGraphicDirForDownloading()
@@ -451,7 +449,7 @@ namespace MeldeBex.Model
 
         #region Scan Managers
 
-        //this returns the manager required by serial number
+        //this returns the manager required by name
         public IScanManagerInfo GetScanManager(string name)
         {
             var info = printerManifestXML.XPathSelectElement($"//ScanManagers/ScanManager[@Name='{name}']");
@@ -519,7 +517,6 @@ namespace MeldeBex.Model
                 string pnpID = hardwareId.Split('\\').Last().ToLower();
                 log.LogEvent("checking pnpID=" + pnpID);
                 XElement modelDef = printerManifestXML.XPathSelectElements("//Model/USBPnpId")
-                    .Cast<XElement>()
                     .Where(p => p.Value.ToLower() == pnpID)
                     .Select(p => p.Parent)
                     .FirstOrDefault();
@@ -535,7 +532,6 @@ namespace MeldeBex.Model
         {
             pnpid = pnpid?.ToLower();
             return printerManifestXML.XPathSelectElements("//Model/USBPnpId")
-                .Cast<XElement>()
                 .Where(p => p.Value.ToLower() == pnpid)
                 .Select(p => p.Parent)
                 .FirstOrDefault();
@@ -646,7 +642,6 @@ namespace MeldeBex.Model
                 var name = manager.Attribute("Name")?.Value?.ToLower();
                 if (SupportsManager(modelXml, name))
                 {
-                    string scanDriverPath = printerManifestXML.XPathSelectElement("//BaseDirScan")?.Value;
                     XElement x64Driver = manager.XPathSelectElement(".//x64Driver");
                     XElement x86Driver = manager.XPathSelectElement(".//x86Driver");
                     XElement arm64Driver = manager.XPathSelectElement(".//Arm64Driver");
@@ -679,8 +674,7 @@ namespace MeldeBex.Model
                 if (SupportsManager(modelXml, name))
                 {
                     string args = manager.XPathSelectElement(".//ConnectScanAddArguments")?.Value ?? "";
-                    args = MapString(args, item);
-                    return args;
+                    return MapString(args, item);
                 }
             }
             return null;
@@ -749,19 +743,19 @@ namespace MeldeBex.Model
         public IEnumerable<IPrinterModel> GetPrinterModels(bool onlyV4 = false)
         {
             var models = new List<IPrinterModel>();
-            foreach (XElement modelDeclearation in printerManifestXML.Descendants("Model"))
+            foreach (XElement modelDeclaration in printerManifestXML.Descendants("Model"))
             {
-                if (onlyV4 && modelDeclearation.Element("Drivers").Elements("V4").Count() ==0)
+                if (onlyV4 && modelDeclaration.Element("Drivers").Elements("V4").Count() ==0)
                 {
                     //This hack is to remove v3 only printers. They won't be supported because they don't have a USBPnpId
                     continue;
                 }
 
-                if (_svc.Env.IsArm64Device() && !CheckIfIPPQueueSupported(modelDeclearation))
+                if (_svc.Env.IsArm64Device() && !CheckIfIPPQueueSupported(modelDeclaration))
                 {
                     continue;
                 }
-                PrinterModel model = new PrinterModel(modelDeclearation);
+                PrinterModel model = new PrinterModel(modelDeclaration);
                 if (!string.IsNullOrEmpty(model.Name))
                 {
                     models.Add(model);
@@ -803,10 +797,10 @@ namespace MeldeBex.Model
             return false;
         }
 
-        public List<Tuple<string, string>> GetV3DriverNamesWithPdlInfo(XElement Driverinfo)
+        public List<Tuple<string, string>> GetV3DriverNamesWithPdlInfo(XElement modelDef)
         {
             var names = new List<Tuple<string, string>>();
-            foreach (XElement driver in Driverinfo.XPathSelectElements(".//Drivers/V3"))
+            foreach (XElement driver in modelDef.XPathSelectElements(".//Drivers/V3"))
             {
                 string name = driver.XPathSelectElement("./Name")?.Value;
                 if (name.Contains(" PCL") || name.Contains(" PS"))
@@ -960,17 +954,17 @@ namespace MeldeBex.Model
                 return null;
             }
 
-            foreach (XElement modelDeclearation in printerManifestXML.Descendants("Model"))
+            foreach (XElement modelDeclaration in printerManifestXML.Descendants("Model"))
             {
-                foreach (XElement sysObj in modelDeclearation.Element("SysObjectIds").Elements())
+                foreach (XElement sysObj in modelDeclaration.Element("SysObjectIds").Elements())
                 {
                     bool match = true;
-                    string[] printersSupported = sysObj.Value.Split('.');
-                    string[] printersFound = printersSysObjectId.Split('.');
+                    string[] supportedIdParts = sysObj.Value.Split('.');
+                    string[] foundIdParts = printersSysObjectId.Split('.');
                     if (printersSysObjectId.Length >= sysObj.Value.Length)
                     {
-                        for (int i = 0; i < printersSupported.Length; i++)
-                            if (i >= printersFound.Length || printersSupported[i] != printersFound[i])
+                        for (int i = 0; i < supportedIdParts.Length; i++)
+                            if (i >= foundIdParts.Length || supportedIdParts[i] != foundIdParts[i])
                             {
                                 match = false;
                                 break;
@@ -982,7 +976,7 @@ namespace MeldeBex.Model
                     }
                     if (match)
                     {
-                        return modelDeclearation;
+                        return modelDeclaration;
                     }
                 }
             }

@@ -134,8 +134,7 @@ namespace MeldeBex.Model
                 }
 
                 // check the env var
-                var isLogging = (Environment.GetEnvironmentVariable("DRADATIA_LOG")?.ToLower() == "log");
-                if (!isLogging)
+                if (Environment.GetEnvironmentVariable("DRADATIA_LOG")?.ToLower() != "log")
                     return;
 
                 string logDir = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + @"\Obrefen\" + PRODUCT_NAME + @"\log";

@@ -49,7 +49,7 @@ namespace MeldeBex.Model
         public event EventHandler QueueDiscoveryComplete;
         public event EventHandler<IPrinterDiscoveredEventArgs> QueueDiscovered;
 
-        static readonly Regex ip4vPattern = new Regex(@"^([0-9]*\.[0-9]*\.[0-9]*\.)[0-9]*$");
+        static readonly Regex ipv4SubnetPattern = new Regex(@"^([0-9]*\.[0-9]*\.[0-9]*\.)[0-9]*$");
 
         private string[] supportedPdls = new string[] { "PS", "PCL6", "PCLm" };
 
@@ -91,7 +91,7 @@ namespace MeldeBex.Model
         private bool InternSubnetOf(string ip)
         {
             if (string.IsNullOrEmpty(ip)) { return false; }
-            Match m = ip4vPattern.Match(ip);
+            Match m = ipv4SubnetPattern.Match(ip);
             if (!m.Success) { return false; }
             string subnet = m.Groups[1].Value + "0";
             // Map tasks call this concurrently, so the check, ExtendSearch and Add must happen
@@ -255,16 +255,16 @@ namespace MeldeBex.Model
                         string portname = item.Key;
                         InternSubnetOf(ip);
                         string dns;
-                        string[] allIps, aliases;
-                        if (_svc.Network.MapNetworkName(ip, out dns, out allIps, out aliases))
+                        string[] ipv4Addresses, otherAddresses;
+                        if (_svc.Network.MapNetworkName(ip, out dns, out ipv4Addresses, out otherAddresses))
                         {
                             // With several addresses the last one wins for the port, but every
                             // address still adds its subnet.
-                            foreach (string ipXx in allIps)
+                            foreach (string ipv4 in ipv4Addresses)
                             {
-                                InternSubnetOf(ipXx);
-                                ipByPortName[item.Key] = NormalizeIp(ipXx);
-                                log.LogEvent("MapNetworkAddresses:Port tcp/ip port:" + portname + " at " + ipXx + "=" + dns);
+                                InternSubnetOf(ipv4);
+                                ipByPortName[item.Key] = NormalizeIp(ipv4);
+                                log.LogEvent("MapNetworkAddresses:Port tcp/ip port:" + portname + " at " + ipv4 + "=" + dns);
                             }
                         }
                         else
@@ -285,8 +285,7 @@ namespace MeldeBex.Model
                     // Task.CurrentId is this task's Id inside the delegate; -1 only guards the
                     // nullable and matches no entry.
                     int taskActiveId = Task.CurrentId ?? -1;
-                    Task _remove;
-                    mapTasks.TryRemove(taskActiveId, out _remove);
+                    mapTasks.TryRemove(taskActiveId, out _);
                 });
 
                 mapTasks[mapThis.Id] = mapThis;
@@ -364,19 +363,18 @@ namespace MeldeBex.Model
                             continue;
                         }
                         string address = addressByPortName[portname];
-                        string dnsname, hostname;
-                        _svc.Network.MapNetworkName(address, out dnsname, out hostname);
+                        string hostname, mappedAddress;
+                        _svc.Network.MapNetworkName(address, out hostname, out mappedAddress);
                         // Falls back to the raw host address when name mapping gives no result, so
                         // ProcessQueue finds the port and does not requeue it.
-                        ipByPortName[portname] = NormalizeIp(hostname ?? address);
+                        ipByPortName[portname] = NormalizeIp(mappedAddress ?? address);
                         ProcessQueue(queueByQueueName, queue);
                     }
                 }
             }
             catch (Exception exc)
             {
-                string msg = exc.Message;
-                log.LogEvent("EnumerateQueues:" + msg);
+                log.LogEvent("EnumerateQueues:" + exc.Message);
             }
         }
 
@@ -488,10 +486,10 @@ namespace MeldeBex.Model
             {
                 ip = sQueuePortname;
                 dns = sQueuePortname;
-                string myId = GetUsbPnpIdByQueueName(sQueueName);
+                string pnpId = GetUsbPnpIdByQueueName(sQueueName);
 
-                printerDefinitionEntry = _manifest.GetModelDefinitionByUsbPnpId(myId);
-                log.LogEvent($"USB pnpID={myId} model found = {(printerDefinitionEntry != null)}");
+                printerDefinitionEntry = _manifest.GetModelDefinitionByUsbPnpId(pnpId);
+                log.LogEvent($"USB pnpID={pnpId} model found = {(printerDefinitionEntry != null)}");
                 if (printerDefinitionEntry == null)
                 { return; }
 
@@ -504,13 +502,13 @@ namespace MeldeBex.Model
                 // Only if match
                 if (patWsd.IsMatch(sQueuePortname))
                 {
-                    KeyValuePair<string, Tuple<string, string>> ipXQueue = _svc.InstalledSoftware.GetInstalledObrefenIPPPrintQueueProperties().Where(d => d.Key.Equals(sQueueName)).FirstOrDefault();
+                    KeyValuePair<string, Tuple<string, string>> ippQueue = _svc.InstalledSoftware.GetInstalledObrefenIPPPrintQueueProperties().Where(d => d.Key.Equals(sQueueName)).FirstOrDefault();
                     // FirstOrDefault on a missing key gives a default pair whose Value is null, as for
                     // a WSD queue with a driver other than the IPP class driver; its address then
                     // comes from the bidi query.
-                    if (ipXQueue.Value != null && ipXQueue.Value.Item1 != string.Empty)
+                    if (ippQueue.Value != null && ippQueue.Value.Item1 != string.Empty)
                     {
-                        address = ipXQueue.Value.Item1;
+                        address = ippQueue.Value.Item1;
                     }
                     else
                     {
@@ -671,9 +669,7 @@ USBPRINT\XEROXPH3020_8000E01F13904E9400\7&3376a31d&0&15
             }
             // Keeps only the last backslash segment, in lower case, e.g.
             // "USBPRINT\MODEL\7&ab&0&15" gives "7&ab&0&15".
-            string id = hardwareId.ToString().Split('\\').Last()?.ToLower();
-
-            return id;
+            return hardwareId.ToString().Split('\\').Last()?.ToLower();
         }
 
         private ConcurrentDictionary<int, Task> mapTasks = new ConcurrentDictionary<int, Task>();
@@ -716,8 +712,7 @@ USBPRINT\XEROXPH3020_8000E01F13904E9400\7&3376a31d&0&15
         //--------------------------------------------------------------------------
         public IQueueItem CreateQueueItem(string name, string model, PDL pdl, QueueItemStatus status, IPrinterItem printer)
         {
-            string uniqueName = CreateUniqueQueueName(name, model, pdl);
-            return CreateQueueItem(uniqueName, status, printer);
+            return CreateQueueItem(CreateUniqueQueueName(name, model, pdl), status, printer);
         }
         //--------------------------------------------------------------------------
         public IQueueItem CreateQueueItem(string name,  QueueItemStatus status, IPrinterItem printer)
@@ -760,10 +755,9 @@ USBPRINT\XEROXPH3020_8000E01F13904E9400\7&3376a31d&0&15
         private bool IsQueueNameUsedInOS(string queueName)
         {
             bool isQueueNameUsed = false;
-            // The loop variable holds queue names, despite its name.
-            foreach (string driverName in _namesOfAllPrintQueuesInOs)
+            foreach (string usedName in _namesOfAllPrintQueuesInOs)
             {
-                if (string.Equals(queueName, driverName, StringComparison.OrdinalIgnoreCase))
+                if (string.Equals(queueName, usedName, StringComparison.OrdinalIgnoreCase))
                 {
                     isQueueNameUsed = true;
                     break;

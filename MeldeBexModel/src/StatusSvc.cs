@@ -9,12 +9,12 @@ namespace MeldeBex.Model
         private static IInstallFunctions installFunctions;
         private ILogEvent log ;
         private IServices _svc;
-        private IOperatingSystem _file;
+        private IOperatingSystem _os;
         public StatusSvc(IServiceProvider sp, IServices viewModelServices, IInstallFunctions functions)
         {
             _svc = viewModelServices;
             log = sp.GetService(typeof(ILogEvent)) as ILogEvent;
-            _file = viewModelServices.OperatingSystem;
+            _os = viewModelServices.OperatingSystem;
             installFunctions = functions;
         }
         /// <summary>
@@ -48,11 +48,11 @@ namespace MeldeBex.Model
         /// Clears the list first, so every queue is rebuilt and rated again instead of being kept
         /// from the previous pass.
         /// </summary>
-        public void ResetQueuesForPrinter(IPrinterItem IPrinterItem)
+        public void ResetQueuesForPrinter(IPrinterItem printer)
         {
-            IPrinterItem.AllQueues.Clear();
-            if (AddQueues(IPrinterItem))
-                 SortQueues(IPrinterItem);
+            printer.AllQueues.Clear();
+            if (AddQueues(printer))
+                 SortQueues(printer);
 
         }
 
@@ -60,16 +60,16 @@ namespace MeldeBex.Model
         /// USB printers always report no scan driver; otherwise the printer must offer scan support
         /// through V3 or V4 data before the installed scan driver is checked.
         /// </summary>
-        public ScanStatus GetScanStatus(IPrinterItem IPrinterItem)
+        public ScanStatus GetScanStatus(IPrinterItem printer)
         {
-            log.LogEvent("Checking scan status for " + IPrinterItem.DisplayName);
-            if (IPrinterItem.DiscoveryMethod == DiscoveryTypes.DT_USB)
+            log.LogEvent("Checking scan status for " + printer.DisplayName);
+            if (printer.DiscoveryMethod == DiscoveryTypes.DT_USB)
             {
                 log.LogEvent("Scan status USB");
                 return ScanStatus.UNSUPPORTED;
             }
             bool isScanCapable = false;
-            InstallationCapabilitiesData installCapData = new InstallationCapabilitiesData(_svc, IPrinterItem);
+            InstallationCapabilitiesData installCapData = new InstallationCapabilitiesData(_svc, printer);
             if (installCapData.V3Data != null && installCapData.IsScanSupported)
                 isScanCapable = true;
             if (installCapData.V4Data != null && installCapData.IsScanSupported)
@@ -79,14 +79,14 @@ namespace MeldeBex.Model
                 log.LogEvent("Scan status UNSUPPORTED");
                 return ScanStatus.UNSUPPORTED;
             }
-            var isInstalledRes = _svc.Installation.GetScanDriverStatus(IPrinterItem);
-            if (isInstalledRes == ScanDriverStatus.INSTALLED)
+            var scanDriverStatus = _svc.Installation.GetScanDriverStatus(printer);
+            if (scanDriverStatus == ScanDriverStatus.INSTALLED)
             {
                 log.LogEvent("Scan status already INSTALLED");
                 return ScanStatus.INSTALLED;
             }
 
-            if (isInstalledRes == ScanDriverStatus.IS_CUSTOM)
+            if (scanDriverStatus == ScanDriverStatus.IS_CUSTOM)
                 return ScanStatus.CUSTOM_NEED_TWAIN;
             //scan driver install needed
             log.LogEvent("Scan status INSTALL_REQUIRED");
@@ -125,8 +125,7 @@ namespace MeldeBex.Model
                 {
                     // Building a QInfo resolves the port address and queries the device over SNMP,
                     // so this loop costs network time for each unmatched queue.
-                    QInfo q = new QInfo(_svc, queue);
-                    installedQueuesForPrinter.Add(q);
+                    installedQueuesForPrinter.Add(new QInfo(_svc, queue));
                 }
             }
             foreach (var installedQueue in installedQueuesForPrinter)
@@ -175,11 +174,11 @@ namespace MeldeBex.Model
             string queueName = queue.QueueName;
 
             //Determine if queue version is up to date
-            bool isDriverNameUnsupprted = _svc.Queue.IsUnsupportedDriver(queue);
+            bool isDriverNameUnsupported = _svc.Queue.IsUnsupportedDriver(queue);
             log.LogEvent($"installedQueuesForPrinter-{printerItem.DriverToInstall.PlatformVersion}-{queueName} has driver {queue?.DriverName}");
 
 
-            if (isDriverNameUnsupprted && _svc.InstalledSoftware.GetInstalledObrefenIPPPrintQueueProperties().Where(d => d.Key.Equals(queueName)).Count() <= 0)
+            if (isDriverNameUnsupported && _svc.InstalledSoftware.GetInstalledObrefenIPPPrintQueueProperties().Where(d => d.Key.Equals(queueName)).Count() <= 0)
                 return;
 
             var platformOfExistingQueue = _svc.Installation.GetPlatformVersionFromDriverName(queue.DriverName);
@@ -188,7 +187,7 @@ namespace MeldeBex.Model
 
             //if driver is up to date and is the correct platform then we're done, unless the printer's
             //scan driver must be installed; otherwise fall through to one of these other cases
-            bool isCurrent = driverStatus == UpToDateStatus.UPTODATE && !isDriverNameUnsupprted;
+            bool isCurrent = driverStatus == UpToDateStatus.UPTODATE && !isDriverNameUnsupported;
             if (isCurrent && !printerItem.ScanDriverMissing)
                 return;
             // An outdated or missing driver package on another platform than the recommended one
@@ -258,8 +257,8 @@ namespace MeldeBex.Model
                     if (!match)
                     {
                         //otherwise match by name and serial number
-                        string oldQueueName = installedQueue.DeviceInfo?.Name;
-                        if (item.FriendlyName == oldQueueName)
+                        string queueDeviceName = installedQueue.DeviceInfo?.Name;
+                        if (item.FriendlyName == queueDeviceName)
                         {
 
                             // Both serial numbers start empty, so when neither SNMP query returns
@@ -344,9 +343,9 @@ namespace MeldeBex.Model
                     // driver's platform sets recommendedInstalled.
                     if (!recommendedInstalled)
                     {
-                        var winner = printer.DriverToInstall.PlatformVersion;
-                        var winnerIs = _svc.Installation.GetPlatformVersionFromDriverName(queue.DriverName);
-                        if (winner == winnerIs)
+                        var recommendedPlatform = printer.DriverToInstall.PlatformVersion;
+                        var queuePlatform = _svc.Installation.GetPlatformVersionFromDriverName(queue.DriverName);
+                        if (recommendedPlatform == queuePlatform)
                             recommendedInstalled = true;
 
                     }
@@ -390,15 +389,15 @@ namespace MeldeBex.Model
             public string Address { get; set; }
             public string DnsName { get; set; }
 
-            public QInfo(IServices _svc, IQueueInfo i) : this()
+            public QInfo(IServices svc, IQueueInfo i) : this()
             {
                 DriverName = i.DriverName;
                 QueueName = i.QueueName;
                 QueuePortName = i.QueuePortName;
                 PrinterItem = i.PrinterItem;
                 PrinterName = i.PrinterName;
-                string queueIP4 = _svc.Queue.IpAddressForPortname(QueuePortName);
-                _svc.Network.MapNetworkName(queueIP4, out string dns, out string ip4, false);
+                string queueIP4 = svc.Queue.IpAddressForPortname(QueuePortName);
+                svc.Network.MapNetworkName(queueIP4, out string dns, out string ip4, false);
                 Address = ip4;
                 // When no DNS name is found, the IPv4 address also serves as the DNS name so later
                 // name comparisons still have a value.

@@ -31,10 +31,9 @@ namespace MeldeBex.Model
         /// <returns></returns>
         public bool Initialize()
         {
-            var instSW = _svc.InstalledSoftware;
             // The flag is taken from the installed software checked against the deployment
             // manifest.
-            UsesPublishing = instSW.IsPostscriptPassthroughRecommended(_svc.Manifest);
+            UsesPublishing = _svc.InstalledSoftware.IsPostscriptPassthroughRecommended(_svc.Manifest);
             // Always reports success; the outcome is held in UsesPublishing.
             return true;
         }
@@ -63,8 +62,7 @@ namespace MeldeBex.Model
         private static bool DisplayObj(ManagementObject queryObj, string tag = "")
         {
             bool result = true;
-            string nm = NameObj(queryObj);
-            sb.AppendLine(nm);
+            sb.AppendLine(NameObj(queryObj));
             foreach (var member in queryObj.Properties)
             {
                 // The name is already printed as the header line, so it is skipped here regardless

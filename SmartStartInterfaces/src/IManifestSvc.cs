@@ -69,7 +69,7 @@ namespace SmartStartInterfaces
         /// </summary>
         IEnumerable<PDL> GetPdlsSupportedByModel(XElement modelInfo);       
 
-        List<System.Tuple<string, string>> GetV3DriverNamesWithPdlInfo(XElement Driverinfo);
+        List<System.Tuple<string, string>> GetV3DriverNamesWithPdlInfo(XElement modelDef);
 
         List<string> GetAlternateDriverNames();
 

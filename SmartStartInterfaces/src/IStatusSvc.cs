@@ -20,7 +20,7 @@ namespace SmartStartInterfaces
         /// <summary>
         /// Scan status of the printer.
         /// </summary>
-        ScanStatus GetScanStatus(IPrinterItem IPrinterItem);
+        ScanStatus GetScanStatus(IPrinterItem printer);
 
         /// <summary>
         /// Compares version against the manifest to give a ComponentStatus.
@@ -35,7 +35,7 @@ namespace SmartStartInterfaces
         /// <summary>
         /// Clears queue state before AssociateQueues runs again.
         /// </summary>
-        void ResetQueuesForPrinter(IPrinterItem IPrinterItem);
+        void ResetQueuesForPrinter(IPrinterItem printer);
 
         /// <summary>
         /// Sets queue status from the driver and component state.

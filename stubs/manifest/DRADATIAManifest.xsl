@@ -1,6 +1,6 @@
 <?xml version="1.0" encoding="utf-8"?>
 <!-- Stand-in for the maker's manifest stylesheet (DRADATIAManifest.xsl on its server), which the
-     manifest viewer (Ctrl+Alt+M, View) loads: a plain page of the manifest elements 003's
+     manifest viewer (Ctrl+Alt+M, View) loads: a plain page of the manifest elements MeldeBexModel's
      ManifestSvc reads. Point the viewer at it with DRADATIA_MANIFESTXSL (see README). -->
 <xsl:stylesheet version="1.0" xmlns:xsl="http://www.w3.org/1999/XSL/Transform">
   <xsl:output method="html" indent="yes"/>

@@ -56,7 +56,7 @@ namespace MeldeBex.Tests
     public class ModelSearchTests
     {
         [Fact]
-        public void SearchingAgainSweepsTheSubnetsAlreadyKnownAndStaysActiveUntil006EndsIt()
+        public void SearchingAgainSweepsTheSubnetsAlreadyKnownAndStaysActiveUntilMiviRaEndsIt()
         {
             var s = ModelServices.Create();
             // Installing a queue makes its subnet known and swept; the reset stops that sweep.
@@ -77,7 +77,7 @@ namespace MeldeBex.Tests
                     // The printer answered after the search's calls had returned.
                     Assert.True(s.Svc.Discovery.IsActive && !complete);
                 }
-                // Stopping the search makes 006 report its end.
+                // Stopping the search makes MiviRa report its end.
                 s.Svc.Discovery.Cancel();
                 Assert.True(complete);
             }

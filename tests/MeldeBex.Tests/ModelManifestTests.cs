@@ -100,7 +100,7 @@ namespace MeldeBex.Tests
         [Fact]
         public void AnOrdinaryLoadHandsTheManifestsTelemetryPolicyToTelemetry()
         {
-            // 004's Telemetry needs WMI, which Mono lacks: a stand-in records what it is handed.
+            // ObrefenTelemetry's Telemetry needs WMI, which Mono lacks: a stand-in records what it is handed.
             var svc = ModelServices.Create(loadManifest: false).Svc;
             XElement policy = null;
             svc.Telemetry = StandIn.Of<ITelemetry>(new Dictionary<string, object> { ["set_Context"] = (Action<XElement>)(c => policy = c) });

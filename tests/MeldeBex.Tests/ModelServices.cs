@@ -1,4 +1,4 @@
-// Test helper: joins 003's services the way the program does (ServiceLoader over a DI provider
+// Test helper: joins MeldeBexModel's services the way the program does (ServiceLoader over a DI provider
 // filled by ServiceLoader.AddModelServices). Only the services that need Windows (environment,
 // installed-software inventory, and where a test says so the discovery sweep) are replaced, through
 // ServiceLoader's test switches and an ITestListener, by stand-ins made with StandIn.Of.
