@@ -1,6 +1,6 @@
-// Tests of the program's start (005): the command-line switches, the texts, and the printer list
+// Tests of the program's start (MeldeBex): the command-line switches, the texts, and the printer list
 // the device screen shows, through the program's own CmdLineArgumentsHandler, TextResources,
-// EUWManager and PrintersManager over 003's services (ModelServices).
+// EUWManager and PrintersManager over MeldeBexModel's services (ModelServices).
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -73,7 +73,7 @@ namespace MeldeBex.Tests
         }
 
         /// <summary>
-        /// An EUWManager holding 003's services as ServiceLoader sets them in Initialize.
+        /// An EUWManager holding MeldeBexModel's services as ServiceLoader sets them in Initialize.
         /// </summary>
         internal static EUWManager Manager(ModelServices model)
         {
@@ -191,7 +191,7 @@ namespace MeldeBex.Tests
         }
     }
 
-    // The manifest download lands in the one temp file the 003 manifest test also writes, so this
+    // The manifest download lands in the one temp file ModelManifestTests also writes, so this
     // runs alone.
     [CollectionDefinition("Manifest temp file", DisableParallelization = true)]
     public class ManifestTempFile { }
