@@ -187,9 +187,6 @@ public enum DradatiaProcess
     MANUAL,
     QUICK,
     ADVANCED,
-    /// <summary>
-    /// The trailing semicolon after this enum has no effect in C#.
-    /// </summary>
     TARGETED,
     Setting,
     Searching,

@@ -18,9 +18,9 @@ namespace SmartStartInterfaces
         /// Method to choose the appropriate driver given the current environment and 
         /// list of possible supported drivers.
         /// </summary>
-        /// <param name="installationItem"> the driver model description</param>
+        /// <param name="printer">the printer</param>
         /// <returns>Selected driver info</returns>
-        IDriverItem ChooseDriver(IPrinterItem installationItem);
+        IDriverItem ChooseDriver(IPrinterItem printer);
 
 
         /// <summary>
@@ -33,16 +33,16 @@ namespace SmartStartInterfaces
         /// <summary>
         /// Extra drivers installed alongside the chosen driver, looked up by driver name.
         /// </summary>
-        IEnumerable<IDriverItem> GetExtraDrivers(IPrinterItem installationItem, string driverName);
+        IEnumerable<IDriverItem> GetExtraDrivers(IPrinterItem printer, string driverName);
 
 
         /// <summary>
         /// Given the printer model and testing parameters select set of possible drivers
         /// to utilize
         /// </summary>
-        /// <param name="installationItem">Description of the printer</param>
+        /// <param name="printer">Description of the printer</param>
         /// <returns>List of valid drivers</returns>
-        IEnumerable<IDriverItem> GetPossibleDrivers(IPrinterItem installationItem);
+        IEnumerable<IDriverItem> GetPossibleDrivers(IPrinterItem printer);
 
 
         /// <summary>

@@ -39,7 +39,7 @@ namespace SmartStartInterfaces
         bool IsOSSupported();
 
         /// <summary>
-        /// Describes the possible resources the driver can assume
+        /// The user's country or region name
         /// </summary>
         string GetPlace();
 

@@ -26,7 +26,7 @@ namespace SmartStartInterfaces
         /// <summary>
         /// Builds an installation item that is bound to the given service container.
         /// </summary>
-        IInstallationItem CreateInstallationItem(IPrinterItem IPrinterItem, IServices viewModelServices);
+        IInstallationItem CreateInstallationItem(IPrinterItem printer, IServices viewModelServices);
 
         /// <summary>
         /// instruct receives the cancellation source so the caller can cancel the running
@@ -111,8 +111,8 @@ namespace SmartStartInterfaces
         bool StartupSpooler();
 
         /// <summary>
-        /// Finds the PlatformVersion (if any) that corresponds with {sDriverName}.
-        /// Returns PlatformVersion.Unknown if not found.
+        /// Finds the PlatformVersion that corresponds with {sDriverName}: V4 when the driver is
+        /// registered as a V4 driver, else V3.
         /// </summary>
         PlatformVersion GetPlatformVersionFromDriverName(string sDriverName);
 

@@ -93,7 +93,7 @@ namespace SmartStartInterfaces
         /// <summary>
         /// Get the definition based on the driver name of the discovered driver
         /// </summary>
-        XElement GetModelDefinitionByDriverName(string printerModelName);
+        XElement GetModelDefinitionByDriverName(string driverName);
 
         /// <summary>
         /// Finds the model definition for an installed queue by its name.

@@ -27,7 +27,7 @@ namespace SmartStartInterfaces
         /// <summary>
         /// Selects a printer, together with one of its queues.
         /// </summary>
-        void AddSelectedPrinter(IPrinterItem IPrinterItem, IQueueItem queueItem);
+        void AddSelectedPrinter(IPrinterItem printer, IQueueItem queueItem);
         void ClearAllPrinters();
         /// <summary>
         /// Removes printers that have no installed queue and keeps the queue-backed ones.

@@ -10,7 +10,7 @@ namespace SmartStartInterfaces
         /// <summary>
         /// Determine the status of the current printer in terms of its ability to be updated
         /// </summary>
-        void AssociateQueues(IPrinterItem IPrinterItem, XElement modelInfo);
+        void AssociateQueues(IPrinterItem printer, XElement modelInfo);
 
         /// <summary>
         /// Driver name for the named queue.
