@@ -56,12 +56,12 @@ namespace MiviRa
             {
                 // Each search starts with a fresh token, so a cancel from an earlier search or
                 // timer does not stop this one at once.
-                RestCancelToken();
+                ResetCancelToken();
                 _localDevicesDictionary.Clear();
                 LocalMachineDeviceDiscovery localMachineDeviceDiscovery = new LocalMachineDeviceDiscovery(DeviceFoundInDiscoverProcess);
                 if (localMachineDeviceDiscovery != null)
                 {
-                    this.ThrowIfCancelRequestedAndCleanup();
+                    this.ThrowIfCancelRequested();
                     StartDiscoveryTimer();
                     await localMachineDeviceDiscovery.DiscoverAsync(cancelToken, USBOnly);
                 }
@@ -90,7 +90,7 @@ namespace MiviRa
         {
             try
             {
-                RestCancelToken();
+                ResetCancelToken();
                 _networkDevicesDictionary.Clear();
                 StartDiscoveryTimer();
                 if (!USBOnly)
@@ -130,8 +130,8 @@ namespace MiviRa
         /// </summary>
         public async Task SearchExtendedNetworkAsync(string sSubnet = "", string sGateway = "")
         {
-            RestCancelToken();
-            var tempTasks = new List<Task<string>>();
+            ResetCancelToken();
+            var lookupTasks = new List<Task<string>>();
 
             bool filterUsable = true;
             //Check 255.255.255.255 (or /32) special address
@@ -142,28 +142,28 @@ namespace MiviRa
             else if (sSubnet.Trim().Length == 0)
             {
                 // Mask and gateway are looked up in parallel only when the caller left them blank.
-                tempTasks.Add(Task.Run(() =>
+                lookupTasks.Add(Task.Run(() =>
                 {
                     return NetworkHelper.GetSubnetMask();
                 }, cancelToken));
             }
             if (sGateway.Trim().Length == 0)
             {
-                tempTasks.Add(Task.Run(() =>
+                lookupTasks.Add(Task.Run(() =>
                 {
                     return NetworkHelper.GetGatewayAddress();
                 }, cancelToken));
             }
-            await Task.WhenAll(tempTasks);
+            await Task.WhenAll(lookupTasks);
             if (sSubnet.Trim().Length == 0)
             {
                 // The mask task, when added, is always first and the gateway task always last, so
                 // indexes 0 and Count-1 pick them even when only one task exists.
-                sSubnet = tempTasks[0]?.Result;
+                sSubnet = lookupTasks[0]?.Result;
             }
             if (sGateway.Trim().Length == 0)
             {
-                sGateway = tempTasks[tempTasks.Count - 1]?.Result;
+                sGateway = lookupTasks[lookupTasks.Count - 1]?.Result;
             }
 
             ConcurrentQueue<string> IPAddressList = IPHelper.GetIPV4AddressRangeAsStringList(sGateway, sSubnet, filterUsable);
@@ -259,9 +259,9 @@ namespace MiviRa
         /// It then updates the discoverer client event with the all discovery complete status,
         /// stops the discovery timer, and closes the discovery timer.
         /// </summary>
-        private void OnDispatcherTimerTick(object source, EventArgs e)
+        private void OnDiscoveryTimerElapsed(object source, EventArgs e)
         {
-            MiviRaLogger.DebugLog("Discovery timeout Occurred OnDispatcherTimerTick");
+            MiviRaLogger.DebugLog("Discovery timeout Occurred OnDiscoveryTimerElapsed");
             UpdateDiscovererClientEvent(DiscoveryStatus.ALL_DISCOVERY_COMPLETE, null);
             _discoveryTimer.Stop();
             _discoveryTimer.Close();
@@ -280,16 +280,16 @@ namespace MiviRa
                 _discoveryTimer.Close();
             }
             _discoveryTimer = new System.Timers.Timer(_timeout);
-            _discoveryTimer.Elapsed += new System.Timers.ElapsedEventHandler(this.OnDispatcherTimerTick);
+            _discoveryTimer.Elapsed += OnDiscoveryTimerElapsed;
             _discoveryTimer.Start();
         }
 
         /// <summary>
-        /// This method restores the cancel token.
+        /// This method resets the cancel token.
         /// It creates a new cancellation token source with the same timeout as the original cancel token source,
         /// and then sets the cancel token to be the token of the new cancellation token source.
         /// </summary>
-        private void RestCancelToken()
+        private void ResetCancelToken()
         {
             // The old source is replaced but not disposed.
             _cts = new CancellationTokenSource(_timeout);
@@ -335,7 +335,7 @@ namespace MiviRa
         /// This method checks if the cancel token has been requested and, if it has, waits briefly
         /// and then throws an OperationCanceledException.
         /// </summary>
-        private void ThrowIfCancelRequestedAndCleanup()
+        private void ThrowIfCancelRequested()
         {
             try
             {

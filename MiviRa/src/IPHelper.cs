@@ -104,8 +104,7 @@ namespace MiviRa
             ConcurrentQueue<string> IPAddressList = new ConcurrentQueue<string>();
             Parallel.For((int)ipRange[0], (int)(++ipRange[1]), (i, state) =>
             {
-                string ipV4 = GetIP4AddressAsString((uint)i);
-                IPAddressList.Enqueue(ipV4);
+                IPAddressList.Enqueue(GetIP4AddressAsString((uint)i));
             });
             return IPAddressList;
         }
@@ -137,15 +136,15 @@ namespace MiviRa
 
             // Convert the IP address and subnet mask to UInt values
             uint ip = GetIP4AddressAsUInt(ipv4) & subnetMask;
-            uint subNetMaskTemp = ip | ((UInt32.MaxValue) & (~subnetMask));
+            uint lastAddress = ip | ((UInt32.MaxValue) & (~subnetMask));
             
             // Get the first and last usable address of the range
             if (filterUsable)
             {
                 ip++;
-                subNetMaskTemp--;
+                lastAddress--;
             }
-            return new uint[] { ip, subNetMaskTemp };
+            return new uint[] { ip, lastAddress };
         }
     }
 }

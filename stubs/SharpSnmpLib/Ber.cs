@@ -202,7 +202,7 @@ namespace Lextm.SharpSnmpLib
                 {
                     throw new SnmpException("Object identifier arc too large");
                 }
-                sub = (sub << 7) | (ulong)(content[i] & 0x7Fu);
+                sub = (sub << 7) | (content[i] & 0x7Fu);
                 if ((content[i] & 0x80) != 0)
                 {
                     continue;

@@ -176,7 +176,7 @@ namespace MeldeBex.Tests
             ulong sub = 0;
             foreach (byte b in content)
             {
-                sub = (sub << 7) | (ulong)(b & 0x7Fu);
+                sub = (sub << 7) | (b & 0x7Fu);
                 if ((b & 0x80) == 0)
                 {
                     if (arcs.Count == 0)

@@ -102,7 +102,7 @@ namespace MiviRa.Discover
             }
 
             string resolvedIp = string.Empty;
-            string localIp = ipAddrOrHostName;
+            string deviceIp = ipAddrOrHostName;
 
             IP_Version ipFamily = NetworkHelper.GetIpAddressFamily(ipAddrOrHostName);
 
@@ -118,28 +118,28 @@ namespace MiviRa.Discover
                 }
 
                 ipFamily = IP_Version.IPV_4;
-                localIp = resolvedIp;
+                deviceIp = resolvedIp;
             }
 
-            IPEndPoint printerIPEndPoint = new IPEndPoint(IPAddress.Parse(localIp), 161);
+            IPEndPoint printerIPEndPoint = new IPEndPoint(IPAddress.Parse(deviceIp), 161);
             // The sysObjectID query doubles as a reachability probe: 100 ms by default, 1000 ms
             // when useDefaultTimeout is set.
-            string sysObjectId = Get("1.3.6.1.2.1.1.2.0", ref printerIPEndPoint, useDefaultTimeout ? SNMP_GET_TIMEOUT : SNMP_GET_PING_TIMEOUT);
+            string sysObjectId = Get(SnmpConstants.SNMP_PING_OID, ref printerIPEndPoint, useDefaultTimeout ? SNMP_GET_TIMEOUT : SNMP_GET_PING_TIMEOUT);
 
-            if (sysObjectId == string.Empty || !sysObjectId.StartsWith("1.3.6.1.4.1.253."))
+            if (sysObjectId == string.Empty || !sysObjectId.StartsWith(SnmpConstants.SNMP_IS_TALRIRA_PRINTER + "."))
             {
                 return null;
             }
 
             DeviceInfo deviceInfo = new DeviceInfo(DiscoveryTypes.DT_SNMP);
             deviceInfo.SysObjId = sysObjectId;
-            deviceInfo.IPAddress = localIp;
+            deviceInfo.IPAddress = deviceIp;
 
             List<string> oidList = new List<string>();
-            oidList.Add("1.3.6.1.2.1.1.5.0");//DeviceName   -> device.name  -> Obrefen WorkCenter 7345
-            oidList.Add("1.3.6.1.2.1.25.3.2.1.3.1");//Device Description   -> Obrefen WorkCenter 7835
-            oidList.Add("1.3.6.1.2.1.1.6.0");//Device Location  ->
-            oidList.Add("1.3.6.1.2.1.43.5.1.1.17.1");//device.serialnumber -> NEW1234556
+            oidList.Add(SnmpConstants.SNMP_DEVICE_NAME);//DeviceName   -> device.name  -> Obrefen WorkCenter 7345
+            oidList.Add(SnmpConstants.SNMP_PRODUCT_NAME);//Device Description   -> Obrefen WorkCenter 7835
+            oidList.Add(SnmpConstants.SNMP_LOCATION);//Device Location  ->
+            oidList.Add(SnmpConstants.SNMP_SERIAL_NO);//device.serialnumber -> NEW1234556
 
             // All four values are requested in one request using the longer m_Timeout.
             List<string> result = GetList(oidList, ref printerIPEndPoint);
@@ -176,7 +176,7 @@ namespace MiviRa.Discover
         /// Returns an empty string on any failure or a NoSuchInstance or NoSuchObject reply; no
         /// exception gets past it.
         /// </summary>
-        private string Get(string oid, ref IPEndPoint printerIPEndPoint, int timeout = 1000)
+        private string Get(string oid, ref IPEndPoint printerIPEndPoint, int timeout = SNMP_GET_TIMEOUT)
         {
             string ret = "";
 
@@ -186,10 +186,10 @@ namespace MiviRa.Discover
                     new List<Variable> { new Variable(new ObjectIdentifier(oid)) }, timeout);
                 if (result.Count >= 1)
                 {
-                    string strTemp = result[0].Data.ToString();
-                    if (strTemp != "NoSuchInstance" && strTemp != "NoSuchObject")
+                    string value = result[0].Data.ToString();
+                    if (value != "NoSuchInstance" && value != "NoSuchObject")
                     {
-                        ret = strTemp;
+                        ret = value;
                     }
                 }
             }
@@ -228,8 +228,7 @@ namespace MiviRa.Discover
             List<Variable> lstOidAndData = new List<Variable>();
             for (int i = 0; i < oid.Count; i++)
             {
-                Variable v = new Variable(new ObjectIdentifier(oid[i]));
-                lstOidAndData.Add(v);
+                lstOidAndData.Add(new Variable(new ObjectIdentifier(oid[i])));
             }
 
             List<string> list = new List<string>();

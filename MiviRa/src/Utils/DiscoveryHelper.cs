@@ -104,7 +104,7 @@ namespace MiviRa.Utils
        /// <param name="ConnectedUSBModels">List of connected USB models.</param>
        /// <param name="portname">The port name.</param>
        /// <returns>USB information including PNP ID, PID and friendly name, or null if not found.</returns>
-        private static Tuple<string, string, string> GetUSBInfoByPNPID(List<Tuple<string, string, string>> ConnectedUSBModels, string portname)
+        private static Tuple<string, string, string> GetUSBInfoByPortName(List<Tuple<string, string, string>> ConnectedUSBModels, string portname)
         {
             try
             {
@@ -186,7 +186,7 @@ namespace MiviRa.Utils
                         string portname = result.Members["portname"].Value?.ToString(); 
                         string name = result.Members["name"].Value?.ToString();                 
                      
-                        var USBInfo = GetUSBInfoByPNPID(USBConnectedDeviceInfos, portname);
+                        var USBInfo = GetUSBInfoByPortName(USBConnectedDeviceInfos, portname);
                         if (USBInfo != null)
                         {
                             AllQueues.Add(new Tuple<string, string, string, string>(USBInfo.Item1, USBInfo.Item2, USBInfo.Item3, name));

@@ -9,7 +9,6 @@ namespace MiviRa.Utils
     {
         public static string GetIPAddress(string hostname = "")
         {
-            string IPAddress = string.Empty;
             try 
             {
                 // Only the empty string selects the local host; null is passed to Dns and caught.
@@ -33,7 +32,7 @@ namespace MiviRa.Utils
                 MiviRaLogger.DebugLog(e.Message);
             }
 
-            return IPAddress;
+            return string.Empty;
         }
 
         public static string GetHostName(string ipAddress = "")

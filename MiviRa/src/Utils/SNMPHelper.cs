@@ -34,8 +34,7 @@ namespace MiviRa.Utils
         /// </summary>
         public static DeviceInfo GetDeviceBasicInfo(string ipAddress, ushort pTimeout = 1000, string pCommunityStr = "public")
         { 
-            var item = new SNMPDiscovery(null,pTimeout,pCommunityStr);
-            return item.GetDeviceBasicInfo(ipAddress, true);
+            return new SNMPDiscovery(null,pTimeout,pCommunityStr).GetDeviceBasicInfo(ipAddress, true);
         }
     }
 }
